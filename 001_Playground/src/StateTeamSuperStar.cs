@@ -1,0 +1,167 @@
+using FullSerializer;
+using Stateless;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// All attacking play runs through one player, the team's highest striker or midfielder.
+/// </summary>
+public class StateTeamSuperStar : StateTeamCore
+{
+    private PlayerEventChanceBuffer m_passBuffer = new PlayerEventChanceBuffer(4, 5);
+
+    public StateTeamSuperStar() : base()
+    {
+    }
+
+    public override void Enter(TeamEntity entity, object param = null)
+    {
+    }
+
+    public override void OnEvent(TeamEntity entity, object param)
+    {
+        base.OnEvent(entity, param);
+    }
+
+    protected override void OnProcessEvents(TeamEntity team, object param)
+    {
+        Dictionary<string, object> dictionary = (Dictionary<string, object>)param;
+        object tag = dictionary["tag1"];
+        if (tag is ePlayerEvent)
+        {
+            ePlayerEvent playerEvent = (ePlayerEvent)tag;
+            PlayerEntity playerEntity = (PlayerEntity)dictionary["tag2"];
+            if (playerEvent == ePlayerEvent.eTackleFinished ||
+                playerEvent == ePlayerEvent.ePassFinished ||
+                playerEvent == ePlayerEvent.eHeaderFinished ||
+                playerEvent == ePlayerEvent.eStunFinish ||
+                playerEvent == ePlayerEvent.eShootFinshed)
+            {
+                if (!playerEntity.IsGKP)
+                {
+                    playerEntity.FSM.ChangeState<StateOffTheBall>(null);
+                }
+            }
+            else if (playerEvent == ePlayerEvent.eCatchBall)
+            {
+                if (!playerEntity.IsGKP)
+                {
+                    Dictionary<string, object> dictionary2 = (Dictionary<string, object>)dictionary["tag3"];
+                    if (dictionary2.ContainsKey("catchMask"))
+                    {
+                        string a = (string)dictionary2["catchMask"];
+                        if (a == "plyr_header")
+                        {
+                            if (dictionary2.ContainsKey("action") && (ePlayerAction)dictionary2["action"] == ePlayerAction.eHeaderShoot)
+                            {
+                                playerEntity.FSM.ChangeState<StateHeaderShoot>(dictionary["tag3"]);
+                            }
+                            else
+                            {
+                                playerEntity.FSM.ChangeState<StateCatchPassHeader>(dictionary["tag3"]);
+                            }
+                        }
+                        else if (a == "plyr_bicycle_kick")
+                        {
+                            playerEntity.FSM.ChangeState<StateBicycleKick>(dictionary["tag3"]);
+                        }
+                        else if (a == "plyr_strike_r")
+                        {
+                            playerEntity.FSM.ChangeState<StateShootInstant>(dictionary["tag3"]);
+                        }
+                        else
+                        {
+                        }
+                    }
+                    else
+                    {
+                        playerEntity.FSM.ChangeState<StateCatchPass>(dictionary["tag3"]);
+                    }
+                }
+            }
+            else if (playerEvent == ePlayerEvent.eHeaderBall || playerEvent == ePlayerEvent.eStunBall)
+            {
+                Debug.Log(string.Format("OnProcessEvents -> [{0}]-[{1}-[{2}] StateTeamSuperStar", playerEvent, playerEntity.Team.Id, playerEntity.PitchPosition));
+                ExecuteAction(playerEntity, playerEvent, QueryNextAction(playerEntity, playerEvent));
+            }
+            else if (playerEvent == ePlayerEvent.eReceiveBall || playerEvent == ePlayerEvent.eDribbleFinished)
+            {
+                Dictionary<string, object> dictionary3 = QueryGoalEvent(playerEntity);
+                if (dictionary3 == null)
+                {
+
+                    // The star is looked up once for each reception, before any choice is made.
+                    // The comparison below then keeps the star from passing to itself.
+                    PlayerEntity striker = team.GetHighestStrikerOrMidPlayer();
+
+                    if (UnityEngine.Random.Range(0f, 1f) < 0.95 && playerEntity.IsInScoreZone)
+                    {
+                        dictionary3 = new Dictionary<string, object>();
+                        dictionary3.Add("action", ePlayerAction.eShoot);
+                        dictionary3.Add("success", false);
+                        ExecuteAction(playerEntity, playerEvent, dictionary3);
+                    }
+                    else if (striker != playerEntity && Vector3.Distance(playerEntity.transform.position, striker.transform.position) > playerEntity.Pitch.YardsToUnits(playerEntity.Pitch.MinimumPassDistanceYards))
+                    {
+                        // With 0.5 passed to the buffer, about half of these receptions try a
+                        // direct pass to the star. The rest roll for a special kick.
+                        if (m_passBuffer.Evaluate(0.5f))
+                        {
+                            dictionary3 = PlayerPassSys.QueryPassEvent(null, playerEntity, striker, true, playerEntity.Pitch.MinimumPassDistanceYards, false, 0.75f, PlayerQuadSpace.eAll);
+                        }
+                        else
+                        {
+                            // Special kicks are tried only outside the score zone, and then half
+                            // of the time. The roll splits into 25% bicycle kick, 25% header shot
+                            // and 50% instant shot.
+                            if (!playerEntity.IsInScoreZone && UnityEngine.Random.Range(0f, 1f) < 0.5f)
+                            {
+                                float rand = UnityEngine.Random.Range(0f, 1f);
+                                if (rand < 0.25f)
+                                {
+                                    dictionary3 = PlayerPassSys.QueryBicycleKickPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
+                                }
+                                else if (rand < 0.5f)
+                                {
+                                    dictionary3 = PlayerPassSys.QueryHeaderShootPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
+                                }
+                                else
+                                {
+                                    dictionary3 = PlayerPassSys.QueryShootInstantPassEvent(playerEntity, playerEntity.Pitch.MinimumPassDistanceYards, false, 0f);
+                                }
+                            }
+
+                            if (dictionary3 == null)
+                            {
+                                dictionary3 = SolvePlayerPass(playerEntity);
+                            }
+
+
+                        }
+                        ExecuteAction(playerEntity, playerEvent, QueryPlayerAction(playerEntity));
+                    }
+                    else
+                    {
+                        ExecuteAction(playerEntity, playerEvent, QueryPlayerAction(playerEntity));
+                    }
+                }
+
+                else
+                {
+                    ExecuteAction(playerEntity, playerEvent, dictionary3);
+                }
+            }
+        }
+    }
+
+    public override void Execute(TeamEntity entity)
+    {
+        base.Execute(entity);
+
+    }
+
+    public override void Exit(TeamEntity entity)
+    {
+    }
+}
