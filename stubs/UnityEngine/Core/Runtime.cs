@@ -1,0 +1,181 @@
+// Stands in for UnityEngine.Time, Debug/ILogger, Application, QualitySettings, Resources, Input and the script attributes.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		internal static double s_time, s_realtime;
+		static float s_delta, s_unscaledDelta, s_timeScale = 1f;
+		static int s_frame;
+
+		public static float deltaTime { get { return s_delta; } }
+		public static float time { get { return (float)s_time; } }
+		public static float unscaledDeltaTime { get { return s_unscaledDelta; } }
+		public static float unscaledTime { get { return (float)s_realtime; } }
+		public static float realtimeSinceStartup { get { return (float)s_realtime; } }
+		public static int frameCount { get { return s_frame; } }
+
+		public static float timeScale
+		{
+			get { return s_timeScale; }
+			set { s_timeScale = Math.Max(0f, value); }
+		}
+
+		internal static void Advance(float step)
+		{
+			s_frame++;
+			s_unscaledDelta = step;
+			s_delta = step * s_timeScale;
+			s_time += s_delta;
+			s_realtime += step;
+		}
+
+		internal static void ResetClock()
+		{
+			s_time = s_realtime = 0;
+			s_delta = s_unscaledDelta = 0;
+			s_timeScale = 1f;
+			s_frame = 0;
+		}
+	}
+
+	public enum LogType { Error, Assert, Warning, Log, Exception }
+
+	public interface ILogger
+	{
+		bool logEnabled { get; set; }
+		void Log(LogType logType, object message);
+	}
+
+	public class Logger : ILogger
+	{
+		public bool logEnabled { get; set; }
+
+		public Logger() { logEnabled = true; }
+
+		public void Log(LogType logType, object message)
+		{
+			if (!logEnabled)
+				return;
+			string text = message == null ? "Null" : message.ToString();
+			if (logType == LogType.Log)
+				Console.WriteLine(text);
+			else
+				Console.WriteLine(logType + ": " + text);
+		}
+	}
+
+	public static class Debug
+	{
+		static readonly ILogger s_logger = new Logger();
+
+		public static ILogger unityLogger { get { return s_logger; } }
+		public static ILogger logger { get { return s_logger; } }
+
+		public static void Log(object message) { s_logger.Log(LogType.Log, message); }
+		public static void LogFormat(string format, params object[] args) { s_logger.Log(LogType.Log, string.Format(format, args)); }
+		public static void LogWarning(object message) { s_logger.Log(LogType.Warning, message); }
+		public static void LogError(object message) { s_logger.Log(LogType.Error, message); }
+		public static void LogException(Exception exception) { s_logger.Log(LogType.Exception, exception); }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+		public static void Break() { }
+	}
+
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+
+	public static class Application
+	{
+		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+
+		public static string persistentDataPath
+		{
+			get
+			{
+				string path = EngineLoop.DataPath;
+				System.IO.Directory.CreateDirectory(path);
+				return path;
+			}
+		}
+	}
+
+	public static class QualitySettings
+	{
+		public static float shadowDistance { get; set; }
+	}
+
+	// Art is blank in the stand-in: Load answers a blank asset of the type asked for, named after its path.
+	public static class Resources
+	{
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+		public static Object Load(string path, Type type)
+		{
+			if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
+			{
+				GameObject go = Placeholders.NewObject(path, 1, null);
+				return type == typeof(GameObject) ? (Object)go : go.GetComponent(type);
+			}
+			Object asset = Placeholders.NewAsset(type, path);
+			return asset;
+		}
+	}
+
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+	public struct Touch
+	{
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+
+	// No pointer device: no touches, no clicks.
+	public static class Input
+	{
+		public static int touchCount { get { return 0; } }
+		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+		public static bool GetMouseButtonDown(int button) { return false; }
+		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class HideInInspector : Attribute { }
+
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+	public class HeaderAttribute : Attribute
+	{
+		public readonly string header;
+		public HeaderAttribute(string header) { this.header = header; }
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public class TooltipAttribute : Attribute
+	{
+		public readonly string tooltip;
+		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+	}
+
+	[AttributeUsage(AttributeTargets.Field)]
+	public class RangeAttribute : Attribute
+	{
+		public readonly float min;
+		public readonly float max;
+		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public Type m_Type0;
+		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ExecuteInEditMode : Attribute { }
+}
