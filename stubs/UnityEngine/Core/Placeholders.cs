@@ -86,6 +86,13 @@ namespace UnityEngine
 					FillObject(v, owner, depth, chain);
 					chain.Remove(ft);
 				}
+				else if ((ft.IsArray || IsList(ft)) && IsPlain(ElementType(ft)) && !ElementType(ft).IsValueType && chain.Add(ElementType(ft)))
+				{
+					foreach (object e in (IList)v)
+						if (e != null)
+							FillObject(e, owner, depth, chain);
+					chain.Remove(ElementType(ft));
+				}
 			}
 		}
 
