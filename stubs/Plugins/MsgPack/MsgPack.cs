@@ -233,3 +233,5 @@ namespace MsgPack
 		}
 	}
 }
+
+namespace MsgPack.Serialization { static class Placeholder { } }

@@ -253,7 +253,7 @@ namespace Playground.App
 		/// Unknown message types are ignored; src is cast to string only for channel and room
 		/// messages.
 		/// </summary>
-		public void OnChatMessage(int type, object src, ChatMsg msg)
+		public void OnChatMessage(ChatMsgType type, object src, ChatMsg msg)
 		{
 			switch ((Protocol.ChatMessages)type)
 			{
@@ -277,7 +277,7 @@ namespace Playground.App
 			}
 		}
 
-		public void OnChatEvent(int type, string src, long pKey, string name)
+		public void OnChatEvent(ChatMsgType type, string src, long pKey, string name)
 		{
 			ChatPlayer player = new ChatPlayer(name, pKey);
 

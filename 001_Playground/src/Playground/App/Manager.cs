@@ -757,7 +757,7 @@ public class Manager : Notifier<IPlaygroundDelegate>, IAssetsDelegate, IAreaDele
 
 	private void DoLogin(){
 		var self = this;
-		Player.Login(GKey, PKey, Token, delegate(long remoteTime, InfoPlayer info, byte[] props, byte[] profile,
+		ProtoPlayer.RequestLogin(GKey, PKey, Token, delegate(long remoteTime, InfoPlayer info, byte[] props, byte[] profile,
 			List<string> groups, List<string> areas, InfoMailbox mailbox, Error err) {
 			if (err == Error.NONE) {
 

@@ -26,7 +26,7 @@ namespace Playground.Extension
 
 		public Guild guild { get; private set; }
 
-		public delegate void GuildInited(Playground.App.Error err);
+		public delegate void GuildInited(Playground.Error err);
 		
 		public string guildName { get { return guild != null ? guild.name : string.Empty; } }
 		
@@ -131,10 +131,10 @@ namespace Playground.Extension
 		
 		private void DownloadPackage(GuildInited callback = null)
 		{
-			Assets.Load (sPackageName, (err) => {
+			App.Assets.Load (sPackageName, (err) => {
 				if(err == Error.OK)
 				{
-					var dict = (MessagePackObjectDictionary)Manager.Driver.Deserialize(Assets.LoadStreamRaw(sPackageName, sAssetName));
+					var dict = (MessagePackObjectDictionary)Manager.Driver.Deserialize(App.Assets.LoadStreamRaw(sPackageName, sAssetName));
 					// guild must be set here. ServerRegister assigns it before calling this.
 					guild.UpdateTuning(dict);
 					// hasData is set only on success, but the callback receives err either way.
@@ -217,7 +217,7 @@ namespace Playground.Extension
 			args.Add ("displayName", displayName);
 			args.Add ("public", isPublic);
 
-			Group.CreateRequest (name, "guild", args, (results, err) => {
+			Group.CreateRequest<MessagePackObjectDictionary, MessagePackObjectDictionary> (name, "guild", args, (results, err) => {
 				if (err == Error.OK) {
 					// No callback is passed, so del below runs before registration and the tuning
 					// load have finished.
@@ -262,7 +262,7 @@ namespace Playground.Extension
 		
 		public void JoinGuild(string name, MessagePackObjectDictionary args, ReqTypeDel<MessagePackObjectDictionary> del)
 		{
-			Group.JoinRequest (name, args, (results, err) => {
+			Group.JoinRequest<MessagePackObjectDictionary, MessagePackObjectDictionary> (name, args, (results, err) => {
 				// A join counts only when both the request and the script report success. del then
 				// receives the register error, not the join error.
 				if(err == Error.OK && results.GetSuccess())
@@ -289,7 +289,7 @@ namespace Playground.Extension
 		{
 			// A guild is required, because its name is read before any request is made.
 			string name = guild.name;
-			Group.LeaveRequest (name, args, (results, err) => {
+			Group.LeaveRequest<MessagePackObjectDictionary, MessagePackObjectDictionary> (name, args, (results, err) => {
 				if(err == Error.OK)
 				{
 					// Leave Succeeded - unregister with the server

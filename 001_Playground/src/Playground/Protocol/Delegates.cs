@@ -2,6 +2,11 @@ using System.Collections.Generic;
 
 namespace Playground.Protocol
 {
+	public interface IProtocol
+	{
+		Transport.ServiceManager TransManager { get; set; }
+	}
+
 	public interface ISysDelegate
 	{
 		void OnSysError(string reason, Error err);

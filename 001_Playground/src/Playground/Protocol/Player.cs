@@ -92,14 +92,13 @@ namespace Playground.Protocol {
             var req = new ReqBankPurchaseCurrency(item, payload);
             TransManager.Send((int)CommType.REQ_BANK_PURCHASE_CURRENCY, req, del);
         }
-        public void RequestProfile(long pKey, ReqPlayerInfoDel del = null) {
+        public void RequestProfile(long pKey, ReqByteDel del = null) {
             var req = new ReqPlayerProfile();
             req.PKey = pKey;
             TransManager.Send((int)CommType.REQ_PLAYER_PROFILE, req, del);
         }
         /// <summary>
-        /// This overload shares a command code with the one above, but its reply is cast to
-        /// ReqByteDel; an OnError for this request casts to ReqPlayerInfoDel instead.
+        /// This overload shares a command code with the one above.
         /// </summary>
         public void RequestProfile(long pKey, string type, ReqByteDel del = null) {
             var req = new ReqPlayerProfile();
@@ -238,8 +237,8 @@ namespace Playground.Protocol {
                     break;
                 case CommType.REQ_PLAYER_PROFILE:
                     if (cb != null) {
-                        var cbProfile = (ReqPlayerInfoDel)cb;
-                        cbProfile(null, null, null, null, null, err);
+                        var cbProfile = (ReqByteDel)cb;
+                        cbProfile(null, err);
                     }
                     break;
                 case CommType.REQ_PLAYER_REQUEST:

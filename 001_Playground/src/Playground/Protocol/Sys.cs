@@ -18,7 +18,7 @@ namespace Playground.Protocol {
             mTransManager.Register(this);
         }
 
-        public void RequestSysInfo(ReqStringsDel del) {
+        public void RequestSysInfo(ReqStringDel del) {
             ReqSysInfo req = new ReqSysInfo();
             TransManager.Send((int)CommType.REQ_SYS_INFO, req, del);
         }
@@ -79,8 +79,6 @@ namespace Playground.Protocol {
             switch ((CommType)type) {
                 case CommType.REQ_SYS_INFO:
                     if (cb != null) {
-                        // The error path casts to ReqStringDel although RequestSysInfo takes a
-                        // ReqStringsDel.
                         var cbValue = (ReqStringDel)cb;
                         cbValue(null, err);
                     }

@@ -16,11 +16,6 @@ namespace Playground.Transport
 		void OnError(int type, object cb, Error err);
 	}
 
-	public interface IProtocol
-	{
-		ServiceManager TransManager { get; set; }
-	}
-
 	/// <summary>
 	/// Sends requests over the game connection and routes each received frame to the registered protocols. A
 	/// request with a callback is kept under its id with its type until the reply comes; if no reply comes within
