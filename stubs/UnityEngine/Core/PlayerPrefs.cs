@@ -45,6 +45,7 @@ namespace UnityEngine
 		public static void DeleteKey(string key) { Remove(key); }
 
 		public static void SetInt(string key, int value) { Remove(key); Data.ints[key] = value; }
+		public static void SetFloat(string key, float value) { Remove(key); Data.floats[key] = value; }
 		public static void SetString(string key, string value) { Remove(key); Data.strings[key] = value; }
 
 		public static int GetInt(string key) { int v; return Data.ints.TryGetValue(key, out v) ? v : 0; }
