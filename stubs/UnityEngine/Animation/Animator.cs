@@ -51,8 +51,6 @@ namespace UnityEngine
 		internal float m_length;
 
 		public float normalizedTime { get { return m_normalizedTime; } }
-		public float length { get { return m_length; } }
-		public int shortNameHash { get { return Animator.StringToHash(m_name ?? ""); } }
 
 		public bool IsName(string name) { return m_name != null && (name == m_name || name == "Base Layer." + m_name); }
 	}
@@ -103,16 +101,19 @@ namespace UnityEngine
 		{
 			if ((object)m_Controller == null || name == null)
 				return;
-			string state = name;
 			foreach (AnimatorTransition t in m_Controller.transitions)
+			{
 				if (t != null && string.Equals(t.trigger, name, StringComparison.OrdinalIgnoreCase))
-					state = t.state;
-			if (m_Controller.Clip(state) != null)
-				Enter(state, 0f);
+				{
+					Enter(t.state, 0f);
+					return;
+				}
+			}
+			if (m_Controller.Clip(name) != null)
+				Enter(name, 0f);
 		}
 
 		public void SetTrigger(int id) { SetTrigger(NameOf(id)); }
-		public void ResetTrigger(string name) { }
 
 		public void SetBool(string name, bool value) { m_bools[StringToHash(name)] = value; }
 		public void SetBool(int id, bool value) { m_bools[id] = value; }
@@ -135,16 +136,7 @@ namespace UnityEngine
 			m_floats[id] = dampTime <= 0f ? value : cur + (value - cur) * Mathf.Clamp01(deltaTime / dampTime);
 		}
 
-		public float GetFloat(string name)
-		{
-			float v;
-			m_floats.TryGetValue(StringToHash(name), out v);
-			return v;
-		}
-
 		public void SetLayerWeight(int layerIndex, float weight) { m_layerWeights[layerIndex] = weight; }
-
-		public void Play(string stateName) { Play(stateName, 0, 0f); }
 
 		public void Play(string stateName, int layer, float normalizedTime)
 		{

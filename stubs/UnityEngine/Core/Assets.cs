@@ -57,7 +57,6 @@ namespace UnityEngine
 		[SerializeField] internal Rect m_Rect;
 
 		public Texture2D texture { get { return m_Texture; } }
-		public Rect rect { get { return m_Rect; } }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
@@ -73,11 +72,5 @@ namespace UnityEngine
 		[NonSerialized] readonly System.Collections.Generic.Dictionary<string, Color> m_colors = new System.Collections.Generic.Dictionary<string, Color>();
 
 		public void SetColor(string name, Color value) { m_colors[name] = value; }
-
-		public Color GetColor(string name)
-		{
-			Color c;
-			return m_colors.TryGetValue(name, out c) ? c : Color.white;
-		}
 	}
 }

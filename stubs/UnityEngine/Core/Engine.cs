@@ -244,7 +244,6 @@ namespace UnityEngine
 				if ((object)go.FindOwn(rc.m_Type0) == null)
 					AddComponent(go, rc.m_Type0);
 			Component c = Create(go, type);
-			Placeholders.Fill(c, go);
 			if (go.activeInHierarchy)
 				Wake(c);
 			return c;
@@ -265,6 +264,8 @@ namespace UnityEngine
 				return;
 			if (!c.m_awoken)
 			{
+				if (!c.m_filled)
+					Placeholders.Fill(c, c.m_gameObject);
 				c.m_awoken = true;
 				Message(c, "Awake");
 			}
@@ -526,6 +527,7 @@ namespace UnityEngine
 				s_later.Clear();
 			s_pendingScene = null;
 			EngineLoop.Exceptions.Clear();
+			Debug.unityLogger.logEnabled = true;
 			Time.ResetClock();
 			Random.InitState(0);
 			SceneManager.ResetActive();

@@ -17,8 +17,6 @@ namespace UnityEngine
 		[NonSerialized] internal GameObject m_owner;
 		[NonSerialized] internal List<GameObject> m_owned;
 
-		public int layer;
-
 		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name)
@@ -28,12 +26,6 @@ namespace UnityEngine
 			m_transform.m_gameObject = this;
 			m_components.Add(m_transform);
 			Engine.Register(this);
-		}
-
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components)
-				AddComponent(t);
 		}
 
 		public GameObject gameObject { get { return this; } }
@@ -82,14 +74,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject Find(string name)
-		{
-			foreach (GameObject go in Engine.LiveObjects())
-				if (go.m_name == name && go.activeInHierarchy)
-					return go;
-			return null;
-		}
-
 		public T AddComponent<T>() where T : Component { return (T)Engine.AddComponent(this, typeof(T)); }
 		public Component AddComponent(Type type) { return Engine.AddComponent(this, type); }
 
@@ -122,11 +106,9 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-
-		public T GetComponentInChildren<T>(bool includeInactive)
+		public T GetComponentInChildren<T>()
 		{
-			Component c = FindInChildren(m_transform, typeof(T), includeInactive);
+			Component c = FindInChildren(m_transform, typeof(T), false);
 			if ((object)c == null && IsPlaceholder)
 				c = Placeholders.AddFor(this, typeof(T));
 			return (T)(object)c;
@@ -148,12 +130,10 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		public T[] GetComponentsInChildren<T>()
 		{
 			List<T> list = new List<T>();
-			CollectInChildren(m_transform, list, includeInactive);
+			CollectInChildren(m_transform, list, false);
 			return list.ToArray();
 		}
 

@@ -56,7 +56,7 @@ namespace UnityEngine
 			{
 				s_context.Pop();
 			}
-			if (objectToOverwrite is Component)
+			if (objectToOverwrite is Component && ((Component)objectToOverwrite).m_filled)
 				Placeholders.Fill((Component)objectToOverwrite, ctx);
 		}
 

@@ -63,8 +63,11 @@ namespace UnityEngine
 			return RuntimeHelpers.GetUninitializedObject(t);
 		}
 
+		// Done before the component's first Awake (so data applied to an inactive object comes first) and again after
+		// JsonUtility fills an awake component.
 		internal static void Fill(Component c, GameObject go)
 		{
+			c.m_filled = true;
 			if (!IsEngineType(c.GetType()))
 				FillObject(c, go, go.m_depth, new HashSet<Type>());
 		}
@@ -177,7 +180,7 @@ namespace UnityEngine
 	// references into the cloned objects are remapped to the clones.
 	internal static class Cloner
 	{
-		internal static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+		internal static Object Instantiate(Object original)
 		{
 			if (!Object.Alive(original))
 				throw new ArgumentException("The Object you want to instantiate is null.");
@@ -198,7 +201,10 @@ namespace UnityEngine
 			foreach (KeyValuePair<GameObject, GameObject> p in pairs)
 			{
 				for (int i = 0; i < p.Key.m_components.Count; i++)
+				{
 					CopyFields(p.Key.m_components[i], map[p.Key.m_components[i]], map);
+					((Component)map[p.Key.m_components[i]]).m_filled = p.Key.m_components[i].m_filled;
+				}
 				if ((object)p.Key.m_owner != null && (object)p.Key.m_transform.m_parent == null)
 				{
 					object owner;
@@ -208,13 +214,6 @@ namespace UnityEngine
 			}
 			GameObject clone = (GameObject)map[src];
 			clone.m_name = src.m_name + "(Clone)";
-			if ((object)parent != null)
-				clone.m_transform.SetParent(parent, worldStays);
-			if (pos.HasValue)
-			{
-				clone.m_transform.position = pos.Value;
-				clone.m_transform.rotation = rot.Value;
-			}
 			for (int i = roots.Count - 1; i >= 0; i--)
 			{
 				GameObject rc = (GameObject)map[roots[i]];
@@ -252,7 +251,6 @@ namespace UnityEngine
 			GameObject g = new GameObject(s.m_name);
 			g.m_activeSelf = false;
 			g.m_tag = s.m_tag;
-			g.layer = s.layer;
 			g.m_placeholder = s.m_placeholder;
 			g.m_depth = s.m_depth;
 			map[s] = g;

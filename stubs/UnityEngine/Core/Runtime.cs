@@ -41,21 +41,20 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	internal enum LogType { Error, Warning, Log, Exception }
 
 	public interface ILogger
 	{
 		bool logEnabled { get; set; }
-		void Log(LogType logType, object message);
 	}
 
-	public class Logger : ILogger
+	internal class Logger : ILogger
 	{
 		public bool logEnabled { get; set; }
 
 		public Logger() { logEnabled = true; }
 
-		public void Log(LogType logType, object message)
+		internal void Log(LogType logType, object message)
 		{
 			if (!logEnabled)
 				return;
@@ -69,7 +68,7 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		static readonly ILogger s_logger = new Logger();
+		static readonly Logger s_logger = new Logger();
 
 		public static ILogger unityLogger { get { return s_logger; } }
 		public static ILogger logger { get { return s_logger; } }
@@ -78,7 +77,7 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) { s_logger.Log(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { s_logger.Log(LogType.Warning, message); }
 		public static void LogError(object message) { s_logger.Log(LogType.Error, message); }
-		public static void LogException(Exception exception) { s_logger.Log(LogType.Exception, exception); }
+		internal static void LogException(Exception exception) { s_logger.Log(LogType.Exception, exception); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void Break() { }
 	}
@@ -110,7 +109,7 @@ namespace UnityEngine
 	{
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-		public static Object Load(string path, Type type)
+		internal static Object Load(string path, Type type)
 		{
 			if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
 			{
@@ -122,13 +121,10 @@ namespace UnityEngine
 		}
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
 	public struct Touch
 	{
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
 	// No pointer device: no touches, no clicks.

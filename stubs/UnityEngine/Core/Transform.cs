@@ -17,14 +17,13 @@ namespace UnityEngine
 
 		public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
 		public int childCount { get { return m_children.Count; } }
-		public Transform root { get { Transform t = this; while ((object)t.m_parent != null) t = t.m_parent; return t; } }
+		internal Transform root { get { Transform t = this; while ((object)t.m_parent != null) t = t.m_parent; return t; } }
 
 		public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
 		public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
 		public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
-		public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
 
-		public Vector3 lossyScale
+		internal Vector3 lossyScale
 		{
 			get { return (object)m_parent == null ? m_LocalScale : Vector3.Scale(m_parent.lossyScale, m_LocalScale); }
 		}
@@ -83,9 +82,12 @@ namespace UnityEngine
 			rotation = q * rotation;
 		}
 
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) { Vector3 d = worldPosition - position; if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d, worldUp); }
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
+		public void LookAt(Vector3 worldPosition)
+		{
+			Vector3 d = worldPosition - position;
+			if (d.sqrMagnitude > 0)
+				rotation = Quaternion.LookRotation(d, Vector3.up);
+		}
 
 		public void SetParent(Transform p) { SetParent(p, true); }
 
@@ -160,14 +162,6 @@ namespace UnityEngine
 
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; (object)t != null; t = t.m_parent)
-				if ((object)t == p)
-					return true;
-			return false;
-		}
 
 		public IEnumerator GetEnumerator() { return new List<Transform>(m_children).GetEnumerator(); }
 	}

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public class WWW : CustomYieldInstruction, IDisposable
+	public class WWW : CustomYieldInstruction
 	{
 		static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
@@ -64,7 +64,6 @@ namespace UnityEngine
 
 		public string error { get { lock (m_headers) return isDone ? m_error : null; } }
 		public byte[] bytes { get { lock (m_headers) return m_bytes; } }
-		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
 		public Dictionary<string, string> responseHeaders { get { lock (m_headers) return new Dictionary<string, string>(m_headers); } }
 
 		public Texture2D texture
@@ -76,7 +75,5 @@ namespace UnityEngine
 				return t;
 			}
 		}
-
-		public void Dispose() { }
 	}
 }

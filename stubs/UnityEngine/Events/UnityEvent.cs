@@ -57,8 +57,6 @@ namespace UnityEngine.Events
 		[NonSerialized] readonly List<UnityAction> m_calls = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { m_calls.Add(call); }
-		public void RemoveListener(UnityAction call) { m_calls.Remove(call); }
-		public void RemoveAllListeners() { m_calls.Clear(); }
 
 		public void Invoke()
 		{
@@ -74,8 +72,6 @@ namespace UnityEngine.Events
 		[NonSerialized] readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { m_calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { m_calls.Remove(call); }
-		public void RemoveAllListeners() { m_calls.Clear(); }
 
 		public void Invoke(T0 arg0)
 		{

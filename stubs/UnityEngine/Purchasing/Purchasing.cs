@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
+	public enum ProductType { Consumable }
 	public enum PurchaseProcessingResult { Complete, Pending }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+	public enum InitializationFailureReason { PurchasingUnavailable }
 	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
 
 	public interface IPurchasingModule { }
@@ -50,9 +50,8 @@ namespace UnityEngine.Purchasing
 	{
 		public string id { get; private set; }
 		public string storeSpecificId { get; private set; }
-		public ProductType type { get; private set; }
 
-		public ProductDefinition(string id, string storeSpecificId, ProductType type) { this.id = id; this.storeSpecificId = storeSpecificId; this.type = type; }
+		internal ProductDefinition(string id, string storeSpecificId) { this.id = id; this.storeSpecificId = storeSpecificId; }
 	}
 
 	public class ProductMetadata
@@ -76,8 +75,6 @@ namespace UnityEngine.Purchasing
 	public class ProductCollection
 	{
 		internal readonly List<Product> m_products = new List<Product>();
-
-		public Product[] all { get { return m_products.ToArray(); } }
 
 		public Product WithID(string id) { return m_products.Find(p => p.definition.id == id); }
 	}
@@ -122,7 +119,7 @@ namespace UnityEngine.Purchasing
 			foreach (KeyValuePair<string, string> p in storeIDs)
 				if (p.Key == GooglePlay.Name)
 					specific = p.Value;
-			m_products.Add(new ProductDefinition(id, specific, type));
+			m_products.Add(new ProductDefinition(id, specific));
 			return this;
 		}
 	}

@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
 		internal string m_name;
 
 		public string name { get { return m_name ?? ""; } }
-		public bool IsValid() { return m_name != null; }
 	}
 
 	public static class SceneManager

@@ -73,11 +73,10 @@ namespace UnityEngine.UI
 		public class ToggleEvent : UnityEvent<bool> { }
 
 		[SerializeField] internal bool m_IsOn;
-		[SerializeField] internal ToggleGroup m_Group;
+		[SerializeField] internal ToggleGroup m_Group = null;
 		[SerializeField] internal ToggleEvent m_OnValueChanged = new ToggleEvent();
 
 		public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public ToggleGroup group { get { return m_Group; } set { m_Group = value; } }
 
 		public bool isOn
 		{
@@ -86,7 +85,7 @@ namespace UnityEngine.UI
 			{
 				if (m_IsOn == value)
 					return;
-				if (!value && Object.Alive(m_Group) && !m_Group.allowSwitchOff && m_Group.OnlyOn(this))
+				if (!value && Object.Alive(m_Group) && !m_Group.m_AllowSwitchOff && m_Group.OnlyOn(this))
 					return;
 				m_IsOn = value;
 				if (value && Object.Alive(m_Group))
@@ -104,9 +103,7 @@ namespace UnityEngine.UI
 
 	public class ToggleGroup : UIBehaviour
 	{
-		[SerializeField] internal bool m_AllowSwitchOff;
-
-		public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
+		[SerializeField] internal bool m_AllowSwitchOff = false;
 
 		List<Toggle> Members()
 		{
