@@ -129,9 +129,12 @@ namespace UnityEngine
 						yield return go.m_transform;
 				yield break;
 			}
-			foreach (Component c in s_components.ToArray())
+			for (int i = 0; i < s_components.Count; i++)
+			{
+				Component c = s_components[i];
 				if (!c.m_destroyed && type.IsInstanceOfType(c) && c.m_gameObject.activeInHierarchy)
 					yield return c;
+			}
 		}
 
 		// ---- messages ----
@@ -654,7 +657,7 @@ namespace UnityEngine
 					case Coroutine.Wait.Time: ready = !s_endPhase && later && Time.s_time + 1e-6 >= co.m_until; break;
 					case Coroutine.Wait.Realtime: ready = !s_endPhase && later && Time.s_realtime + 1e-6 >= co.m_until; break;
 					case Coroutine.Wait.EndOfFrame: ready = s_endPhase && (later || !co.m_waitEnd); break;
-					case Coroutine.Wait.Custom: ready = !s_endPhase && !((CustomYieldInstruction)co.m_waitFor).keepWaiting; break;
+					case Coroutine.Wait.Custom: ready = !s_endPhase && later && !((CustomYieldInstruction)co.m_waitFor).keepWaiting; break;
 					default: ready = false; break;
 				}
 				if (ready)
