@@ -535,6 +535,7 @@ namespace UnityEngine
 			Random.InitState(0);
 			SceneManager.ResetActive();
 			PlayerPrefs.Forget();
+			Resources.Forget();
 			Social.ResetState();
 			UnityEngine.Purchasing.StandInStore.ResetState();
 		}

@@ -110,7 +110,7 @@ namespace UnityEngine
 		{
 			Component c = FindInChildren(m_transform, typeof(T), false);
 			if ((object)c == null && IsPlaceholder)
-				c = Placeholders.AddFor(this, typeof(T));
+				c = FindInChildren(m_transform, typeof(T), true) ?? Placeholders.AddFor(this, typeof(T));
 			return (T)(object)c;
 		}
 

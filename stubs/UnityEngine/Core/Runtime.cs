@@ -82,7 +82,7 @@ namespace UnityEngine
 		public static void Break() { }
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, LinuxPlayer = 13 }
 
 	public static class Application
 	{
@@ -104,21 +104,32 @@ namespace UnityEngine
 		public static float shadowDistance { get; set; }
 	}
 
-	// Art is blank in the stand-in: Load answers a blank asset of the type asked for, named after its path.
+	// Art is blank in the stand-in: Load answers a blank asset of the type asked for, named after its path (the same
+	// one for the same path and type).
 	public static class Resources
 	{
+		static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
+
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
 		internal static Object Load(string path, Type type)
 		{
+			Object asset;
+			string key = type.FullName + ":" + path;
+			if (s_loaded.TryGetValue(key, out asset) && Object.Alive(asset))
+				return asset;
 			if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
 			{
 				GameObject go = Placeholders.NewObject(path, 1, null);
-				return type == typeof(GameObject) ? (Object)go : go.GetComponent(type);
+				Object.DontDestroyOnLoad(go);
+				asset = type == typeof(GameObject) ? (Object)go : go.GetComponent(type);
 			}
-			Object asset = Placeholders.NewAsset(type, path);
-			return asset;
+			else
+				asset = Placeholders.NewAsset(type, path);
+			return s_loaded[key] = asset;
 		}
+
+		internal static void Forget() { s_loaded.Clear(); }
 	}
 
 	public struct Touch
