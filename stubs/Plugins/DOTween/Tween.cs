@@ -174,7 +174,8 @@ namespace DG.Tweening
 				}
 				catch (Exception e)
 				{
-					Debug.LogError(e);
+					EngineLoop.Exceptions.Add(e);
+					Debug.LogException(e);
 					tween.DoKill();
 				}
 			}
