@@ -53,7 +53,7 @@ public class ChatManager : MonoBehaviour, IChatDelegate, IPlaygroundDelegate {
     public void SendWorldMessage(string message)
     {
         // Requires Connect to have run first, because LocalChat is used without a null check.
-        Playground.App.Manager.LocalChat.SendRoomMessage(roomName, message);
+        Playground.App.Manager.LocalChat.SendRoomMessage(roomName, message, null);
 
         GameAnalyticsSDK.Events.GA_Design.NewEvent("Global_Chat:Message:Send");
     }

@@ -6,6 +6,7 @@ using System.Linq;
 using MsgPack;
 using MsgPack.Serialization;
 using Playground;
+using App = Playground.App;
 using UnityEngine;
 
 // COACH

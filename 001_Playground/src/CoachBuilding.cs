@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MsgPack;
 using Playground;
+using App = Playground.App;
 using UnityEngine;
 
 // COACH BUIDLING DATA

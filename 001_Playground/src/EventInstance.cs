@@ -5,7 +5,7 @@ using System.Collections.Specialized;
 using UnityEngine;
 using UnityEngine.UI;
 using Playground;
-
+using App = Playground.App;
 using MsgPack;
 using GameAnalyticsSDK;
 using GameAnalyticsSDK.Events;
@@ -169,7 +169,7 @@ public class EventInstance
         long timeDiff = now - m_eventDBData.joinTime;
 
         // Integer division floors to whole cycles; a cycle length of zero would throw here.
-        long cycleCount = timeDiff / cycleMs;
+        long cycleCount = m_eventDBData.repeatCount == -1 ? timeDiff / cycleMs : Math.Min(timeDiff / cycleMs, m_eventDBData.repeatCount);
         long baseTime = m_eventDBData.joinTime + cycleCount * cycleMs;
         long currentCycleTimeDiff = now - baseTime;
 

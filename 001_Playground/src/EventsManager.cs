@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections;
 using Playground;
 using System.Collections.Specialized;
-
+using App = Playground.App;
 using MsgPack;
 
 /// <summary>

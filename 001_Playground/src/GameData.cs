@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using MsgPack;
 using MsgPack.Serialization;
 using Playground;
+using App = Playground.App;
 using Playground.App;
 using Playground.UI;
 using Playground.Extension;

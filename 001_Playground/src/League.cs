@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using Playground;
 using UnityEngine;
-
+using App = Playground.App;
 using MsgPack;
 
 /// <summary>

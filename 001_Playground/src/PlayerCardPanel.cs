@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using DG.Tweening;
 using Playground;
+using App = Playground.App;
 
 public class PlayerCardPanel : MonoBehaviour 
 {

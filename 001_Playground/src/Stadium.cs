@@ -1,5 +1,6 @@
 using UnityEngine;
 using Playground;
+using App = Playground.App;
 using Playground.Extension;
 using GameAnalyticsSDK;
 using GameAnalyticsSDK.Events;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Specialized;
 using Playground;
+using App = Playground.App;
 using Playground.Extension;
 
 /// <summary>

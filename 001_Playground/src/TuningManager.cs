@@ -130,6 +130,7 @@ public class TuningManager : MonoBehaviour
             });
         }
 
+        while (wait) yield return null;
         callback(success);
     }
 

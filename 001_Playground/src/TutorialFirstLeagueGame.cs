@@ -8,7 +8,7 @@ using UnityEngine.UI;
 public class TutorialFirstLeagueGame : TutorialStep
 {
     CardElement m_ce;
-    public TutorialFirstLeagueGame() : base(TutorialStepId.LeagueGame1, "MainMenu", TutorialStepId.TeamScreen, TutorialStepId.End)
+    public TutorialFirstLeagueGame() : base(TutorialStepId.LeagueGame1, "MainMenu", TutorialStepId.TeamScreen, TutorialStepId.StadiumUpgrade)
     {
 
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using MsgPack;
 using Newtonsoft.Json;
 using Playground;
+using Playground.App;
 using Playground.Extension;
 using UnityEngine;
 using GameAnalyticsSDK.Events;

@@ -1,0 +1,7 @@
+public enum CardRarity
+{
+	common,
+	rare,
+	epic,
+	legendary
+}

@@ -1,0 +1,7 @@
+public enum ItemType
+{
+	Unknown,
+	Currency,
+	TacticalCard,
+	Contract
+}

@@ -1,0 +1,6 @@
+public enum LeagueResult
+{
+	noChange,
+	promotion,
+	playOffs
+}

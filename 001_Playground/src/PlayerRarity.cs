@@ -1,0 +1,8 @@
+public enum PlayerRarity
+{
+	bronze,
+	silver,
+	gold,
+	epic,
+	legendary
+}

@@ -1,0 +1,6 @@
+public enum PlayerStatus
+{
+	amateur,
+	pro,
+	legend
+}

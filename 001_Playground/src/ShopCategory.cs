@@ -1,0 +1,6 @@
+public enum ShopCategory
+{
+	coins,
+	fury_points,
+	bags
+}
