@@ -1,6 +1,7 @@
 using UnityEngine;
 using DG.Tweening;
 using System.Collections.Generic;
+using ss.quadrant;
 
 [RequireComponent(typeof(AudioSource))]
 public class Ball : MonoBehaviour

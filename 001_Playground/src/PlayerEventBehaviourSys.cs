@@ -93,7 +93,7 @@ public class PlayerEventBehaviourSys
 
 	    if (nextGoalEvent != null && timeRemaining < 5f && nextGoalEvent.m_team == team.Id)
 	    {
-		    if (team.Side == TeamEntity.eSide.eTeam)
+		    if (team.Side == TeamSide.ATT)
 				{
 					// Random.Range(0, 6) gives 0..5 and is floored at 3, so there are 3 to 5
 					// events in total. That is 2 to 4 passes followed by one shot.

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+namespace ss.quadrant;
 public class Quadrant
 {
 	public Vector3 vPos = new Vector3();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ss.quadrant;
 using UnityEngine;
 
 [RequireComponent(typeof(AudioSource))]

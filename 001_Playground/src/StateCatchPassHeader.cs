@@ -40,7 +40,7 @@ public class StateCatchPassHeader : FSMState<PlayerEntity>
 		// Trigger lead time is pass time minus the event offset in the clip, e.g. 1.2s flight and
 		// a 0.4s "head" event gives 0.8s, so the contact frame lines up with arrival. If the clip
 		// has no such event it stays -1 and the trigger fires on the first frame.
-		if (entity.GetAnimationClipEventTime ("Header", "head", out eventTime)) {
+		if (entity.GetAnimationClipEventTime ("Header", "head", ref eventTime)) {
 			m_totalPassTime = entity.Ball.TotalPassTime - eventTime;
 		}
 		m_moveSpeed = entity.ComputePlayerSpeedToDestination (m_ballDestination, entity.Ball.TotalPassTime);

@@ -37,7 +37,7 @@ public class StateCatchPassStun : FSMState<PlayerEntity>
 		}
 
 		float stunTime = 0f;
-		if (entity.GetAnimationClipEventTime (playBack, "stun", out stunTime)) {
+		if (entity.GetAnimationClipEventTime (playBack, "stun", ref stunTime)) {
 			// Same lead-time rule as the header: trigger at pass time minus the clip's "stun"
 			// event time, or at once if the event is missing.
 			m_totalPassTime = entity.Ball.TotalPassTime - stunTime;			

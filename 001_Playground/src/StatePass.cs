@@ -70,7 +70,7 @@ public class StatePass : FSMState<PlayerEntity> {
 		Simulation.Instance.PlayPassFX (entity.transform.position);
 			
 
-		PlayerPassSys.Pass (m_dict, entity);
+		PlayerPassSys.Pass (m_dict, entity, true, false);
 		entity.TriggerPassEvent (m_target,(ePlayerAction)m_dict["action"], entity.Ball.TotalPassTime);
 			
 	}

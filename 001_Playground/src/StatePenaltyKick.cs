@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ss.quadrant;
 using UnityEngine;
 using Assets.Scripts.Simulation;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ss.quadrant;
 using UnityEngine;
 using Assets.Scripts.Simulation;
 
@@ -35,7 +36,7 @@ public class StateShootInstant : FSMState<PlayerEntity> {
 		// The countdown is the pass's total time less the point in the Strike_R clip where "shoot"
 		// fires, so the foot meets the ball as it arrives. If the clip has no such event, the
 		// countdown keeps its value from the last use of this state.
-		if (entity.GetAnimationClipEventTime("Strike_R", "shoot", out eventTime))
+		if (entity.GetAnimationClipEventTime("Strike_R", "shoot", ref eventTime))
 			m_totalPassTime = entity.Ball.TotalPassTime - eventTime;
 
 		m_rotateToTarget = true;

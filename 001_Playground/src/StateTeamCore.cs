@@ -355,7 +355,7 @@ public class StateTeamCore : FSMState<TeamEntity>
                     break;
                 case ePlayerEvent.eHeaderBall:
 
-                    PlayerPassSys.PassInstant( nextActionParams, entity, true );
+                    PlayerPassSys.PassInstant( nextActionParams, entity, true, false );
                     break;
                 case ePlayerEvent.eReceiveBall:
                 case ePlayerEvent.eDribbleFinished:

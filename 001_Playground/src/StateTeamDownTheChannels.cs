@@ -81,7 +81,7 @@ public class StateTeamDownTheChannels : StateTeamCore
 							PlayerNavigationSys.eChannelSpace channelSpace = PlayerNavigationSys.IsPlayerInChannelBounds (entity);
 							// When the player is outside a channel, no action is run for this
 							// event.
-							if(channelSpace != PlayerNavigationSys.eChannelSpace.eNone){
+							if(channelSpace != PlayerNavigationSys.eChannelSpace.eChannelNone){
 								List<PlayerEntity> players = PlayerNavigationSys.GetPlayersInScoreZone (entity.Team);
 								if (players.Count > 0) {
 									// Only a player outside the score zone tries a special finish,
@@ -95,7 +95,7 @@ public class StateTeamDownTheChannels : StateTeamCore
 										if(bplustype<0.5f)
 											act = PlayerPassSys.QueryBicycleKickPassEvent (entity, entity.Pitch.ShortPassYards, false);
 										else
-											act = PlayerPassSys.QueryShootInstantPassEvent (entity, entity.Pitch.MinimumPassDistanceYards);
+											act = PlayerPassSys.QueryShootInstantPassEvent (entity, entity.Pitch.MinimumPassDistanceYards, false);
 									}
 
 									// Fall back to a cross to a random score-zone player, then to

@@ -127,6 +127,7 @@ public class StateTeamSuperSub : StateTeamCore
                     }
 
                 }
+                else ExecuteAction(entity, ev, action);
             }
 
         }
