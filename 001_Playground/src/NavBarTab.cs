@@ -1,0 +1,8 @@
+public enum NavBarTab
+{
+	Home,
+	Team,
+	Shop,
+	Club,
+	Inventory
+}
