@@ -55,6 +55,8 @@ public class PlayerInstance
 	public List<int> Links { get { return m_teamData.links; } }
 	public float Condition { get { return m_teamData.condition; } }
 	public int GamesLeft { get { return m_teamData.gamesLeft; } }
+	public int GamesPlayed { get { return m_teamData.gamesPlayed; } }
+	public int GoalsScored { get { return m_teamData.goalsScored; } }
 	public int CoinsSellValue { get { return m_teamData.coinsSellValue; } }
 	public int Level { get { return m_teamData.level; } }
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using MsgPack;
 using Playground;
@@ -6,8 +5,8 @@ using Playground.App;
 using UnityEngine;
 
 /// <summary>
-/// The player market: player packs and the day's direct transfers. Bought players wait in the
-/// "currentPack" property until the player selector places or sells them on the team screen.
+/// The player market: player packs (PlayerPackPanel) and the day's direct transfers. Bought
+/// players wait in the "currentPack" property until the player selector places or sells them.
 /// </summary>
 public class PlayerMarket : MonoBehaviour
 {
@@ -29,25 +28,6 @@ public class PlayerMarket : MonoBehaviour
 	{
 		if (User.Instance != null)
 			User.Instance.OnDirectTransfersUpdated -= RefreshTransfers;
-	}
-
-	/// <summary>
-	/// The callback gets null or an error text.
-	/// </summary>
-	public void BuyPlayerPack(PlayerPack pack, Action<string> callback)
-	{
-		var requestParams = new MessagePackObjectDictionary();
-		requestParams.Add("packId", pack.ID);
-		Request("buyPlayerPack", requestParams, callback);
-	}
-
-	/// <summary>
-	/// The team screen opens the player selector while players are pending.
-	/// </summary>
-	public void ShowPendingPlayers()
-	{
-		MainMenu.Instance.HomePanel.ClosePlayerMarket();
-		MainMenu.Instance.TogglePanel(NavBarTab.Team);
 	}
 
 	private void RefreshTransfers()
@@ -74,40 +54,20 @@ public class PlayerMarket : MonoBehaviour
 		{
 			var requestParams = new MessagePackObjectDictionary();
 			requestParams.Add("playerId", player.ID);
-			Request("buyDirectTransfer", requestParams, (error) =>
+			Manager.LocalPlayer.ScriptRequest<MessagePackObjectDictionary, MessagePackObjectDictionary>("buyDirectTransfer", requestParams, (type, results, err) =>
 			{
-				if (error != null)
+				if (err != Playground.Error.NONE || !results.GetSuccess())
 				{
+					string error = err != Playground.Error.NONE ? err.ToString() : results.GetResponse();
+					Debug.LogError("[Playground] BuyDirectTransfer request failed: " + error);
 					UIManager.Instance.ShowPopup("Error", error, Popup.Mode.Ok);
 					return;
 				}
+				// The team screen opens the player selector while players are pending.
 				popup.Hide();
-				ShowPendingPlayers();
+				MainMenu.Instance.HomePanel.ClosePlayerMarket();
+				MainMenu.Instance.TogglePanel(NavBarTab.Team);
 			});
 		}, PlayerCardPanel.Mode.Transfer);
-	}
-
-	private void Request(string name, MessagePackObjectDictionary requestParams, Action<string> callback)
-	{
-		Manager.LocalPlayer.ScriptRequest<MessagePackObjectDictionary, MessagePackObjectDictionary>(name, requestParams, (type, results, err) =>
-		{
-			if (err == Playground.Error.NONE)
-			{
-				if (results.GetSuccess())
-				{
-					callback(null);
-				}
-				else
-				{
-					Debug.LogError("[Playground] " + name + " request failed: " + results.GetResponse());
-					callback(results.GetResponse());
-				}
-			}
-			else
-			{
-				Debug.LogError("[Playground] " + name + " request failed: " + err);
-				callback(err.ToString());
-			}
-		});
 	}
 }

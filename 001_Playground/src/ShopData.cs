@@ -149,7 +149,7 @@ public class ShopData : ScriptableObject
 	{
 		foreach (ShopItem item in m_shopItems[ShopCategory.fury_points])
 		{
-			Product storeProduct = Extension.Bank.GetStoreProduct(item.InAppId);
+			Product storeProduct = Playground.Extension.Bank.GetStoreProduct(item.InAppId);
 			Debug.Log("GET STORE PRODUCT " + item.InAppId + " --- " + storeProduct);
 			item.SetInAppProduct(storeProduct);
 		}
