@@ -2,6 +2,5 @@ public enum CardRarity
 {
 	common,
 	rare,
-	epic,
-	legendary
+	epic
 }

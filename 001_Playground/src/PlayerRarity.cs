@@ -1,7 +1,5 @@
 public enum PlayerRarity
 {
-	bronze,
-	silver,
 	gold,
 	epic,
 	legendary
