@@ -1,0 +1,6 @@
+public enum CardRarity
+{
+	common,
+	rare,
+	epic
+}
