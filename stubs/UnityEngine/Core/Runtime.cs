@@ -41,21 +41,20 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	internal enum LogType { Error, Warning, Log, Exception }
 
 	public interface ILogger
 	{
 		bool logEnabled { get; set; }
-		void Log(LogType logType, object message);
 	}
 
-	public class Logger : ILogger
+	internal class Logger : ILogger
 	{
 		public bool logEnabled { get; set; }
 
 		public Logger() { logEnabled = true; }
 
-		public void Log(LogType logType, object message)
+		internal void Log(LogType logType, object message)
 		{
 			if (!logEnabled)
 				return;
@@ -69,7 +68,7 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		static readonly ILogger s_logger = new Logger();
+		static readonly Logger s_logger = new Logger();
 
 		public static ILogger unityLogger { get { return s_logger; } }
 		public static ILogger logger { get { return s_logger; } }
@@ -78,12 +77,12 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) { s_logger.Log(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { s_logger.Log(LogType.Warning, message); }
 		public static void LogError(object message) { s_logger.Log(LogType.Error, message); }
-		public static void LogException(Exception exception) { s_logger.Log(LogType.Exception, exception); }
+		internal static void LogException(Exception exception) { s_logger.Log(LogType.Exception, exception); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void Break() { }
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, LinuxPlayer = 13 }
 
 	public static class Application
 	{
@@ -105,30 +104,38 @@ namespace UnityEngine
 		public static float shadowDistance { get; set; }
 	}
 
-	// Art is blank in the stand-in: Load answers a blank asset of the type asked for, named after its path.
+	// Art is blank in the stand-in: Load answers a blank asset of the type asked for, named after its path (the same
+	// one for the same path and type).
 	public static class Resources
 	{
+		static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
+
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-		public static Object Load(string path, Type type)
+		internal static Object Load(string path, Type type)
 		{
+			Object asset;
+			string key = type.FullName + ":" + path;
+			if (s_loaded.TryGetValue(key, out asset) && Object.Alive(asset))
+				return asset;
 			if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
 			{
 				GameObject go = Placeholders.NewObject(path, 1, null);
-				return type == typeof(GameObject) ? (Object)go : go.GetComponent(type);
+				Object.DontDestroyOnLoad(go);
+				asset = type == typeof(GameObject) ? (Object)go : go.GetComponent(type);
 			}
-			Object asset = Placeholders.NewAsset(type, path);
-			return asset;
+			else
+				asset = Placeholders.NewAsset(type, path);
+			return s_loaded[key] = asset;
 		}
-	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+		internal static void Forget() { s_loaded.Clear(); }
+	}
 
 	public struct Touch
 	{
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
 	// No pointer device: no touches, no clicks.
