@@ -183,7 +183,7 @@ namespace GameServer
 					Reply(s, type, id, ok, w =>
 					{
 						if (type == (ushort)ChatRspType.GET_CM)
-							WriteLines(w, Live(Channel(name), now));
+							WriteLines(w, Live(ChannelLines(name), now));
 						else
 							WritePlayers(w, m_chatSessions.Where(c => c.LoggedIn && g.Members.Contains(c.Key)).ToList());
 					});
@@ -204,7 +204,7 @@ namespace GameServer
 					}
 					else if (type == (ushort)ChatMsgType.CM && m_groups.TryGetValue(name, out g) && g.Members.Contains(s.Key))
 					{
-						Channel(name).Add(l);
+						ChannelLines(name).Add(l);
 						to = m_chatSessions.Where(c => c.LoggedIn && g.Members.Contains(c.Key));
 					}
 					else
@@ -239,7 +239,7 @@ namespace GameServer
 				m.Out.Writer.TryWrite(ChatSerialize.Frame((ushort)ChatMsgType.ROOM_LEAVE, w => { ChatSerialize.WriteString(w, name); w.Write(s.Key); ChatSerialize.WriteString(w, s.Name); }));
 		}
 
-		private List<ChatLine> Channel(string name)
+		private List<ChatLine> ChannelLines(string name)
 		{
 			List<ChatLine> l;
 			if (!m_channels.TryGetValue(name, out l))

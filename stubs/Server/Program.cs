@@ -1,7 +1,6 @@
 // Game server stand-in: the console entry, run by the README's start command until Ctrl+C.
 using System;
 using System.IO;
-using System.Threading;
 
 namespace GameServer
 {
@@ -13,11 +12,7 @@ namespace GameServer
 			Server server = new Server();
 			server.Start(dataDir);
 			Console.WriteLine("Server stand-in listening on " + Server.Address + ": https " + Server.HttpsPort + ", game " + Server.GamePort + ", chat " + Server.ChatPort + " (Ctrl+C stops)");
-			ManualResetEventSlim stop = new ManualResetEventSlim();
-			Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-			AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
-			stop.Wait();
-			server.Stop();
+			server.WaitForShutdown();
 		}
 	}
 }

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace GameServer
@@ -51,6 +52,14 @@ namespace GameServer
 		{
 			m_app.StopAsync().Wait();
 			m_app.DisposeAsync().AsTask().Wait();
+		}
+
+		/// <summary>
+		/// Blocks until Ctrl+C or SIGTERM, then stops.
+		/// </summary>
+		public void WaitForShutdown()
+		{
+			m_app.WaitForShutdown();
 		}
 
 		private Task Serve(HttpContext ctx)
