@@ -116,8 +116,12 @@ namespace UnityEngine
 			Engine.HierarchyActiveChanged(m_gameObject, was);
 		}
 
+		// On a placeholder, a child asked for by index that it lacks is made blank, like one looked up by name.
 		public Transform GetChild(int index)
 		{
+			if (index >= m_children.Count && index < 1000 && m_gameObject.IsPlaceholder)
+				while (m_children.Count <= index)
+					Placeholders.NewObject("Child" + m_children.Count, m_gameObject.m_depth, null).m_transform.SetParent(this, false);
 			if (index < 0 || index >= m_children.Count)
 				throw new UnityException("Transform child out of bounds");
 			return m_children[index];

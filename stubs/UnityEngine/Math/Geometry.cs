@@ -25,8 +25,8 @@ namespace UnityEngine
 	[Serializable]
 	public struct Bounds
 	{
-		public Vector3 m_Center;
-		public Vector3 m_Extents;
+		[SerializeField] internal Vector3 m_Center;
+		[SerializeField] internal Vector3 m_Extents;
 
 		public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 

@@ -52,7 +52,7 @@ namespace UnityEngine
 			set { this = Euler(value.x, value.y, value.z); }
 		}
 
-		static float Wrap(float a) { a %= 360f; return a < 0 ? a + 360f : a; }
+		static float Wrap(float a) { a %= 360f; return (a < 0 ? a + 360f : a) + 0f; }
 
 		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public static class Physics
 	{
-		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+		public static Vector3 gravity { get { return new Vector3(0, -9.81f, 0); } }
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{
