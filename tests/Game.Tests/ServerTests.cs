@@ -97,6 +97,27 @@ namespace Game.Tests
 				Assert.NotNull(Playground.App.Assets.LoadBytesRaw("tuning", key, false));
 		}
 
+		[Fact]
+		public void ChatRoomJoinAndMessages()
+		{
+			Assert.Equal(Error.NONE, ServerFixture.SignIn(ServerFixture.NewName(), "pw", true));
+			long key = Manager.LocalPlayer.Key;
+			Error? login = null;
+			Manager.StartChat(err => login = err);
+			Assert.True(ServerFixture.RunUntil(() => login != null));
+			Assert.Equal(Error.NONE, login);
+			ChatPlayer[] members = null;
+			Manager.LocalChat.RoomJoin("Global Chat Room", (players, msgs, err) => members = players);
+			Assert.True(ServerFixture.RunUntil(() => members != null));
+			Assert.Contains(members, m => m.Key == key);
+			string text = "hello " + key;
+			Manager.LocalChat.SendRoomMessage("Global Chat Room", text, null);
+			ChatMsg[] lines = null;
+			Manager.LocalChat.RoomMessages("Global Chat Room", (msgs, err) => lines = msgs);
+			Assert.True(ServerFixture.RunUntil(() => lines != null));
+			Assert.Contains(lines, m => m.Text == text && m.Player.Key == key);
+		}
+
 		private static Error InitInventory()
 		{
 			Error result = Error.GENERIC;
