@@ -25,10 +25,9 @@ namespace Playground.Extension
 					del(Error.INVALID_STATE);
 				return;
 			}
-			if (sInstance == null) {
+			if (sInstance == null)
 				sInstance = new Inventory();
-				Manager.LocalPlayer.Register(sInstance);
-			}
+			Manager.LocalPlayer.Register(sInstance);
 			sInstance.OnPlayerUpdated();
 			if (del != null)
 				del(hasData ? Error.NONE : Error.NULL_DATA);
