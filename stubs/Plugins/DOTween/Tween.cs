@@ -175,7 +175,7 @@ namespace DG.Tweening
 				catch (Exception e)
 				{
 					EngineLoop.Exceptions.Add(e);
-					Debug.LogException(e);
+					Debug.LogError(e);
 					tween.DoKill();
 				}
 			}

@@ -1,4 +1,5 @@
 // Stand-in for LeanTween's LTSpline: a Catmull-Rom path through pts[1..n-2] (pts[0], pts[n-1] are control points), walked at even speed.
+using System;
 using UnityEngine;
 
 public class LTSpline
@@ -27,9 +28,9 @@ public class LTSpline
 	Vector3 Evaluate(float u)
 	{
 		int last = m_pts.Length - 1;
-		if (last < 3) return m_pts[Mathf.Min(1, last)];
+		if (last < 3) return m_pts[Math.Min(1, last)];
 		float s = Mathf.Clamp01(u) * Segments;
-		int i = Mathf.Min((int)s, Segments - 1);
+		int i = Math.Min((int)s, Segments - 1);
 		float t = s - i;
 		Vector3 p0 = m_pts[i], p1 = m_pts[i + 1], p2 = m_pts[i + 2], p3 = m_pts[i + 3];
 		float t2 = t * t, t3 = t2 * t;

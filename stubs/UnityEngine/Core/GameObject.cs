@@ -66,6 +66,14 @@ namespace UnityEngine
 			}
 		}
 
+		public static GameObject Find(string name)
+		{
+			foreach (GameObject go in Engine.LiveObjects())
+				if (go.name == name && go.activeInHierarchy)
+					return go;
+			return null;
+		}
+
 		public static GameObject FindWithTag(string tag)
 		{
 			foreach (GameObject go in Engine.LiveObjects())
