@@ -174,6 +174,7 @@ namespace DG.Tweening
 				}
 				catch (Exception e)
 				{
+					EngineLoop.Exceptions.Add(e);
 					Debug.LogError(e);
 					tween.DoKill();
 				}

@@ -129,9 +129,12 @@ namespace UnityEngine
 						yield return go.m_transform;
 				yield break;
 			}
-			foreach (Component c in s_components.ToArray())
+			for (int i = 0; i < s_components.Count; i++)
+			{
+				Component c = s_components[i];
 				if (!c.m_destroyed && type.IsInstanceOfType(c) && c.m_gameObject.activeInHierarchy)
 					yield return c;
+			}
 		}
 
 		// ---- messages ----
@@ -244,7 +247,6 @@ namespace UnityEngine
 				if ((object)go.FindOwn(rc.m_Type0) == null)
 					AddComponent(go, rc.m_Type0);
 			Component c = Create(go, type);
-			Placeholders.Fill(c, go);
 			if (go.activeInHierarchy)
 				Wake(c);
 			return c;
@@ -265,6 +267,8 @@ namespace UnityEngine
 				return;
 			if (!c.m_awoken)
 			{
+				if (!c.m_filled)
+					Placeholders.Fill(c, c.m_gameObject);
 				c.m_awoken = true;
 				Message(c, "Awake");
 			}
@@ -526,10 +530,12 @@ namespace UnityEngine
 				s_later.Clear();
 			s_pendingScene = null;
 			EngineLoop.Exceptions.Clear();
+			Debug.unityLogger.logEnabled = true;
 			Time.ResetClock();
 			Random.InitState(0);
 			SceneManager.ResetActive();
 			PlayerPrefs.Forget();
+			Resources.Forget();
 			Social.ResetState();
 			UnityEngine.Purchasing.StandInStore.ResetState();
 		}
@@ -652,7 +658,7 @@ namespace UnityEngine
 					case Coroutine.Wait.Time: ready = !s_endPhase && later && Time.s_time + 1e-6 >= co.m_until; break;
 					case Coroutine.Wait.Realtime: ready = !s_endPhase && later && Time.s_realtime + 1e-6 >= co.m_until; break;
 					case Coroutine.Wait.EndOfFrame: ready = s_endPhase && (later || !co.m_waitEnd); break;
-					case Coroutine.Wait.Custom: ready = !s_endPhase && !((CustomYieldInstruction)co.m_waitFor).keepWaiting; break;
+					case Coroutine.Wait.Custom: ready = !s_endPhase && later && !((CustomYieldInstruction)co.m_waitFor).keepWaiting; break;
 					default: ready = false; break;
 				}
 				if (ready)

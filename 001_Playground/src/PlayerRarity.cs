@@ -1,0 +1,6 @@
+public enum PlayerRarity
+{
+	gold,
+	epic,
+	legendary
+}
