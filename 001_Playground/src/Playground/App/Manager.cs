@@ -896,6 +896,7 @@ public class Manager : Notifier<IPlaygroundDelegate>, IAssetsDelegate, IAreaDele
 		mLocalPlayer = null;
 		mLocalMailbox = null;
 		mLocalGame = null;
+		mLocalChat = null;
 		mCachedError = Error.NONE;
 
 		State = States.INIT;

@@ -56,13 +56,13 @@ namespace Playground.Utils
 		{
 			if(Delegates != null)
 			{
-				// Count is read once, so listeners registered during this pass are first called on
-				// the next Notify.
-				int count = Delegates.Count;
+				// A copy is walked, so listeners registered during this pass are first called on
+				// the next Notify, and one that unregisters itself does not shift the others.
+				T[] listeners = Delegates.ToArray();
 				
-				for(int i = 0; i < count; i++)
+				for(int i = 0; i < listeners.Length; i++)
 				{
-					T listener = Delegates[i];
+					T listener = listeners[i];
 				  	del(listener);
 				}
 			}

@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using GameHost;
+using Playground;
+using Playground.App;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The start: the host's Login scene signs in, downloads and loads the tuning data and opens the next scene.
+	[Collection(ServerFixture.Name)]
+	public class StartTests : IDisposable
+	{
+		public StartTests()
+		{
+			if (Manager.IsOnline)
+				Manager.Stop();
+			EngineLoop.Reset();
+			EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+		}
+
+		public void Dispose()
+		{
+			Stop();
+		}
+
+		// Loads "Login" as the host does and runs it until the game leaves it; returns the saved guest name.
+		private static string Start()
+		{
+			SceneBuilder.Attach(SceneBuilder.FindDataDir());
+			SceneManager.LoadScene("Login");
+			Slider progress = GameObject.Find("Progress").GetComponent<Slider>();
+			float shown = 0;
+			Assert.True(ServerFixture.RunUntil(() =>
+			{
+				shown = progress ? progress.value : shown;
+				return SceneManager.GetActiveScene().name != "Login";
+			}, 30), "still in Login");
+			Assert.Empty(EngineLoop.Exceptions);
+			Assert.True(Manager.IsOnline);
+			Assert.Equal(1f, shown);
+			Assert.Equal("FirstGame", Manager.LocalPlayer.Property("tutorial", "None"));
+			Assert.Equal(11, MatchController.Instance.Team.Players.Count);
+			Assert.Equal("Simulation", SceneManager.GetActiveScene().name);
+			return PlayerPrefs.GetString("userId");
+		}
+
+		// Quits as the device would, without building the "Login" that AppController loads on sign-out.
+		private static void Stop()
+		{
+			SceneBuilder.Detach();
+			if (Manager.IsOnline)
+				Manager.Stop();
+			MatchController.Instance.Reset();
+			EngineLoop.Reset();
+		}
+
+		[Fact]
+		public void ANewGuestReachesTheFirstGameAndSignsInAgainWithTheSavedCredentials()
+		{
+			string guest = Start();
+			Assert.StartsWith("GuestUser-", guest);
+			long key = Manager.LocalPlayer.Key;
+			Stop();
+			Assert.Equal(guest, Start());
+			Assert.Equal(key, Manager.LocalPlayer.Key);
+		}
+
+		[Fact]
+		public void AWrongSavedPasswordMakesANewGuest()
+		{
+			string name = ServerFixture.NewName();
+			Assert.Equal(Error.NONE, ServerFixture.SignIn(name, "SomePassword", true));
+			Manager.Stop();
+			PlayerPrefs.SetString("userId", name);
+			PlayerPrefs.SetString("pwd", "wrong");
+			PlayerPrefs.Save();
+			string guest = Start();
+			Assert.NotEqual(name, guest);
+			Assert.Equal("SomePassword", PlayerPrefs.GetString("pwd"));
+		}
+	}
+}
