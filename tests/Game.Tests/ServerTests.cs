@@ -86,6 +86,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APaidReceiptCreditsTheBankProductOnce()
+		{
+			Assert.Equal(Error.NONE, ServerFixture.SignIn(ServerFixture.NewName(), "pw", true));
+			string receipt = "{\"Store\":\"StandIn\",\"TransactionID\":\"test." + Manager.LocalPlayer.Key + "\",\"Payload\":\"fp_100\"}";
+			var results = new List<Error>();
+			Manager.LocalPlayer.Purchase("fp_100", receipt, err => results.Add(err));
+			Manager.LocalPlayer.Purchase("fp_100", receipt, err => results.Add(err));
+			Assert.True(ServerFixture.RunUntil(() => results.Count == 2));
+			Assert.Equal(Error.OK, results[0]);
+			Assert.NotEqual(Error.OK, results[1]);
+			Assert.Equal(Error.NONE, InitInventory());
+			Assert.Equal(150, Inventory.GetCount("fury_points"));
+		}
+
+		[Fact]
 		public void TheTuningPackageServesEveryTable()
 		{
 			Assert.Equal(Error.NONE, ServerFixture.SignIn(ServerFixture.NewName(), "pw", true));
@@ -95,6 +110,25 @@ namespace Game.Tests
 			Assert.Contains("amateur", leagues.Keys);
 			foreach (string key in new[] { "player_db", "formations_data", "xpLevels", "card_tiers", "tactical_cards", "stadiums", "coachBuilding", "contracts", "coaches", "player_upgrades", "player_slots", "info", "shop", "drop_rate_chances", "events", "player_packs", "bank" })
 				Assert.NotNull(Playground.App.Assets.LoadBytesRaw("tuning", key, false));
+		}
+
+		[Fact]
+		public void ANameSetShowsInTheProfileOthersSee()
+		{
+			Assert.Equal(Error.NONE, ServerFixture.SignIn(ServerFixture.NewName(), "pw", true));
+			long first = Manager.LocalPlayer.Key;
+			Error? set = null;
+			Manager.LocalPlayer.SetNameRequest("Rovers", err => set = err);
+			Assert.True(ServerFixture.RunUntil(() => set != null));
+			Assert.Equal(Error.NONE, set);
+			Assert.True(Manager.LocalPlayer.IsNameSet);
+
+			Assert.Equal(Error.NONE, ServerFixture.SignIn(ServerFixture.NewName(), "pw", true));
+			MessagePackObjectDictionary profile = null;
+			Manager.Instance.ProtoPlayer.RequestProfile(first, (data, err) => profile = Manager.Driver.Deserialize<MessagePackObjectDictionary>(data));
+			Assert.True(ServerFixture.RunUntil(() => profile != null));
+			Assert.Equal("Rovers", profile["name"].AsString());
+			Assert.Equal("amateur", profile["league"].AsString());
 		}
 
 		[Fact]
