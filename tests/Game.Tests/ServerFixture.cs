@@ -41,10 +41,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Runs engine frames, paced a little so the SDK's timers keep near real time, until cond holds.
+		/// Runs engine frames, paced a little so the SDK's timers keep near real time, until cond holds. The SDK's
+		/// main-thread queue is set up again first, as an EngineLoop.Reset in another test destroys it.
 		/// </summary>
 		public static bool RunUntil(Func<bool> cond, double seconds = 10)
 		{
+			ThreadQueue.Initialize();
 			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 			while (!cond())
 			{
