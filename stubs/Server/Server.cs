@@ -3,6 +3,7 @@ using System;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -48,9 +49,12 @@ namespace GameServer
 			m_app.StartAsync().Wait();
 		}
 
+		/// <summary>
+		/// Stops listening; connections still open are cut after a second.
+		/// </summary>
 		public void Stop()
 		{
-			m_app.StopAsync().Wait();
+			m_app.StopAsync(new CancellationTokenSource(TimeSpan.FromSeconds(1)).Token).Wait();
 			m_app.DisposeAsync().AsTask().Wait();
 		}
 

@@ -10,28 +10,46 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The server stand-in, started once in process for the whole run, and the SDK set up to use it. Tests that need
-	/// the server take it as a collection fixture ([Collection(ServerFixture.Name)]) or call ServerFixture.Start().
+	/// The server stand-in, started once in process, and the SDK set up to use it. Tests that need the server join
+	/// the collection ([Collection(ServerFixture.Name)]), which starts it before its first test and stops it after
+	/// its last, so the ports are free for the rest of the run.
 	/// </summary>
-	public class ServerFixture
+	public class ServerFixture : IDisposable
 	{
 		public const string Name = "Server";
 
-		private static readonly Lazy<Server> s_server = new Lazy<Server>(() =>
-		{
-			Server s = new Server();
-			s.Start(Path.Combine(AppContext.BaseDirectory, "data"));
-			return s;
-		});
+		private static readonly object s_lock = new object();
+		private static Server s_server;
 
 		public ServerFixture()
 		{
 			Start();
 		}
 
+		public void Dispose()
+		{
+			if (Manager.IsOnline)
+				Manager.Stop();
+			lock (s_lock)
+			{
+				if (s_server != null)
+					s_server.Stop();
+				s_server = null;
+			}
+		}
+
 		public static Server Start()
 		{
-			Server s = s_server.Value;
+			Server s;
+			lock (s_lock)
+			{
+				if (s_server == null)
+				{
+					s_server = new Server();
+					s_server.Start(Path.Combine(AppContext.BaseDirectory, "data"));
+				}
+				s = s_server;
+			}
 			Manager.ServerIP = Server.Address;
 			Manager.GameID = "Game";
 			Manager.StageID = "Test";
