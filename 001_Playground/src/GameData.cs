@@ -5,8 +5,8 @@ using Newtonsoft.Json;
 using MsgPack;
 using MsgPack.Serialization;
 using Playground;
+using App = Playground.App;
 using Playground.App;
-using Playground.UI;
 using Playground.Extension;
 using UnityEngine;
 

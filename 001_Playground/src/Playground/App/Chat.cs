@@ -114,7 +114,7 @@ namespace Playground.App
 		/// Send calls drop the message silently when not ready, since they take no callback;
 		/// expires defaults to 172800, that is 48 hours if the unit is seconds.
 		/// </summary>
-		public void SendRoomMessage(string room, string message, byte[] data, int expires = 172800)
+		public void SendRoomMessage(string room, string message, byte[] data = null, int expires = 172800)
 		{
 			if (mReady)
 			{
@@ -253,7 +253,7 @@ namespace Playground.App
 		/// Unknown message types are ignored; src is cast to string only for channel and room
 		/// messages.
 		/// </summary>
-		public void OnChatMessage(int type, object src, ChatMsg msg)
+		public void OnChatMessage(ChatMsgType type, object src, ChatMsg msg)
 		{
 			switch ((Protocol.ChatMessages)type)
 			{
@@ -277,7 +277,7 @@ namespace Playground.App
 			}
 		}
 
-		public void OnChatEvent(int type, string src, long pKey, string name)
+		public void OnChatEvent(ChatMsgType type, string src, long pKey, string name)
 		{
 			ChatPlayer player = new ChatPlayer(name, pKey);
 
