@@ -1,8 +1,9 @@
+// In the order MainMenu.OnNavBarToggled handles the tabs.
 public enum NavBarTab
 {
-	Home,
-	Team,
 	Shop,
+	Team,
+	Home,
 	Club,
 	Inventory
 }
