@@ -22,6 +22,7 @@ public class InventoryPanel : MonoBehaviour
 	{
 		m_cardInfoPanel.OnButtonClickedCallback += CraftCurrentCard;
 		m_contractsToggle.onValueChanged.AddListener(ShowContracts);
+		ShowContracts(m_contractsToggle.isOn);
 
 		foreach (Contract contract in User.Instance.Inventory.Contracts.Values)
 		{
