@@ -19,10 +19,10 @@ public class LeaderboardPanel : MonoBehaviour
 		m_leaderboard = leaderboard;
 	}
 
-	// Ranks 0 to m_numEntries - 1, highest score first.
+	// Ranks 1 to m_numEntries, the best first.
 	void OnEnable()
 	{
-		Manager.Instance.ProtoLeaderboard.RequestLeaderboardQueryRank(m_leaderboard, false, false, 0, m_numEntries - 1, OnEntitiesReceived);
+		Manager.Instance.ProtoLeaderboard.RequestLeaderboardQueryRank(m_leaderboard, false, false, 1, m_numEntries, OnEntitiesReceived);
 	}
 
 	private void OnEntitiesReceived(List<LeaderboardEntity> entities, Error err)
