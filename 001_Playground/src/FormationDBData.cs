@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using UnityEngine;
 
 [System.Serializable]
@@ -17,9 +18,9 @@ public class FormationDBData
     }
 
     public string id;
-    [SerializeField]
+    [SerializeField, JsonProperty]
     List<Positions> playerPositions = new List<Positions>();
-    [SerializeField]
+    [SerializeField, JsonProperty]
     List<Links> playerLinks = new List<Links>();
     private Dictionary<int, List<int>> m_positions;
     /// <summary>
