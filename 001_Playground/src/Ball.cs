@@ -598,7 +598,7 @@ public class Ball : MonoBehaviour
         }
 
         // m_pos is refreshed only during unpaused play. OnBallOutside fires on the frame the ball
-        // comes back from Outside onto the pitch, and only while the ball is unparented.
+        // goes from the pitch (Outside) onto a line, and only while the ball is unparented.
         PitchPosition old = m_pos;
         m_pos = this.Pitch.GetPitchPosition(transform.position, 0f);
 
