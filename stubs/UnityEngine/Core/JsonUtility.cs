@@ -81,6 +81,13 @@ namespace UnityEngine
 				return members;
 			}
 
+			protected override JsonContract CreateContract(Type objectType)
+			{
+				if (typeof(Transform).IsAssignableFrom(objectType))
+					return CreateObjectContract(objectType);
+				return base.CreateContract(objectType);
+			}
+
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
 			{
 				JsonProperty p = base.CreateProperty(member, memberSerialization);

@@ -106,7 +106,8 @@ namespace UnityEngine
 		[SerializeField] internal bool m_Enabled = true;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		[SerializeField] internal Bounds m_LocalBounds;
+		public Bounds bounds { get { return new Bounds(transform.position + m_LocalBounds.center, m_LocalBounds.size); } }
 
 		public Material material
 		{
