@@ -54,7 +54,7 @@ namespace GameHost
 			string path = Path.Combine(DataDir, scene + ".json");
 			if (!File.Exists(path))
 			{
-				Debug.LogWarning("No scene data " + path);
+				Console.WriteLine("[host] no scene data " + path);
 				return;
 			}
 			JObject file = JObject.Parse(File.ReadAllText(path));
