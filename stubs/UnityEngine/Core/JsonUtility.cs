@@ -73,6 +73,12 @@ namespace UnityEngine
 
 		class UnityResolver : DefaultContractResolver
 		{
+			// Engine objects are filled field by field, even those that are also collections (Transform).
+			protected override JsonContract CreateContract(Type objectType)
+			{
+				return IsObjectRef(objectType) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
+			}
+
 			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
 			{
 				List<MemberInfo> members = new List<MemberInfo>(Placeholders.SerializedFields(objectType));
