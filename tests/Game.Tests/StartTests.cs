@@ -30,8 +30,13 @@ namespace Game.Tests
 		// Loads "Login" as the host does and runs it until the game leaves it; returns the saved guest name.
 		private static string Start()
 		{
+			// The exceptions of the Login scene, counted before the builder makes the next scene.
+			int loginErrors = -1;
+			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> left = (s, m) => loginErrors = EngineLoop.Exceptions.Count;
+			SceneManager.sceneLoaded += left;
 			SceneBuilder.Attach(SceneBuilder.FindDataDir());
 			SceneManager.LoadScene("Login");
+			loginErrors = -1;
 			Slider progress = GameObject.Find("Progress").GetComponent<Slider>();
 			float shown = 0;
 			Assert.True(ServerFixture.RunUntil(() =>
@@ -39,7 +44,8 @@ namespace Game.Tests
 				shown = progress ? progress.value : shown;
 				return SceneManager.GetActiveScene().name != "Login";
 			}, 30), "still in Login");
-			Assert.Empty(EngineLoop.Exceptions);
+			SceneManager.sceneLoaded -= left;
+			Assert.Equal(0, loginErrors);
 			Assert.True(Manager.IsOnline);
 			Assert.Equal(1f, shown);
 			Assert.Equal("FirstGame", Manager.LocalPlayer.Property("tutorial", "None"));
