@@ -73,19 +73,18 @@ namespace UnityEngine
 
 		class UnityResolver : DefaultContractResolver
 		{
+			// Engine objects are filled field by field, even those that are also collections (Transform).
+			protected override JsonContract CreateContract(Type objectType)
+			{
+				return IsObjectRef(objectType) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
+			}
+
 			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
 			{
 				List<MemberInfo> members = new List<MemberInfo>(Placeholders.SerializedFields(objectType));
 				if (IsObjectRef(objectType) && objectType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(objectType))
 					members.Add(typeof(Object).GetProperty("name"));
 				return members;
-			}
-
-			protected override JsonContract CreateContract(Type objectType)
-			{
-				if (typeof(Transform).IsAssignableFrom(objectType))
-					return CreateObjectContract(objectType);
-				return base.CreateContract(objectType);
 			}
 
 			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
