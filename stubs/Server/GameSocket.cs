@@ -247,7 +247,7 @@ namespace GameServer
 
 		private PayloadGame GamePayload()
 		{
-			return new PayloadGame { Base = new InfoGame { GKey = GameKey }, Profile = Tuning.Pack(new Dictionary<string, object> { { "players", (long)m_players.Count } }) };
+			return new PayloadGame { Base = new InfoGame { GKey = GameKey }, Profile = Tuning.Pack(new Dictionary<string, object> { { "players", (long)m_players.Count }, { "announcement", m_announcement } }) };
 		}
 
 		private readonly HashSet<string> m_transactions = new HashSet<string>();

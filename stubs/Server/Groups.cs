@@ -74,8 +74,7 @@ namespace GameServer
 				Group g;
 				if (!m_groups.TryGetValue(r.Name ?? string.Empty, out g))
 					return Failed<RspPlayerGroupJoin>(Error.GROUP_DOES_NOT_EXISTS);
-				Join(g, s.Player);
-				return new RspPlayerGroupJoin { Name = g.Name, Player = s.Player.Payload() };
+				return new RspPlayerGroupJoin { Name = g.Name, Data = Tuning.Pack(GroupJoin(g, s.Player)), Player = s.Player.Payload() };
 			});
 			On<ReqPlayerGroupLeave, RspPlayerGroupLeave>(CommType.REQ_PLAYER_GROUP_LEAVE, (s, r) =>
 			{
@@ -113,11 +112,7 @@ namespace GameServer
 				g.Listeners.Remove(s);
 				return new RspGroupListenerUnregister { Name = g.Name };
 			});
-			On<ReqGroupRequest, RspGroupRequest>(CommType.REQ_GROUP_REQUEST, (s, r) =>
-			{
-				System.Console.WriteLine("[server] unknown group request " + r.Type);
-				return Failed<RspGroupRequest>(m_groups.ContainsKey(r.Name ?? string.Empty) ? Error.GENERIC : Error.GROUP_DOES_NOT_EXISTS);
-			});
+			On<ReqGroupRequest, RspGroupRequest>(CommType.REQ_GROUP_REQUEST, GroupRequest);
 			On<ReqGroupMessage>(CommType.MSG_GROUP_DISPATCH, (s, r) =>
 			{
 				Group g;

@@ -76,8 +76,9 @@ namespace GameServer
 					string name = (string)req["name"];
 					if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty((string)req["pass"]))
 						return "failed,empty";
+					// The same name and password again is the account signing in again (a reconnect repeats the create).
 					if (m_accounts.ContainsKey(name))
-						return "failed,invalid_auth_inuse";
+						return m_accounts[name].Pass == (string)req["pass"] ? SignIn(m_accounts[name].Player) : "failed,invalid_auth_inuse";
 					Account acc = new Account { Pass = (string)req["pass"], Player = NewPlayer() };
 					m_accounts[name] = acc;
 					return SignIn(acc.Player);

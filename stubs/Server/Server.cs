@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using Playground;
 
 namespace GameServer
 {
@@ -50,10 +51,13 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Stops listening; connections still open are cut after a second.
+		/// Tells the players online that the game shuts down, stops listening; connections still open are cut after
+		/// a second.
 		/// </summary>
 		public void Stop()
 		{
+			lock (m_lock)
+				ToAllOnline(CommType.MSG_GAME_SHUTDOWN, new MsgGameShutdown { Reason = "server stopping", Time = Now() });
 			m_app.StopAsync(new CancellationTokenSource(TimeSpan.FromSeconds(1)).Token).Wait();
 			m_app.DisposeAsync().AsTask().Wait();
 		}

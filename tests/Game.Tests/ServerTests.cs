@@ -52,7 +52,7 @@ namespace Game.Tests
 		{
 			string name = ServerFixture.NewName();
 			Assert.Equal(Error.NONE, ServerFixture.SignIn(name, "pw", true));
-			Assert.Equal(Error.ACCOUNT_USERNAME_TAKEN, ServerFixture.SignIn(name, "pw", true));
+			Assert.Equal(Error.ACCOUNT_USERNAME_TAKEN, ServerFixture.SignIn(name, "other", true));
 		}
 
 		[Fact]
