@@ -59,6 +59,19 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Stops the server (its players online hear that it shuts down) and starts a new one, with no accounts.
+		/// </summary>
+		public static void Restart()
+		{
+			lock (s_lock)
+			{
+				s_server.Stop();
+				s_server = null;
+			}
+			Start();
+		}
+
+		/// <summary>
 		/// Runs engine frames, paced a little so the SDK's timers keep near real time, until cond holds. The SDK's
 		/// main-thread queue is set up again first, as an EngineLoop.Reset in another test destroys it.
 		/// </summary>

@@ -134,8 +134,7 @@ namespace Playground.App.Account
       global::Playground.Transport.Http.Post(scheme+Manager.ServerIP, port, path, System.Text.Encoding.UTF8.GetBytes(postData),
           (byte[] data, Error err) =>
           {
-            // setCode is never assigned from the response, so the callback always receives null as
-            // the code.
+            // The reply body is the code; setCode stays null when the server refuses.
             string setCode = null;
             if (err == Error.NONE)
             {
@@ -145,6 +144,8 @@ namespace Playground.App.Account
               {
                 Debug.Log("AccountMNet.getCode() Failed to auth on the server.");
               }
+              else
+                setCode = resp;
             }
 
             if (d != null)
