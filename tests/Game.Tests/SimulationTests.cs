@@ -14,50 +14,17 @@ namespace Game.Tests
 	[Collection(ServerFixture.Name)]
 	public class SimulationTests : IDisposable
 	{
-		public SimulationTests()
-		{
-			if (Manager.IsOnline)
-				Manager.Stop();
-			EngineLoop.Reset();
-			EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "sim-" + Guid.NewGuid().ToString("N"));
-		}
+		public SimulationTests() { TestGame.Reset(); }
 
-		public void Dispose()
-		{
-			SceneBuilder.Detach();
-			if (Manager.IsOnline)
-				Manager.Stop();
-			MatchController.Instance.Reset();
-			EngineLoop.Reset();
-		}
-
-		// Runs a server request of MatchController and returns its error (null on success).
-		private static string Request(Action<Action<string>> request)
-		{
-			string error = "no answer";
-			bool done = false;
-			request(e => { error = e; done = true; });
-			Assert.True(ServerFixture.RunUntil(() => done));
-			return error;
-		}
+		public void Dispose() { TestGame.Stop(); }
 
 		[Fact]
 		public void AMatchScoresTheServersGoalsThroughHalfTimeAndEndsOnTheResults()
 		{
-			// A guest past the tutorial's first game signs in through the Login scene to the main menu.
-			string name = ServerFixture.NewName();
-			Assert.Equal(Error.NONE, ServerFixture.SignIn(name, "pw", true));
-			Manager.LocalPlayer.ScriptMessage<string>("updateTutorial", "End");
-			Assert.True(ServerFixture.RunUntil(() => Manager.LocalPlayer.Property("tutorial", "") == "End"));
-			Manager.Stop();
-			PlayerPrefs.SetString("userId", name);
-			PlayerPrefs.SetString("pwd", "pw");
-			SceneBuilder.Attach(SceneBuilder.FindDataDir());
-			SceneManager.LoadScene("Login");
-			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 30));
+			TestGame.StartAtMainMenu();
 
-			Assert.Null(Request(cb => MatchController.Instance.RequestChallenge(null, cb)));
-			Assert.Null(Request(cb => MatchController.Instance.StartChallenge(cb)));
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.RequestChallenge(null, cb)));
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
 			SceneManager.LoadScene("Simulation");
 
 			TeamEntity home = null, away = null;
