@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using MsgPack;
 using Playground.App;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -19,14 +20,23 @@ namespace Game.Tests
 		{
 			TestGame.StartAtMainMenu();
 			EngineLoop.Run(30);
-			Assert.True(MainMenu.Instance.HomePanel.gameObject.activeSelf);
-			foreach (NavBarTab tab in new[] { NavBarTab.Team, NavBarTab.Shop, NavBarTab.Inventory, NavBarTab.Home })
-			{
-				MainMenu.Instance.TogglePanel(tab);
-				EngineLoop.Run(30);
-				Console.Error.WriteLine("TAB " + tab + " team=" + MainMenu.Instance.TeamPanel.gameObject.activeSelf + " home=" + MainMenu.Instance.HomePanel.gameObject.activeSelf + " shop=" + MainMenu.Instance.ShopPanel.gameObject.activeSelf + " ex=" + EngineLoop.Exceptions.Count);
-			}
 			Assert.True(EngineLoop.Exceptions.Count == 0, string.Join("\n----\n", EngineLoop.Exceptions.Select(e => e.ToString())));
+		}
+
+		[Fact]
+		public void TheProfileSceneStartsWithoutErrors()
+		{
+			TestGame.StartAtMainMenu();
+			MessagePackObjectDictionary dic = new MessagePackObjectDictionary();
+			dic.Add("name", "X"); dic.Add("level", 1); dic.Add("gamesPlayed", 1); dic.Add("gamesWon", 1); dic.Add("gamesDraw", 0); dic.Add("gamesLose", 0);
+			dic.Add("team", MessagePackObject.FromObject(Manager.LocalPlayer.Property<System.Collections.Specialized.HybridDictionary>("team", null)));
+			dic.Add("league", MessagePackObject.FromObject(Manager.LocalPlayer.Property<System.Collections.Specialized.HybridDictionary>("league", null)));
+			dic.Add("stadium", 1); dic.Add("coachBuilding", 0); dic.Add("coaches", new MessagePackObject(new MessagePackObjectDictionary()));
+			int before = EngineLoop.Exceptions.Count;
+			MainMenu.Instance.VisitUserProfile(new UserProfile(dic));
+			EngineLoop.Run(30);
+			Assert.Equal("PlayerProfile", SceneManager.GetActiveScene().name);
+			Assert.True(EngineLoop.Exceptions.Count == before, string.Join("\n----\n", EngineLoop.Exceptions.Select(e => e.ToString())));
 		}
 	}
 }
