@@ -38,6 +38,9 @@ namespace UnityEngine
 			return condition();
 		}
 
+		// The left button goes down during the next frame.
+		public static void Tap() { Input.s_tapFrame = Time.frameCount + 1; }
+
 		public static void Pause(bool paused)
 		{
 			Engine.Broadcast("OnApplicationFocus", !paused);

@@ -38,6 +38,7 @@ namespace UnityEngine
 			s_delta = s_unscaledDelta = 0;
 			s_timeScale = 1f;
 			s_frame = 0;
+			Input.s_tapFrame = -1;
 		}
 	}
 
@@ -138,13 +139,14 @@ namespace UnityEngine
 		public Vector2 deltaPosition { get; set; }
 	}
 
-	// No pointer device: no touches, no clicks.
+	// No pointer device: no touches; a click only where the host or a test taps (EngineLoop.Tap).
 	public static class Input
 	{
+		internal static int s_tapFrame = -1;
 		public static int touchCount { get { return 0; } }
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
-		public static bool GetMouseButtonDown(int button) { return false; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && s_tapFrame == Time.frameCount; }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
 	}
 
