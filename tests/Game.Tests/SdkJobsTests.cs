@@ -137,6 +137,9 @@ namespace Game.Tests
 
 			Assert.Equal(Error.NONE, Await<Error>(cb => Group.Unregister(club, e => cb(e))));
 			Assert.Null(Group.Instance(club));
+			Group.ScriptMessage(club, "hush");
+			ServerFixture.RunUntil(() => false, 0.5);
+			Assert.DoesNotContain("dispatch:" + club + ":hush", l.Events);
 			Assert.Equal(Error.NONE, Await<Error>(cb => Group.Sync(club, e => cb(e))));
 			Assert.Contains("group:" + club, l.Events);
 			Assert.Equal(Error.NONE, Await<Error>(cb => Group.LeaveRequest<object, object>(club, null, (r, e) => cb(e))));

@@ -79,12 +79,12 @@ namespace Protocol
 			TransManager.Send(CommType.REQ_GROUP_LISTENER_REGISTER, req, del);
 		}
 		/// <summary>
-		/// Sends the same register request type as RequestRegister.
+		/// Stops the group's updates to this player.
 		/// </summary>
 		public void RequestUnregister(string name, ReqGroupProfileDel del)
 		{
 			ReqGroupListenerRegister req = new ReqGroupListenerRegister(name);
-			TransManager.Send(CommType.REQ_GROUP_LISTENER_REGISTER, req, del);
+			TransManager.Send(CommType.REQ_GROUP_LISTENER_UNREGISTER, req, del);
 		}
 		public void RequestScriptRequest(string name, string type, byte[] args, ReqGroupRequestDel del)
         {
