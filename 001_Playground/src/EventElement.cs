@@ -28,7 +28,7 @@ public class EventElement : MonoBehaviour
 		}
 		else if (ev.HasJoined)
 		{
-			m_status.text = string.Format("{0}/{1}", ev.GamesPlayed, ev.NumGames);
+			m_status.text = string.Format("{0}/{1}  {2} / {3}", ev.GamesPlayed, ev.NumGames, StringUtility.GetLocalizedRank(ev.Rank), ev.NumPlayers);
 			m_buttonText.text = "Play";
 		}
 		else

@@ -14,13 +14,22 @@ public class EventsPanel : MonoBehaviour
 	void OnEnable()
 	{
 		EventsManager.Instance.OnEventsUpdated += Refresh;
+		// Joined or not, games played, rank and size as the server has them now.
+		foreach (EventInstance ev in EventsManager.Instance.Events.Values)
+		{
+			ev.OnValuesUpdated = Refresh;
+			ev.RefreshValues();
+		}
 		Refresh();
 	}
 
 	void OnDisable()
 	{
-		if (EventsManager.Instance != null)
-			EventsManager.Instance.OnEventsUpdated -= Refresh;
+		if (EventsManager.Instance == null)
+			return;
+		EventsManager.Instance.OnEventsUpdated -= Refresh;
+		foreach (EventInstance ev in EventsManager.Instance.Events.Values)
+			ev.OnValuesUpdated = null;
 	}
 
 	public void Close()

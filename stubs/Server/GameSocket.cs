@@ -242,6 +242,7 @@ namespace GameServer
 			}
 			p.Session = s;
 			s.Player = p;
+			EndEvents();
 			return new RspPlayerLogin { Time = Now(), Player = p.Payload(), Mailbox = MailboxInfo(p) };
 		}
 

@@ -96,9 +96,14 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>
+		/// Moves the server's clock (ms), for a test that needs time to pass.
+		/// </summary>
+		public static long ClockOffset;
+
 		public static long Now()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ClockOffset;
 		}
 	}
 }
