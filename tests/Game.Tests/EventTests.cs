@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using GameServer;
+using Playground.App;
+using Playground.Extension;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Events: the events panel of the home screen joins an event, its matches count, and its prize is claimed at the end.
+	[Collection(ServerFixture.Name)]
+	public class EventTests : IDisposable
+	{
+		public EventTests() { TestGame.Reset(); }
+
+		public void Dispose()
+		{
+			Server.ClockOffset = 0;
+			TestGame.Stop();
+		}
+
+		// The panel's row of an event (or of a prize), as the home screen's events button shows them.
+		private static EventElement Row(EventInstance ev)
+		{
+			return UnityEngine.Object.FindObjectsOfType<EventElement>().First(e => e.Event == ev && e.gameObject.activeInHierarchy);
+		}
+
+		private static void ReopenPanel()
+		{
+			MainMenu.Instance.HomePanel.CloseEventsPanel();
+			MainMenu.Instance.HomePanel.OpenEventsPanel();
+		}
+
+		// Clicks the row, then OK on the popup it opens.
+		private static void JoinThroughPanel(EventInstance ev)
+		{
+			Row(ev).OnClick();
+			UnityEngine.Object.FindObjectOfType<Popup>().OnOkClicked();
+		}
+
+		[Fact]
+		public void JoinPlayTheMatchesAndClaimThePrize()
+		{
+			TestGame.StartAtMainMenu();
+			EventInstance cup = EventsManager.Instance.Events["weekend_cup"];
+			Assert.True(ServerFixture.RunUntil(() => cup.Icon != null, 5), "no icon");
+			MainMenu.Instance.HomePanel.OpenEventsPanel();
+			int coins = User.Instance.Coins;
+			JoinThroughPanel(cup);
+			Assert.True(ServerFixture.RunUntil(() => cup.HasJoined && cup.NumPlayers > 0));
+			Assert.Equal(coins - cup.Price, User.Instance.Coins);
+			Assert.InRange(cup.Rank, 1, cup.NumPlayers);
+
+			// An event match, played as a league match is, counts in the event's games played.
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.RequestChallenge(cup, cb)));
+			Assert.Same(cup, MatchController.Instance.Event);
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
+			MatchResultResponse result = null;
+			MatchController.Instance.GetMatchResult(r => result = r);
+			Assert.True(ServerFixture.RunUntil(() => result != null));
+			ReopenPanel();
+			Assert.True(ServerFixture.RunUntil(() => cup.GamesPlayed == 1));
+
+			// The week is over: the prize for the player's rank comes, and claiming it credits its items.
+			Server.ClockOffset = (long)(cup.EndDate - DateTime.UtcNow).TotalMilliseconds + 1000;
+			ReopenPanel();
+			Assert.True(ServerFixture.RunUntil(() => EventsManager.Instance.Prizes.Count == 1));
+			EventInstance prize = EventsManager.Instance.Prizes.Values.Single();
+			Assert.Equal(1, prize.GamesPlayed);
+			EventDBData.PrizeItemDBData item = prize.Prize.items.Single();
+			long before = Inventory.GetCount(item.id);
+			Row(prize).OnClick();
+			Assert.True(ServerFixture.RunUntil(() => EventsManager.Instance.Prizes.Count == 0 && Inventory.GetCount(item.id) == before + item.value));
+			Assert.Null(Manager.LocalPlayer.Property<object>("weekend_cup", null));
+		}
+
+		[Fact]
+		public void AJoinIsRefusedByAnEntryFilter()
+		{
+			TestGame.StartAtMainMenu();
+			EventInstance cup = EventsManager.Instance.Events["pro_cup"];
+			int fp = User.Instance.FP;
+			Assert.Equal("Pro Cup is not open to your tier", TestGame.Request(cb => cup.Join(cb)));
+			Assert.False(cup.HasJoined);
+			Assert.Equal(fp, User.Instance.FP);
+		}
+	}
+}
