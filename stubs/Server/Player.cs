@@ -194,7 +194,7 @@ namespace GameServer
 
 		/// <summary>
 		/// A team drawn from player_db: for each pitch position a player of the rarity who can play there, then
-		/// StartSubs more as substitutes (pitch positions 12 on).
+		/// StartSubs more on the bench (pitch position 0; -1 is the reserve).
 		/// </summary>
 		public Dictionary<string, object> NewTeam(string formation, string rarity)
 		{
@@ -213,7 +213,7 @@ namespace GameServer
 				players[id.ToString()] = new Dictionary<string, object>
 				{
 					{ "playerID", id }, { "playerDbID", (long)db["playerID"] }, { "coinsSellValue", (long)db["sell_back_price_coins"] },
-					{ "positionBoost", 0L }, { "pitchPosition", (long)pitch }, { "condition", 1.0 }, { "links", new List<object>() },
+					{ "positionBoost", 0L }, { "pitchPosition", pitch <= positions.Count ? (long)pitch : 0L }, { "condition", 1.0 }, { "links", new List<object>() },
 					{ "level", 1L }, { "upgrade_bt", 0L }, { "gamesLeft", StartContractGames }, { "gamesPlayed", 0L }, { "goalsScored", 0L }
 				};
 			}
