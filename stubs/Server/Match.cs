@@ -177,7 +177,11 @@ namespace GameServer
 			{
 				Dictionary<string, object> joined = p.Map(eventId);
 				if (joined != null)
+				{
 					joined["gamesPlayed"] = Convert.ToInt64(joined.GetValueOrDefault("gamesPlayed")) + 1;
+					// The event's ranking counts points as a league table does.
+					joined["score"] = Convert.ToInt64(joined.GetValueOrDefault("score")) + (result == "win" ? 3 : result == "draw" ? 1 : 0);
+				}
 			}
 			else
 			{

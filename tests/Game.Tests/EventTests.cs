@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using GameHost;
 using GameServer;
 using Playground.App;
 using Playground.Extension;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
@@ -29,6 +31,15 @@ namespace Game.Tests
 		{
 			MainMenu.Instance.HomePanel.CloseEventsPanel();
 			MainMenu.Instance.HomePanel.OpenEventsPanel();
+		}
+
+		// The same player opens the game again.
+		private static void StartAgain()
+		{
+			TestGame.Stop();
+			SceneBuilder.Attach(SceneBuilder.FindDataDir());
+			SceneManager.LoadScene("Login");
+			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 30), "not in MainMenu");
 		}
 
 		// Clicks the row, then OK on the popup it opens.
@@ -61,10 +72,13 @@ namespace Game.Tests
 			ReopenPanel();
 			Assert.True(ServerFixture.RunUntil(() => cup.GamesPlayed == 1));
 
-			// The week is over: the prize for the player's rank comes, and claiming it credits its items.
+			// A match of the event is left unplayed and the week ends: the next start goes to the main menu, and the
+			// prize for the player's rank has come; claiming it credits its items.
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.RequestChallenge(cup, cb)));
 			Server.ClockOffset = (long)(cup.EndDate - DateTime.UtcNow).TotalMilliseconds + 1000;
-			ReopenPanel();
-			Assert.True(ServerFixture.RunUntil(() => EventsManager.Instance.Prizes.Count == 1));
+			StartAgain();
+			Assert.Null(Manager.LocalPlayer.Property<object>("session", null));
+			MainMenu.Instance.HomePanel.OpenEventsPanel();
 			EventInstance prize = EventsManager.Instance.Prizes.Values.Single();
 			Assert.Equal(1, prize.GamesPlayed);
 			EventDBData.PrizeItemDBData item = prize.Prize.items.Single();
