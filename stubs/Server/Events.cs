@@ -171,10 +171,7 @@ namespace GameServer
 			switch (type)
 			{
 				case "league":
-					int place = 1;
-					for (string league = FirstLeague(); league != (string)p.Map("league")["name"]; place++)
-						league = (string)Tuning.Get("leagues")[league]["nextLeague"];
-					return place;
+					return LeagueRank((string)p.Map("league")["name"]) + 1;
 				case "tier":
 					return (int)Enum.Parse<PlayerStatus>((string)Tuning.Get("xpLevels")[p.Long("level").ToString()]["status"]);
 				case "nation":
