@@ -234,6 +234,9 @@ namespace GameServer
 			}
 
 			long xp = p.Long("xp") + (long)matchRewards["xp"] + (leagueRewards == null ? 0 : (long)leagueRewards["xp"]);
+			// A coach point for each xpCoachPointRatio xp, as the results screen counts them.
+			long ratio = (long)s.Tuning.Get("info")["xpCoachPointRatio"];
+			p.Add("coach_points", xp / ratio - p.Long("xp") / ratio);
 			p["xp"] = xp;
 			p["level"] = ((JObject)s.Tuning.Get("xpLevels")).Properties().Where(x => xp >= (long)x.Value["required"]).Max(x => (long)x.Value["level"]);
 			foreach (Dictionary<string, object> r in new[] { matchRewards, leagueRewards }.Where(r => r != null))

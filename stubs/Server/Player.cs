@@ -147,6 +147,15 @@ namespace GameServer
 		private long m_nextPlayerKey = 100000;
 		private long m_nextTeamPlayerId = 1;
 
+		/// <summary>
+		/// A player by key, or null.
+		/// </summary>
+		public Player FindPlayer(long key)
+		{
+			Player p;
+			return m_players.TryGetValue(key, out p) ? p : null;
+		}
+
 		private Player NewPlayer()
 		{
 			Player p = new Player { Key = ++m_nextPlayerKey };

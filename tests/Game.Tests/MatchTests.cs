@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameHost;
+using GameServer;
+using Playground.App;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The match requests through MatchController as the scenes call it: the league change at the end of a season
+	// and of the play-offs, the refusals, and a saved match resumed at sign-in.
+	[Collection(ServerFixture.Name)]
+	public class MatchTests : IDisposable
+	{
+		public MatchTests() { TestGame.Reset(); }
+
+		public void Dispose() { TestGame.Stop(); }
+
+		// Sets the signed-in player's league record on the server; the next reply brings it to the client.
+		private static Dictionary<string, object> SetLeague(string league, long won, long draw, long lost)
+		{
+			Dictionary<string, object> record = Server.NewLeagueRecord(league);
+			record["won"] = won;
+			record["draw"] = draw;
+			record["lost"] = lost;
+			ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key)["league"] = record;
+			return record;
+		}
+
+		// A match from the challenge to the result without the simulation scene; returns the result and the points
+		// the match gave.
+		private static MatchResultResponse Play(out int points)
+		{
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.RequestChallenge(null, cb)));
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
+			MatchResultResponse result = null;
+			bool done = false;
+			MatchController.Instance.GetMatchResult(r => { result = r; done = true; });
+			Assert.True(ServerFixture.RunUntil(() => done));
+			User.Instance.UpdateLeague();
+			int scored = result.goals.Count(g => g.team == 0), conceded = result.goals.Count - scored;
+			points = scored > conceded ? 3 : scored == conceded ? 1 : 0;
+			return result;
+		}
+
+		[Fact]
+		public void TheLastGameOfASeasonPromotesSendsToThePlayOffsKeepsOrRelegates()
+		{
+			TestGame.StartAtMainMenu();
+			int points;
+
+			// 24 points after 9 of 10 games: promoted, with the reward of the best promotion reached.
+			SetLeague("amateur", 8, 0, 1);
+			MatchResultResponse r = Play(out points);
+			Assert.Equal(LeagueResult.promotion, r.leagueResult);
+			Assert.Equal("l2", r.leagueId);
+			Assert.Equal(24 + points >= 25 ? 500 : 300, r.leagueRewards.coins);
+			Assert.Equal(new List<string> { "fergie_time" }, r.unlockedCards);
+			Assert.True(User.Instance.Inventory.Cards["fergie_time"].Unlocked);
+			Assert.Equal("l2", User.Instance.League.ID);
+			Assert.Equal(0, User.Instance.League.PlayedGames);
+
+			// 14 points after 9: the play-offs, no reward yet.
+			SetLeague("amateur", 4, 2, 3);
+			r = Play(out points);
+			Assert.Equal(LeagueResult.playOffs, r.leagueResult);
+			Assert.Null(r.leagueRewards);
+			Assert.Equal("amateur", User.Instance.League.ID);
+			Assert.Equal(0, User.Instance.League.PlayOffs.GamesPlayed);
+
+			// The fifth play-off game with 9 points already: promoted with the play-offs' reward.
+			SetLeague("amateur", 4, 2, 4)["playOffs"] = new Dictionary<string, object> { { "won", 3L }, { "draw", 0L }, { "lost", 1L }, { "goalsScored", 3L }, { "goalsConceded", 1L } };
+			r = Play(out points);
+			Assert.Equal(LeagueResult.promotion, r.leagueResult);
+			Assert.Equal(100, r.leagueRewards.coins);
+			Assert.Equal("l2", User.Instance.League.ID);
+
+			// Below the relegation points (8 in l2): a league change down, without a reward.
+			SetLeague("l2", 0, 0, 9);
+			r = Play(out points);
+			Assert.Equal(LeagueResult.promotion, r.leagueResult);
+			Assert.Null(r.leagueRewards);
+			Assert.Equal("amateur", User.Instance.League.ID);
+
+			// Between relegation and the play-offs: the same league starts again.
+			SetLeague("l2", 2, 2, 5);
+			r = Play(out points);
+			Assert.Equal(LeagueResult.noChange, r.leagueResult);
+			Assert.Equal("l2", User.Instance.League.ID);
+			Assert.Equal(0, User.Instance.League.PlayedGames);
+		}
+
+		[Fact]
+		public void TheServerRefusesAMatchOutOfTurn()
+		{
+			TestGame.StartAtMainMenu();
+			MatchResultResponse result = new MatchResultResponse();
+			MatchController.Instance.GetMatchResult(r => result = r);
+			Assert.True(ServerFixture.RunUntil(() => result == null));
+
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.RequestChallenge(null, cb)));
+			MatchController.Instance.AddUserCard(User.Instance.Inventory.Cards["total_football"]);
+			Assert.Equal("card not unlocked", TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
+			MatchController.Instance.ClearUserCards();
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
+			bool? played = null;
+			MatchController.Instance.PlayCard(0, User.Instance.Inventory.Cards["super_star1"], 10, ok => played = ok);
+			Assert.True(ServerFixture.RunUntil(() => played != null));
+			Assert.False(played);
+		}
+
+		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup.
+		private static void Resume(string scene)
+		{
+			TestGame.Stop();
+			SceneBuilder.Attach(SceneBuilder.FindDataDir());
+			SceneManager.LoadScene("Login");
+			Popup popup = null;
+			Assert.True(ServerFixture.RunUntil(() => (popup = UnityEngine.Object.FindObjectOfType<Popup>()) != null && popup.OnOk != null, 30), "no popup");
+			popup.OnOkClicked();
+			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == scene), "not in " + scene);
+		}
+
+		[Fact]
+		public void AnUnfinishedMatchResumesAtSignInInPrematchOrResults()
+		{
+			TestGame.StartAtMainMenu();
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.RequestChallenge(null, cb)));
+			string opponent = MatchController.Instance.OpponentName;
+
+			Resume("Prematch");
+			Assert.Equal(opponent, MatchController.Instance.OpponentName);
+			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
+
+			Resume("Results");
+			bool shown = false;
+			ResultsPanel.Instance.OnContinueButtonEnable = b => shown = true;
+			Assert.True(ServerFixture.RunUntil(() => shown), "no result");
+			Assert.Equal(1, User.Instance.League.PlayedGames);
+			Assert.Null(User.Instance.GetSessionData());
+		}
+	}
+}
