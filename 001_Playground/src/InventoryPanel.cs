@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Inventory tab: the unlocked tactical cards, whose info panel upgrades (crafts) a card, and the
-// contracts tab.
+// Inventory tab: the tactical cards (those of a league not yet reached dimmed and locked), whose info panel
+// upgrades (crafts) a card, and the contracts tab.
 public class InventoryPanel : MonoBehaviour
 {
 	[SerializeField] private LockerCardElement m_cardTemplate;
@@ -32,18 +32,9 @@ public class InventoryPanel : MonoBehaviour
 			element.Init(contract, null);
 			m_contracts.Add(element);
 		}
-	}
-
-	// Cards unlocked since the last visit get their element here; counts are refreshed.
-	void OnEnable()
-	{
-		AppController.Instance.googleAnalyticsV4.LogScreen("Inventory");
 
 		foreach (TacticalCard card in User.Instance.Inventory.Cards.Values)
 		{
-			if (!card.Unlocked || m_cards.Exists(x => x.TacticalCard == card))
-				continue;
-
 			LockerCardElement element = Instantiate(m_cardTemplate);
 			element.transform.SetParent(m_cardsContainer, false);
 			element.gameObject.SetActive(true);
@@ -51,9 +42,20 @@ public class InventoryPanel : MonoBehaviour
 			element.onClicked += OnCardClicked;
 			m_cards.Add(element);
 		}
+	}
+
+	// Counts, levels and locks are refreshed on each visit (the league may have changed).
+	void OnEnable()
+	{
+		AppController.Instance.googleAnalyticsV4.LogScreen("Inventory");
 
 		foreach (LockerCardElement element in m_cards)
+		{
 			element.RefreshData();
+			CanvasGroup group = element.GetComponent<CanvasGroup>();
+			group.interactable = GameData.Instance.IsLeagueUnlocked(User.Instance.League.ID, element.TacticalCard.LeagueUnlock);
+			group.alpha = group.interactable ? 1f : 0.25f;
+		}
 		foreach (ContractElement element in m_contracts)
 			element.RefreshData();
 	}

@@ -17,22 +17,22 @@ public class TacticalCardRarity
 	}
 
 	/// <summary>
-	/// Levels are 1-based, so level 1 reads entry 0. The level must be between 1 and the number of
-	/// entries.
+	/// Levels are 1-based, so level 1 reads entry 0, as does level 0 (a card not owned). The level must
+	/// not pass the number of entries.
 	/// </summary>
 	public int GetUpgradeQuantity(int level)
 	{
-		return (int)m_dbData.levels [level - 1].upgrade_quantity;
+		return (int)m_dbData.levels [Mathf.Max(level, 1) - 1].upgrade_quantity;
 	}
 
 	public int GetUpgradePrice(int level)
 	{
-		return (int)m_dbData.levels [level - 1].upgrade_price;
+		return (int)m_dbData.levels [Mathf.Max(level, 1) - 1].upgrade_price;
 	}
 
 	public float GetEfficiency(int level)
 	{
-		return (float)m_dbData.levels [level - 1].influence;
+		return (float)m_dbData.levels [Mathf.Max(level, 1) - 1].influence;
 	}
 
 	private TacticalCardRarityDBData m_dbData;

@@ -96,9 +96,14 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>
+		/// Moves the server clock on (ms), for tests of timers.
+		/// </summary>
+		public static long ClockOffset;
+
 		public static long Now()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ClockOffset;
 		}
 	}
 }
