@@ -63,5 +63,55 @@ namespace Game.Tests
 			Assert.Equal("level required", TestGame.Request(cb => User.Instance.Stadium.Upgrade(cb)));
 			Assert.Equal("", ClubErrors());
 		}
+
+		[Fact]
+		public void TheCoachBuildingIsHurriedACoachHiredAndHisSkillsLearnedHurriedOrRefused()
+		{
+			TestGame.StartAtMainMenu();
+			HomePanel home = MainMenu.Instance.HomePanel;
+			home.OpenCoachBuildingPanel();
+			CoachBuildingPanel panel = home.CoachBuildingPanel;
+			panel.Upgrade();
+			panel.BuildingUpgradePopup.Confirm();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsUpgrading));
+			Assert.True(Scheduled("CoachNotificationId"));
+
+			// Building the first level is hurried free.
+			panel.Upgrade();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsBuilt));
+			Assert.False(User.Instance.CoachBuilding.IsUpgrading);
+			Assert.False(Scheduled("CoachNotificationId"));
+			Assert.Equal(50, User.Instance.FP);
+
+			CoachElement gk = panel.CoachElements.Find(x => x.Coach.ID == "coach_gk");
+			gk.UnlockCoach();
+			Assert.True(ServerFixture.RunUntil(() => gk.Coach.IsUnlocked && gk.Skills[0].isActiveAndEnabled));
+			Assert.False(User.Instance.CoachBuilding.HasAvailableCoaches);
+
+			// The first skill, for coach points, is hurried free; the second, for coins, for fury points after a
+			// confirmation.
+			SkillElement points = gk.Skills.Find(x => x.Skill.ID == "gk_skill1"), coins = gk.Skills.Find(x => x.Skill.ID == "gk_skill2");
+			points.LearnSkill();
+			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearning));
+			Assert.Equal(5, User.Instance.CP);
+			Assert.True(Scheduled("gk_skill1NotificationId"));
+			points.LearnSkill();
+			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearned));
+			Assert.False(Scheduled("gk_skill1NotificationId"));
+
+			coins.LearnSkill();
+			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearning));
+			Assert.Equal(500, User.Instance.Coins);
+			coins.LearnSkill();
+			UnityEngine.Object.FindObjectOfType<Popup>().OnOkClicked();
+			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearned));
+			Assert.Equal(49, User.Instance.FP);
+			Assert.Equal(2, gk.Coach.Level);
+			Assert.Equal(0.04f, gk.Coach.Boost, 3);
+
+			CoachSkill dear = gk.Coach.LevelSkills.Find(x => x.ID == "gk_skill4");
+			Assert.Equal("not enough coins", TestGame.Request(cb => gk.Coach.LearnSkill(dear, cb)));
+			Assert.Equal("", ClubErrors());
+		}
 	}
 }
