@@ -97,7 +97,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Moves the server clock on (ms), for tests of timers.
+		/// Moves the server's clock (ms), for a test that needs time to pass.
 		/// </summary>
 		public static long ClockOffset;
 
