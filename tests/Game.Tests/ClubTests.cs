@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using Assets.SimpleAndroidNotifications;
+using GameServer;
+using Playground.App;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The club from the home screen: the stadium and coach building upgrades, coaches and their skills, each through
+	// its panel's handler and the server stand-in.
+	[Collection(ServerFixture.Name)]
+	public class ClubTests : IDisposable
+	{
+		public ClubTests() { TestGame.Reset(); }
+
+		public void Dispose()
+		{
+			Server.ClockOffset = 0;
+			TestGame.Stop();
+		}
+
+		// Moves the server clock on and lets the client's clock follow it.
+		private static void MoveClockOn(int seconds)
+		{
+			Server.ClockOffset += seconds * 1000L;
+			long before = Manager.ServerNowUtc;
+			Manager.ClockSync();
+			Assert.True(ServerFixture.RunUntil(() => Manager.ServerNowUtc - before > seconds * 1000L - 5000));
+		}
+
+		private static bool Scheduled(string pref)
+		{
+			return PlayerPrefs.HasKey(pref) && NotificationManager.Scheduled.Any(n => n.id == PlayerPrefs.GetInt(pref));
+		}
+
+		// The exceptions thrown in the club's classes (the other screens of the scene are not these tests' concern).
+		private static string ClubErrors()
+		{
+			return string.Join("\n", EngineLoop.Exceptions.Select(e => e.ToString()).Where(e => new[] { "Stadium", "Coach", "Skill", "BuildingUpgrade" }.Any(e.Contains)));
+		}
+
+		[Fact]
+		public void TheStadiumUpgradeEndsWhenTheServerClockPassesItThenTheNextLevelWantsAHigherXPLevel()
+		{
+			TestGame.StartAtMainMenu();
+			HomePanel home = MainMenu.Instance.HomePanel;
+			home.OpenStadiumPanel();
+			home.StadiumPanel.Upgrade();
+			home.StadiumPanel.BuildingUpgradePopup.Confirm();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.IsUpgrading));
+			Assert.Equal(0, User.Instance.Coins);
+			Assert.InRange(User.Instance.Stadium.UpgradeTimeLeft, 55, 60);
+			Assert.True(Scheduled("StadiumNotificationId"));
+
+			MoveClockOn(61);
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.Level == 2));
+			Assert.False(User.Instance.Stadium.IsUpgrading);
+			Assert.False(Scheduled("StadiumNotificationId"));
+			Assert.Equal(0.1f, User.Instance.Stadium.CoinsBonus);
+
+			Assert.Equal("level required", TestGame.Request(cb => User.Instance.Stadium.Upgrade(cb)));
+			Assert.Equal("", ClubErrors());
+		}
+
+		[Fact]
+		public void TheCoachBuildingIsHurriedACoachHiredAndHisSkillsLearnedHurriedOrRefused()
+		{
+			TestGame.StartAtMainMenu();
+			HomePanel home = MainMenu.Instance.HomePanel;
+			home.OpenCoachBuildingPanel();
+			CoachBuildingPanel panel = home.CoachBuildingPanel;
+			panel.Upgrade();
+			panel.BuildingUpgradePopup.Confirm();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsUpgrading));
+			Assert.True(Scheduled("CoachNotificationId"));
+
+			// Building the first level is hurried free.
+			panel.Upgrade();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsBuilt));
+			Assert.False(User.Instance.CoachBuilding.IsUpgrading);
+			Assert.False(Scheduled("CoachNotificationId"));
+			Assert.Equal(50, User.Instance.FP);
+
+			CoachElement gk = panel.CoachElements.Find(x => x.Coach.ID == "coach_gk");
+			gk.UnlockCoach();
+			Assert.True(ServerFixture.RunUntil(() => gk.Coach.IsUnlocked && gk.Skills[0].isActiveAndEnabled));
+			Assert.False(User.Instance.CoachBuilding.HasAvailableCoaches);
+
+			// The first skill, for coach points, is hurried free; the second, for coins, for fury points after a
+			// confirmation.
+			SkillElement points = gk.Skills.Find(x => x.Skill.ID == "gk_skill1"), coins = gk.Skills.Find(x => x.Skill.ID == "gk_skill2");
+			points.LearnSkill();
+			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearning));
+			Assert.Equal(5, User.Instance.CP);
+			Assert.True(Scheduled("gk_skill1NotificationId"));
+			points.LearnSkill();
+			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearned));
+			Assert.False(Scheduled("gk_skill1NotificationId"));
+
+			coins.LearnSkill();
+			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearning));
+			Assert.Equal(500, User.Instance.Coins);
+			coins.LearnSkill();
+			UnityEngine.Object.FindObjectOfType<Popup>().OnOkClicked();
+			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearned));
+			Assert.Equal(49, User.Instance.FP);
+			Assert.Equal(2, gk.Coach.Level);
+			Assert.Equal(0.04f, gk.Coach.Boost, 3);
+
+			CoachSkill dear = gk.Coach.LevelSkills.Find(x => x.ID == "gk_skill4");
+			Assert.Equal("not enough coins", TestGame.Request(cb => gk.Coach.LearnSkill(dear, cb)));
+			Assert.Equal("", ClubErrors());
+		}
+	}
+}
