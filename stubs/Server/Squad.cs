@@ -65,15 +65,6 @@ namespace GameServer
 			};
 		}
 
-		private static object Copy(object v)
-		{
-			Dictionary<string, object> d = v as Dictionary<string, object>;
-			if (d != null)
-				return d.ToDictionary(e => e.Key, e => Copy(e.Value));
-			List<object> l = v as List<object>;
-			return l != null ? l.Select(Copy).ToList() : v;
-		}
-
 		/// <summary>
 		/// Player in goes to pitchPosition (-1 the reserves, 0 the bench, 1-11 the pitch); the other player takes the
 		/// place player in leaves. A player in from the pending pack leaves no place: the other one then goes to the
@@ -105,7 +96,7 @@ namespace GameServer
 			{
 				Dictionary<string, object> twin = list.Values.Cast<Dictionary<string, object>>().FirstOrDefault(x => x != pin && x != other && Pitch(x) >= 0 && x["playerDbID"].Equals(pin["playerDbID"]));
 				if (twin != null)
-					return "playerDbID:" + (string)Db(twin)["fullName"];
+					return "playerDbID:" + (string)Db(twin)["name"];
 			}
 			pin["pitchPosition"] = pitch;
 			list[pin["playerID"].ToString()] = pin;
@@ -125,24 +116,6 @@ namespace GameServer
 				return Failure(refused);
 			Pending(p).RemoveAll(x => Convert.ToInt64(((Dictionary<string, object>)x)["playerID"]) == Convert.ToInt64(args["playerID"]));
 			return Success(new Dictionary<string, object> { { "team", p.Map("team") } });
-		}
-
-		/// <summary>
-		/// The team as modifyPlayer would make it, without the player moved out; nothing is kept.
-		/// </summary>
-		[ScriptRequest("simulateSub")]
-		private static object SimulateSub(Server s, Player p, Dictionary<string, object> args)
-		{
-			Dictionary<string, object> team = (Dictionary<string, object>)Copy(p.Map("team"));
-			object otherId;
-			args.TryGetValue("otherPlayerId", out otherId);
-			string refused = s.Move(p, team, args);
-			if (refused != null)
-				return Failure(refused);
-			if (otherId != null)
-				((Dictionary<string, object>)team["playerList"]).Remove(Convert.ToInt64(otherId).ToString());
-			s.RateTeam(team);
-			return Success(team);
 		}
 
 		[ScriptRequest("switchFormation")]
