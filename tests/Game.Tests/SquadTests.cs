@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Assets.SimpleAndroidNotifications;
+using Playground.App;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The squad jobs of the team screens: the game's Team/User (and the screens' handlers) against the server stand-in.
+	[Collection(ServerFixture.Name)]
+	public class SquadTests : IDisposable
+	{
+		public SquadTests()
+		{
+			TestGame.Reset();
+			TestGame.StartAtMainMenu();
+		}
+
+		public void Dispose()
+		{
+			TestGame.Stop();
+		}
+
+		private static Team Team { get { return User.Instance.Team; } }
+
+		// The signed-in player's state on the server, for the givens no request makes.
+		private static GameServer.Player OnServer()
+		{
+			object server = typeof(ServerFixture).GetField("s_server", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			object players = typeof(GameServer.Server).GetField("m_players", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+			return ((Dictionary<long, GameServer.Player>)players)[Manager.LocalPlayer.Key];
+		}
+
+		private static Dictionary<string, object> ServerTeam()
+		{
+			return (Dictionary<string, object>)OnServer().Map("team")["playerList"];
+		}
+
+		private static long s_copyId = 900000;
+
+		// Given: copies of these squad players (level 1) wait in the pending pack; returns them as the client sees them.
+		private static List<PlayerInstance> GivenPendingCopies(params PlayerInstance[] of)
+		{
+			List<object> pack = new List<object>();
+			foreach (PlayerInstance pi in of)
+			{
+				Dictionary<string, object> copy = new Dictionary<string, object>((Dictionary<string, object>)ServerTeam()[pi.ID.ToString()]);
+				copy["playerID"] = ++s_copyId;
+				copy["pitchPosition"] = -1L;
+				copy["level"] = 1L;
+				copy["upgrade_bt"] = 0L;
+				copy["links"] = new List<object>();
+				pack.Add(copy);
+			}
+			OnServer()["currentPack"] = pack;
+			Manager.LocalPlayer.ScriptMessage("updatePlayersCondition");
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.HasPendindPlayers && User.Instance.GetPendingPlayers().Count == of.Length));
+			return User.Instance.GetPendingPlayers();
+		}
+
+		private static PlayerInstance ToReserve(PlayerInstance pending)
+		{
+			Assert.Null(TestGame.Request(cb => Team.AddPlayerToReserve(pending, null, cb)));
+			return Team.GetPlayer(pending.ID);
+		}
+
+		private static PlayerInstance Starter(int pitch)
+		{
+			return Team.GetPlayerFromPitchosition(pitch);
+		}
+
+		private static bool Ok(Action<Action<bool>> request)
+		{
+			bool? ok = null;
+			request(b => ok = b);
+			Assert.True(ServerFixture.RunUntil(() => ok.HasValue), "no answer");
+			return ok.Value;
+		}
+
+		[Fact]
+		public void SubstituteSendToReservesSwitchFormationAndCancel()
+		{
+			PlayerInstance s5 = Starter(5), s6 = Starter(6), s7 = Starter(7), bench = Team.GetPlayerFromPitchosition(0);
+			List<PlayerInstance> pending = GivenPendingCopies(s5, s6, s7, s7, s7, s7);
+			PlayerInstance reserve = ToReserve(pending[0]);
+			Assert.True(reserve.IsReserve);
+
+			// A reserve comes on for a starter, who goes to the reserves.
+			Assert.Null(TestGame.Request(cb => Team.SubstitutePlayer(reserve, 5, s5, false, cb)));
+			Assert.Equal(5, reserve.PitchPosition);
+			Assert.True(s5.IsReserve);
+			Assert.Equal(-1L, ((Dictionary<string, object>)ServerTeam()[s5.ID.ToString()])["pitchPosition"]);
+
+			// Refused: a copy of a starter cannot join the match squad.
+			PlayerInstance twin = ToReserve(pending[1]);
+			Assert.Equal(s6.Name + " is already in your match squad!", TestGame.Request(cb => Team.SubstitutePlayer(twin, 0, bench, false, cb)));
+			Assert.True(twin.IsReserve);
+
+			// Refused: no reserve place left (the stadium's 5).
+			ToReserve(pending[2]);
+			ToReserve(pending[3]);
+			PlayerInstance last = ToReserve(pending[4]);
+			Assert.Equal(5, Team.Players.Values.Count(x => x.IsReserve));
+			Assert.Equal("Your squad is full", TestGame.Request(cb => Team.AddPlayerToReserve(pending[5], null, cb)));
+			// A replacement takes a full reserve's place.
+			Assert.Null(TestGame.Request(cb => Team.AddPlayerToReserve(pending[5], last, cb)));
+			Assert.False(Team.Players.ContainsKey(last.ID));
+			Assert.False(User.Instance.HasPendindPlayers);
+
+			Assert.True(Ok(cb => Team.ChangeFormation("433", cb)));
+			Assert.Equal("433", Team.Formation.ID);
+			Assert.Equal("433", OnServer().Map("team")["formation"]);
+			Assert.False(Ok(cb => Team.ChangeFormation("999", cb)));
+
+			// A previewed change is cancelled locally; the server's team never had it.
+			PlayerInstance s8 = Starter(8);
+			PlayerInstance newcomer = GivenPendingCopies(s8)[0];
+			Assert.Null(TestGame.Request(cb => Team.SimuatePlayerChange(newcomer, s8, 8, cb)));
+			Assert.True(Team.Players.ContainsKey(newcomer.ID));
+			Team.CancelPlayerChange(newcomer);
+			Assert.False(Team.Players.ContainsKey(newcomer.ID));
+			Assert.Equal(8, Team.GetPlayer(s8.ID).PitchPosition);
+			Assert.False(ServerTeam().ContainsKey(newcomer.ID.ToString()));
+		}
+
+		[Fact]
+		public void SellRenewContractAndRestoreCondition()
+		{
+			PlayerInstance s2 = Starter(2);
+			PlayerInstance reserve = ToReserve(GivenPendingCopies(s2)[0]);
+			int coins = User.Instance.Coins;
+			Assert.Null(TestGame.Request(cb => User.Instance.SellPlayer(reserve, cb)));
+			Assert.Equal(coins + reserve.CoinsSellValue, (int)OnServer().Count("coins"));
+			Assert.False(ServerTeam().ContainsKey(reserve.ID.ToString()));
+			// Refused: a starter is not sold.
+			TestGame.Request(cb => User.Instance.SellPlayer(s2, cb));
+			Assert.True(ServerTeam().ContainsKey(s2.ID.ToString()));
+			Assert.Equal(coins + reserve.CoinsSellValue, (int)OnServer().Count("coins"));
+
+			// A contract dropped on the player card's contracts adds its games.
+			MainMenu.Instance.PlayerCardPopup.Show(s2);
+			PlayerContractDropArea drop = MainMenu.Instance.PlayerCardPopup.transform.Find("Card/Contracts").GetComponent<PlayerContractDropArea>();
+			drop.gameObject.SetActive(true);
+			int games = s2.GamesLeft;
+			ContractElement.s_draggingContract = UnityEngine.Object.FindObjectsOfType<ContractElement>().First(x => x.Contract != null && x.Contract.ID == "contract_5");
+			drop.OnDrop(null);
+			Assert.True(ServerFixture.RunUntil(() => Team.GetPlayer(s2.ID).GamesLeft == games + 5));
+			Assert.Equal(1, (int)OnServer().Count("contract_5"));
+			// Refused: no such contract in the inventory.
+			Assert.False(Ok(cb => User.Instance.ApplyContractToPlayer("contract_10", s2.ID, cb)));
+
+			// Condition bought back with fury points (50): 0.7 would cost 60, 0.6 costs 40.
+			((Dictionary<string, object>)ServerTeam()[s2.ID.ToString()])["condition"] = 0.2;
+			Manager.LocalPlayer.ScriptMessage("updatePlayersCondition");
+			Assert.True(ServerFixture.RunUntil(() => { Team.SyncData(); return s2.Condition < 0.3f; }));
+			Assert.False(Ok(cb => Team.RecoverPlayerCondition(s2.ID, 0.9f, cb)));
+			Assert.True(Ok(cb => Team.RecoverPlayerCondition(s2.ID, 0.6f, cb)));
+			Assert.Equal(0.6f, s2.Condition, 3);
+			Assert.Equal(10, (int)OnServer().Count("fury_points"));
+
+			// The periodic message: ten minutes since the last one restore 0.1 and the screen hears of it.
+			Dictionary<string, object> team = OnServer().Map("team");
+			team["condition_lu"] = Convert.ToInt64(team["condition_lu"]) - 10 * 60000;
+			bool updated = false;
+			Team.OnConditionUpdated += () => updated = true;
+			Team.RefreshPlayerConditions();
+			Assert.True(ServerFixture.RunUntil(() => updated));
+			Assert.Equal(0.7f, s2.Condition, 2);
+		}
+
+		[Fact]
+		public void UpgradeWithACopyHurryAndFinishWithTheReminder()
+		{
+			PlayerInstance s3 = Starter(3);
+			List<PlayerInstance> pending = GivenPendingCopies(s3, s3);
+			PlayerInstance a = ToReserve(pending[0]), b = ToReserve(pending[1]);
+
+			// A reserve copy is used first; the upgrade costs 500 coins and sets a local reminder.
+			PlayerInstance used = null;
+			Team.UpgradePlayer(a, (e, removed) => { Assert.Null(e); used = removed; });
+			Assert.True(ServerFixture.RunUntil(() => used != null));
+			Assert.Equal(b.ID, used.ID);
+			Assert.True(a.IsUpgrading);
+			Assert.Equal(500, (int)OnServer().Count("coins"));
+			Assert.Contains(NotificationManager.Scheduled, n => n.id == a.NotificationId && n.message.Contains(a.FullName));
+
+			// Hurried: the level goes up at once and the reminder is cancelled.
+			PlayerInstance upgraded = null;
+			Team.OnPlayerUpgraded += pi => upgraded = pi;
+			int reminder = a.NotificationId;
+			Assert.Null(TestGame.Request(cb => Team.HurryUpgrade(a, cb)));
+			Assert.Equal(a, upgraded);
+			Assert.Equal(2, a.Level);
+			Assert.False(a.IsUpgrading);
+			Assert.DoesNotContain(NotificationManager.Scheduled, n => n.id == reminder);
+
+			// Refused: no other copy at level 1 is left.
+			Assert.Equal("An upgrade needs another copy of the player at the same level", TestGame.Request(cb => Team.UpgradePlayer(s3, (e, r) => cb(e))));
+
+			// A starter copy is used up: the upgraded reserve takes its place; it finishes when its time is up.
+			PlayerInstance c = ToReserve(GivenPendingCopies(s3)[0]);
+			Team.UpgradePlayer(c, (e, removed) => used = removed);
+			Assert.True(ServerFixture.RunUntil(() => used.ID == s3.ID));
+			Assert.Equal(3, c.PitchPosition);
+			Assert.Equal(0, (int)OnServer().Count("coins"));
+			Assert.Equal("The upgrade is not finished", TestGame.Request(cb => Team.FinishUpgrade(c, cb)));
+			((Dictionary<string, object>)ServerTeam()[c.ID.ToString()])["upgrade_bt"] = GameServer.Server.Now() - 1;
+			Assert.Null(TestGame.Request(cb => Team.FinishUpgrade(c, cb)));
+			Assert.Equal(2, c.Level);
+
+			// Refused: too few coins.
+			PlayerInstance d = ToReserve(GivenPendingCopies(a)[0]);
+			ToReserve(GivenPendingCopies(a)[0]);
+			Assert.Equal("Not enough coins", TestGame.Request(cb => Team.UpgradePlayer(d, (e, r) => cb(e))));
+		}
+	}
+}
