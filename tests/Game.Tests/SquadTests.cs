@@ -80,6 +80,99 @@ namespace Game.Tests
 			return ok.Value;
 		}
 
+		// The shared popup's text, when it shows.
+		private static string Shown()
+		{
+			Popup popup = MainMenu.Instance.transform.Find("Popup").GetComponent<Popup>();
+			return popup.gameObject.activeSelf ? ((UnityEngine.UI.Text)typeof(BasePopup).GetField("m_content", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).text : null;
+		}
+
+		private static void ConfirmPopup()
+		{
+			MainMenu.Instance.transform.Find("Popup").GetComponent<Popup>().OnOkClicked();
+		}
+
+		private static void OpenMarket()
+		{
+			MainMenu.Instance.TogglePanel(NavBarTab.Home);
+			MainMenu.Instance.HomePanel.OpenPlayerMarket();
+		}
+
+		private static TeamElementPlayer Offer()
+		{
+			List<PlayerInstance> offers = User.Instance.GetDirectTransferPlayers();
+			return UnityEngine.Object.FindObjectsOfType<TeamElementPlayer>().Where(x => x.PlayerInstance != null && offers.Any(t => t.ID == x.PlayerInstance.ID)).OrderBy(x => x.PlayerInstance.FP).First();
+		}
+
+		[Fact]
+		public void BuyAPackAndATransferAndPlaceTheirPlayersFromTheScreens()
+		{
+			OpenMarket();
+			PlayerPackPanel packs = MainMenu.Instance.HomePanel.PlayerMarket.PlayerPackPanel;
+			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "starter").OnClick();
+
+			// The reveal plays, then the team screen's selector shows the pack's players, drawn from its rarity odds.
+			Assert.True(ServerFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<epic_particles>() != null));
+			epic_particles reveal = UnityEngine.Object.FindObjectOfType<epic_particles>();
+			Assert.True(ServerFixture.RunUntil(() => reveal.sparkles_land.activeSelf));
+			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf));
+			Assert.Null(UnityEngine.Object.FindObjectOfType<CanvasPlayerPackReveal>());
+			Assert.True(MainMenu.Instance.TeamPanel.gameObject.activeSelf);
+			Assert.Equal(0, (int)OnServer().Count("coins"));
+			List<PlayerInstance> pending = User.Instance.GetPendingPlayers();
+			Assert.Equal(3, pending.Count);
+			Assert.All(pending, p => Assert.Contains(p.Category, new[] { PlayerRarity.gold, PlayerRarity.epic }));
+			PlayerSelectorPopup selector = MainMenu.Instance.PlayerSelectorPopup;
+			TeamPanel teamPanel = MainMenu.Instance.TeamPanel.MainPanel;
+
+			// The first goes on the pitch in place of a player (its own copy if the squad has one) shown as a preview.
+			PlayerInstance first = selector.CurrentPlayer;
+			selector.CurrentCardPanel.OnAddToTeamClicked();
+			TeamElementPlayer target = teamPanel.PlayerElements.FirstOrDefault(x => x.PlayerInstance.DatabaseID == first.DatabaseID) ?? teamPanel.PlayerElements.First(x => x.PlayerInstance.PitchPosition == 9);
+			PlayerInstance replaced = target.PlayerInstance;
+			int place = replaced.PitchPosition;
+			teamPanel.OnElementSelected(target);
+			Assert.True(ServerFixture.RunUntil(() => teamPanel.AllowInteraction && target.PlayerInstance == first));
+			teamPanel.ValidateAddPlayer();
+			Assert.True(ServerFixture.RunUntil(() => selector.CurrentPlayer != first));
+			Assert.Equal(place, Team.GetPlayer(first.ID).PitchPosition);
+			Assert.True(Team.GetPlayer(replaced.ID).IsReserve);
+
+			// The second to the reserves, the third sold.
+			PlayerInstance second = selector.CurrentPlayer;
+			selector.CurrentCardPanel.OnAddToTeamClicked();
+			MainMenu.Instance.TeamPanel.ReservePanel.GetFreeSlot().OnClick();
+			Assert.True(ServerFixture.RunUntil(() => selector.CurrentPlayer != second));
+			Assert.True(Team.GetPlayer(second.ID).IsReserve);
+			PlayerInstance third = selector.CurrentPlayer;
+			selector.CurrentCardPanel.OnSellClicked();
+			ConfirmPopup();
+			Assert.True(ServerFixture.RunUntil(() => !selector.gameObject.activeSelf));
+			Assert.Equal(third.CoinsSellValue, (int)OnServer().Count("coins"));
+			Assert.True(MainMenu.Instance.EnableNavBar);
+
+			// Refused on the screen: too few coins for another pack.
+			OpenMarket();
+			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "starter").OnClick();
+			Assert.Equal("You don't have enough currency to buy this pack", Shown());
+			ConfirmPopup();
+
+			// A direct transfer for fury points; then, with none left, a refusal shows the server's message.
+			int offers = User.Instance.GetDirectTransferPlayers().Count;
+			TeamElementPlayer offer = Offer();
+			OnServer().Add("fury_points", offer.PlayerInstance.FP - OnServer().Count("fury_points"));
+			offer.OnClicked();
+			MainMenu.Instance.PlayerCardPopup.CardPanel.OnTransferClicked();
+			Assert.True(ServerFixture.RunUntil(() => selector.gameObject.activeSelf && selector.CurrentPlayer.ID == offer.PlayerInstance.ID));
+			Assert.Equal(0, (int)OnServer().Count("fury_points"));
+			Assert.Equal(offers - 1, User.Instance.GetDirectTransferPlayers().Count);
+			OpenMarket();
+			Offer().OnClicked();
+			MainMenu.Instance.PlayerCardPopup.CardPanel.OnTransferClicked();
+			Assert.True(ServerFixture.RunUntil(() => Shown() == "Not enough fury points"));
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
 		[Fact]
 		public void SubstituteSendToReservesSwitchFormationAndCancel()
 		{
