@@ -8,7 +8,7 @@ namespace GameServer
 	public partial class Server
 	{
 		/// <summary>
-		/// The profile UserProfile reads: the games record (lost = played - won - drawn), team, league record, stadium
+		/// The profile UserProfile reads: the games record, team, league record, stadium
 		/// and coach building levels, and the hired coaches by id with their level and learned skills.
 		/// </summary>
 		[ScriptRequest("getPlayerProfile")]
@@ -27,7 +27,7 @@ namespace GameServer
 			return Success(new Dictionary<string, object>
 			{
 				{ "name", o.Name }, { "level", o.Long("level") }, { "gamesPlayed", o.Long("gamesPlayed") }, { "gamesWon", o.Long("gamesWon") },
-				{ "gamesDraw", o.Long("gamesDraw") }, { "gamesLose", o.Long("gamesPlayed") - o.Long("gamesWon") - o.Long("gamesDraw") },
+				{ "gamesDraw", o.Long("gamesDraw") }, { "gamesLose", o.Long("gamesLose") },
 				{ "team", o["team"] }, { "league", o["league"] }, { "stadium", o.Long("stadium") }, { "coachBuilding", o.Long("coachBuilding") },
 				{ "coaches", coaches }
 			});
