@@ -154,7 +154,7 @@ namespace Game.Tests
 			// Refused on the screen: too few coins for another pack.
 			OpenMarket();
 			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "starter").OnClick();
-			Assert.Equal("You don't have enough currency to buy this pack", Shown());
+			Assert.True(ServerFixture.RunUntil(() => Shown() == "You don't have enough currency to buy this pack"));
 			ConfirmPopup();
 
 			// A direct transfer for fury points; then, with none left, a refusal shows the server's message.
