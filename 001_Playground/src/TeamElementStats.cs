@@ -134,8 +134,8 @@ public class TeamElementStats : MonoBehaviour
 
         m_conditionTimeLeft.text = String.Format("{0}m {1}s", (59 - timeLeft.Minutes).ToString("00"), (59 - timeLeft.Seconds).ToString("00"));
 
-        // Conditions are refreshed only when the total of the span equals zero.
-        if (timeLeft.TotalSeconds  == 0)
+        // Conditions are refreshed when the countdown reaches zero, at the full hour.
+        if (timeLeft.Minutes == 0 && timeLeft.Seconds == 0)
             User.Instance.Team.RefreshPlayerConditions();
     }
 }

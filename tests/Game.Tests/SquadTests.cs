@@ -174,6 +174,38 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheTeamScreenSubstitutesSellsAndSwitchesFormation()
+		{
+			PlayerInstance s4 = Starter(4);
+			PlayerInstance reserve = ToReserve(GivenPendingCopies(s4)[0]);
+			MainMenu.Instance.TogglePanel(NavBarTab.Team);
+			TeamPanel teamPanel = MainMenu.Instance.TeamPanel.MainPanel;
+
+			// The reserve's card, Sub, then the starter's jersey: they change places.
+			UnityEngine.Object.FindObjectsOfType<TeamReserveSlot>().First(x => x.Player == reserve).OnClick();
+			Assert.True(MainMenu.Instance.PlayerCardPopup.gameObject.activeSelf);
+			MainMenu.Instance.PlayerCardPopup.CardPanel.OnSubClicked();
+			teamPanel.OnElementSelected(teamPanel.PlayerElements.First(x => x.PlayerInstance == s4));
+			Assert.True(ServerFixture.RunUntil(() => teamPanel.AllowInteraction && reserve.PitchPosition == 4));
+			Assert.True(s4.IsReserve);
+
+			// The card of a reserve sells it.
+			int coins = User.Instance.Coins;
+			MainMenu.Instance.PlayerCardPopup.Show(s4);
+			MainMenu.Instance.PlayerCardPopup.CardPanel.OnSellClicked();
+			ConfirmPopup();
+			Assert.True(ServerFixture.RunUntil(() => !Team.Players.ContainsKey(s4.ID)));
+			Assert.Equal(coins + s4.CoinsSellValue, (int)OnServer().Count("coins"));
+
+			// The formation popup.
+			teamPanel.OnFormationClicked();
+			UnityEngine.Object.FindObjectsOfType<FormationElement>().First(x => x.Data.ID == "451").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+			UnityEngine.Object.FindObjectOfType<FormationPopup>().OnOkClicked();
+			Assert.True(ServerFixture.RunUntil(() => Team.Formation.ID == "451"));
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
 		public void SubstituteSendToReservesSwitchFormationAndCancel()
 		{
 			PlayerInstance s5 = Starter(5), s6 = Starter(6), s7 = Starter(7), bench = Team.GetPlayerFromPitchosition(0);
