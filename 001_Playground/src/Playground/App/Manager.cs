@@ -880,6 +880,8 @@ public class Manager : Notifier<IPlaygroundDelegate>, IAssetsDelegate, IAreaDele
 	/// everything from scratch.
 	/// </summary>
 	private void Shutdown (Error err){
+		if (mLocalChat != null && mLocalChat.IsConnected)
+			mLocalChat.OnChatDisconnected(err);
 		mTransManager.Shutdown ();
 		mTransManager = null;
 
