@@ -24,6 +24,13 @@ public class ChatWindow : MonoBehaviour, IChatDelegate
 		Manager.LocalChat.Register(this);
 	}
 
+	// A destroyed window left registered would stop the next room message reaching the others.
+	private void OnDestroy()
+	{
+		if (Manager.Instance.ProtoChat != null)
+			Manager.LocalChat.Unregister(this);
+	}
+
 	public void SendMessage()
 	{
 		if (!string.IsNullOrEmpty(m_inputField.text))

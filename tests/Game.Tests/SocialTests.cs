@@ -117,6 +117,15 @@ namespace Game.Tests
 				Assert.True(ServerFixture.RunUntil(() => rows.Cast<Transform>().Any(r => TextOf(r, "Text") == text)));
 				Assert.StartsWith("MyMessage", rows.Cast<Transform>().Last().name);
 				Assert.Equal(string.Empty, window.transform.Find("Input").GetComponent<InputField>().text);
+
+				// Back in the main menu from another scene, the new window shows what the other member says next.
+				SceneManager.LoadScene("MainMenu");
+				Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.HomePanel != null));
+				MainMenu.Instance.HomePanel.OpenChatWindow();
+				rows = UnityEngine.Object.FindObjectOfType<ChatWindow>().transform.Find("Scroll/Messages");
+				string later = "later " + other;
+				member.Send(ChatSerialize.RoomMessage(Room, later, null, 0));
+				Assert.True(ServerFixture.RunUntil(() => rows.Cast<Transform>().Any(r => TextOf(r, "Text") == later && TextOf(r, "User") == "Rovers")));
 			}
 		}
 
@@ -161,6 +170,7 @@ namespace Game.Tests
 			EngineLoop.Frame();
 			Transform profile = UIManager.Instance.transform;
 			Assert.Equal("1", TextOf(profile, "Played"));
+			Assert.Equal(15, UnityEngine.Object.FindObjectsOfType<TeamElementPlayer>().Length);
 			Assert.Equal(User.Instance.League.Name, TextOf(profile, "League"));
 			Assert.Equal(GameData.Instance.DBCoaches.Count, profile.Find("Coaches").childCount);
 
