@@ -147,6 +147,15 @@ namespace GameServer
 		private long m_nextPlayerKey = 100000;
 		private long m_nextTeamPlayerId = 1;
 
+		/// <summary>
+		/// A player by key, or null.
+		/// </summary>
+		public Player FindPlayer(long key)
+		{
+			Player p;
+			return m_players.TryGetValue(key, out p) ? p : null;
+		}
+
 		private Player NewPlayer()
 		{
 			Player p = new Player { Key = ++m_nextPlayerKey };
@@ -163,6 +172,7 @@ namespace GameServer
 			p["coachBuilding_bt"] = 0L;
 			p["coaches"] = new List<object>();
 			p["tutorial"] = "FirstGame";
+			NewDirectTransfers(p);
 			p.Add("coins", StartCoins);
 			p.Add("fury_points", StartFuryPoints);
 			p.Add("coach_points", StartCoachPoints);
