@@ -14,8 +14,8 @@ namespace GameServer
 		[ScriptRequest("getPlayerProfile")]
 		private static object GetPlayerProfile(Server s, Player p, Dictionary<string, object> args)
 		{
-			Player o;
-			if (!args.ContainsKey("playerId") || !s.m_players.TryGetValue(Convert.ToInt64(args["playerId"]), out o))
+			Player o = s.FindPlayer(Convert.ToInt64(args.GetValueOrDefault("playerId")));
+			if (o == null)
 				return Failure("no such player");
 			Dictionary<string, object> coaches = new Dictionary<string, object>();
 			foreach (JProperty c in ((JObject)s.Tuning.Get("coaches")).Properties())
