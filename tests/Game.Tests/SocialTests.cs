@@ -110,7 +110,7 @@ namespace Game.Tests
 
 				string text = "hello " + Manager.LocalPlayer.Key;
 				window.transform.Find("Input").GetComponent<InputField>().text = text;
-				window.SendMessage();
+				window.transform.Find("Send").GetComponent<Button>().OnPointerClick(null);
 				Assert.True(ServerFixture.RunUntil(() => member.RoomMessages().Any(m => m.Text == text)));
 				Assert.Equal(Manager.LocalPlayer.Key, member.RoomMessages().First(m => m.Text == text).Player.Key);
 				// Back from the server, the sender's own message shows in its window too, as its own.

@@ -8,8 +8,9 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-	// An inspector-wired call: the method named on the target object, with the event's argument when the method takes
-	// one and the event has one, else with this call's own argument (converted to the parameter type).
+	// An inspector-wired call: the method named on the target object (on a GameObject, a game component's method of
+	// that name first), with the event's argument when the method takes one and the event has one, else with this
+	// call's own argument (converted to the parameter type).
 	[Serializable]
 	public class PersistentCall
 	{
@@ -30,9 +31,9 @@ namespace UnityEngine.Events
 				if (!Object.Alive(call.target) || string.IsNullOrEmpty(call.methodName))
 					continue;
 				object target = call.target;
-				if (!Engine.HasMethod(target, call.methodName) && target is GameObject)
+				if (target is GameObject)
 					foreach (Component c in ((GameObject)target).m_components)
-						if (Engine.HasMethod(c, call.methodName))
+						if (Engine.HasMethod(c, call.methodName) && (!Engine.HasMethod(target, call.methodName) || !Placeholders.IsEngineType(c.GetType())))
 						{
 							target = c;
 							break;
