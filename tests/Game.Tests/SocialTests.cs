@@ -157,7 +157,7 @@ namespace Game.Tests
 			long me = Manager.LocalPlayer.Key;
 
 			MainMenu.Instance.HomePanel.OpenLeaderboardPanel();
-			Transform content = GameObject.Find("LeaderboardPanel").transform.Find("Content");
+			Transform content = MainMenu.Instance.HomePanel.transform.Find("LeaderboardPanel/Content");
 			Assert.True(ServerFixture.RunUntil(() => content.childCount == 3));
 			LeaderboardElement[] rows = content.Cast<Transform>().Select(t => t.GetComponent<LeaderboardElement>()).ToArray();
 			Assert.Equal(new[] { played, first, me }, rows.Select(r => r.Entity.IKey));
@@ -184,8 +184,8 @@ namespace Game.Tests
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
 			home.OpenSettingsPanel();
-			GameObject.Find("Sound").GetComponent<Slider>().value = 0.25f;
-			GameObject.Find("Notifications").GetComponent<Toggle>().isOn = false;
+			home.transform.Find("SettingsPanel/Sound").GetComponent<Slider>().value = 0.25f;
+			home.transform.Find("SettingsPanel/Notifications").GetComponent<Toggle>().isOn = false;
 			Assert.Equal(0.25f, AudioListener.volume);
 			Assert.Equal(0.25f, PlayerPrefs.GetFloat("sound"));
 			Assert.False(PushNotificationController.EnableNotifications);
