@@ -147,6 +147,15 @@ namespace GameServer
 		private long m_nextPlayerKey = 100000;
 		private long m_nextTeamPlayerId = 1;
 
+		/// <summary>
+		/// A player by key, or null.
+		/// </summary>
+		public Player FindPlayer(long key)
+		{
+			Player p;
+			return m_players.TryGetValue(key, out p) ? p : null;
+		}
+
 		private Player NewPlayer()
 		{
 			Player p = new Player { Key = ++m_nextPlayerKey };
@@ -163,6 +172,7 @@ namespace GameServer
 			p["coachBuilding_bt"] = 0L;
 			p["coaches"] = new List<object>();
 			p["tutorial"] = "FirstGame";
+			NewDirectTransfers(p);
 			p.Add("coins", StartCoins);
 			p.Add("fury_points", StartFuryPoints);
 			p.Add("coach_points", StartCoachPoints);
@@ -194,7 +204,7 @@ namespace GameServer
 
 		/// <summary>
 		/// A team drawn from player_db: for each pitch position a player of the rarity who can play there, then
-		/// StartSubs more as substitutes (pitch positions 12 on).
+		/// StartSubs more on the bench (pitch position 0; -1 is the reserve).
 		/// </summary>
 		public Dictionary<string, object> NewTeam(string formation, string rarity)
 		{
@@ -213,7 +223,7 @@ namespace GameServer
 				players[id.ToString()] = new Dictionary<string, object>
 				{
 					{ "playerID", id }, { "playerDbID", (long)db["playerID"] }, { "coinsSellValue", (long)db["sell_back_price_coins"] },
-					{ "positionBoost", 0L }, { "pitchPosition", (long)pitch }, { "condition", 1.0 }, { "links", new List<object>() },
+					{ "positionBoost", 0L }, { "pitchPosition", pitch <= positions.Count ? (long)pitch : 0L }, { "condition", 1.0 }, { "links", new List<object>() },
 					{ "level", 1L }, { "upgrade_bt", 0L }, { "gamesLeft", StartContractGames }, { "gamesPlayed", 0L }, { "goalsScored", 0L }
 				};
 			}

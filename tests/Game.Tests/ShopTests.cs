@@ -134,15 +134,20 @@ namespace Game.Tests
 		[Fact]
 		public void SquadSlotsCostTheirPriceByTheSlotsHeldUntilTheFuryPointsRunOut()
 		{
-			Assert.Null(TestGame.Request(cb => ShopController.Instance.BuyPlayerSlot((e, n) => cb(e))));
-			Assert.Equal(6, User.Instance.PlayerSlots);
+			MainMenu.Instance.TogglePanel(NavBarTab.Team);
+			EngineLoop.Run(2);
+			TeamReserveUnlock unlock = UnityEngine.Object.FindObjectsOfType<TeamReserveUnlock>().First(u => u.gameObject.activeSelf && !u.Locked);
+			Assert.Equal("10", Field<Text>(unlock, "m_price").text);
+			unlock.Buy();
+			Popup.OnOkClicked();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.PlayerSlots == 6));
 			Assert.Equal(40, Inventory.FP);
 			Assert.Equal(1, User.Instance.SlotsPurchased);
+
 			Assert.Null(TestGame.Request(cb => ShopController.Instance.BuyPlayerSlot((e, n) => cb(e))));
-			Assert.Null(TestGame.Request(cb => ShopController.Instance.BuyPlayerSlot((e, n) => cb(e))));
-			Assert.Equal(5, Inventory.FP);
+			Assert.Equal(20, Inventory.FP);
 			Assert.Equal("Not enough fury points", TestGame.Request(cb => ShopController.Instance.BuyPlayerSlot((e, n) => cb(e))));
-			Assert.Equal(8, User.Instance.PlayerSlots);
+			Assert.Equal(7, User.Instance.PlayerSlots);
 			Assert.Equal("", Errors());
 		}
 
