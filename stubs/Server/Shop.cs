@@ -51,7 +51,7 @@ namespace GameServer
 		private static object BuyPlayerSlot(Server s, Player p, Dictionary<string, object> args)
 		{
 			JToken slots = s.Tuning.Get("player_slots");
-			long held = (long)s.Tuning.Get("stadiums").Children<JProperty>().First(x => (long)x.Value["level"] == p.Long("stadium")).Value["maxPlayers"] + p.Long("extraSlots");
+			long held = s.ReserveSlots(p);
 			if (p.Long("fpSlotCount") >= (long)slots["max"] || held >= ((JArray)slots["prices"]).Count)
 				return Failure("No more squad slots to buy");
 			if (!p.Add("fury_points", -(long)slots["prices"][(int)held]))

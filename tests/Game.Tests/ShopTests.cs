@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.SimpleAndroidNotifications;
@@ -56,7 +57,7 @@ namespace Game.Tests
 		private static int Reward(string id)
 		{
 			Assert.True(MainMenu.Instance.ShopPanel.BagRewardPanel.gameObject.activeInHierarchy);
-			return Field<System.Collections.Generic.List<BagRewardElement>>(MainMenu.Instance.ShopPanel.BagRewardPanel, "m_rewardElements")
+			return Field<List<BagRewardElement>>(MainMenu.Instance.ShopPanel.BagRewardPanel, "m_rewardElements")
 				.Where(e => e.Reward.m_id == id).Sum(e => e.Reward.m_quantity);
 		}
 
