@@ -26,12 +26,10 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.Inventory.GetItemCount(item) == count + n));
 		}
 
-		// Opens the inventory tab as the nav bar does.
 		private static InventoryPanel OpenInventory()
 		{
-			Transform inventory = GameObject.Find("Canvas").transform.Find("Inventory");
-			inventory.gameObject.SetActive(true);
-			return inventory.GetComponent<InventoryPanel>();
+			MainMenu.Instance.TogglePanel(NavBarTab.Inventory);
+			return UnityEngine.Object.FindObjectOfType<InventoryPanel>();
 		}
 
 		private static LockerCardElement Card(InventoryPanel panel, string id)
@@ -84,7 +82,7 @@ namespace Game.Tests
 			Give("fergie_time", 2);
 			Assert.Equal("card locked", TestGame.Request(cb => User.Instance.Inventory.CraftTacticalCard("fergie_time", cb)));
 
-			panel.ToggleContractPanel();
+			MainMenu.Instance.ToggleInventoryContracts();
 			ContractElement contract = panel.GetComponentsInChildren<ContractElement>().Single(x => x.Contract.ID == "contract_5");
 			Assert.Equal(2, contract.Contract.Count);
 			Assert.Null(panel.GetComponentInChildren<LockerCardElement>());
