@@ -37,12 +37,6 @@ namespace Game.Tests
 			return panel.GetComponentsInChildren<LockerCardElement>().First(x => x.TacticalCard.ID == id);
 		}
 
-		// The exceptions thrown in the inventory's classes (the other screens of the scene are not these tests' concern).
-		private static string InventoryErrors()
-		{
-			return string.Join("\n", EngineLoop.Exceptions.Select(e => e.ToString()).Where(e => new[] { "Inventory", "LockerCard", "CardInfo", "CardUpgrade", "TacticalCard", "ContractElement" }.Any(e.Contains)));
-		}
-
 		[Fact]
 		public void CraftingACardSpendsItsTiersDuplicatesAndCoinsAndRaisesItsLevelOrIsRefused()
 		{
@@ -50,12 +44,12 @@ namespace Game.Tests
 			Give("super_star1", 2);
 			InventoryPanel panel = OpenInventory();
 			LockerCardElement element = Card(panel, "super_star1");
-			element.OnClick();
+			ClubTests.Click(element);
 			CardInfoPanel info = panel.GetComponentInChildren<CardInfoPanel>();
 			Assert.Same(element.TacticalCard, info.TacticalCard);
 			Assert.True(info.Button.gameObject.activeSelf && info.Button.interactable);
 
-			info.OnButtonClicked();
+			ClubTests.Click(info.Button);
 			Assert.True(ServerFixture.RunUntil(() => element.TacticalCard.Level == 2));
 			Assert.Equal(1, element.TacticalCard.Count);
 			Assert.Equal(900, User.Instance.Coins);
@@ -66,7 +60,7 @@ namespace Game.Tests
 			Give("coins", -850);
 			Assert.Equal("not enough coins", TestGame.Request(cb => User.Instance.Inventory.CraftTacticalCard("park_the_bus", cb)));
 			Assert.Equal(1, User.Instance.Inventory.Cards["park_the_bus"].Level);
-			Assert.Equal("", InventoryErrors());
+			Assert.Empty(EngineLoop.Exceptions);
 		}
 
 		[Fact]
@@ -86,7 +80,7 @@ namespace Game.Tests
 			ContractElement contract = panel.GetComponentsInChildren<ContractElement>().Single(x => x.Contract.ID == "contract_5");
 			Assert.Equal(2, contract.Contract.Count);
 			Assert.Null(panel.GetComponentInChildren<LockerCardElement>());
-			Assert.Equal("", InventoryErrors());
+			Assert.Empty(EngineLoop.Exceptions);
 		}
 	}
 }

@@ -4,6 +4,7 @@ using Assets.SimpleAndroidNotifications;
 using GameServer;
 using Playground.App;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -35,10 +36,10 @@ namespace Game.Tests
 			return PlayerPrefs.HasKey(pref) && NotificationManager.Scheduled.Any(n => n.id == PlayerPrefs.GetInt(pref));
 		}
 
-		// The exceptions thrown in the club's classes (the other screens of the scene are not these tests' concern).
-		private static string ClubErrors()
+		// A tap on a button, which does nothing unless it is active and interactable.
+		internal static void Click(Component button)
 		{
-			return string.Join("\n", EngineLoop.Exceptions.Select(e => e.ToString()).Where(e => new[] { "Stadium", "Coach", "Skill", "BuildingUpgrade" }.Any(e.Contains)));
+			button.GetComponent<Button>().OnPointerClick(null);
 		}
 
 		[Fact]
@@ -47,8 +48,8 @@ namespace Game.Tests
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
 			home.OpenStadiumPanel();
-			home.StadiumPanel.Upgrade();
-			home.StadiumPanel.BuildingUpgradePopup.Confirm();
+			Click(home.StadiumPanel.UpgradeButton);
+			Click(home.StadiumPanel.BuildingUpgradePopup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.IsUpgrading));
 			Assert.Equal(0, User.Instance.Coins);
 			Assert.InRange(User.Instance.Stadium.UpgradeTimeLeft, 55, 60);
@@ -60,8 +61,9 @@ namespace Game.Tests
 			Assert.False(Scheduled("StadiumNotificationId"));
 			Assert.Equal(0.1f, User.Instance.Stadium.CoinsBonus);
 
+			Assert.False(home.StadiumPanel.UpgradeButton.interactable);
 			Assert.Equal("level required", TestGame.Request(cb => User.Instance.Stadium.Upgrade(cb)));
-			Assert.Equal("", ClubErrors());
+			Assert.Empty(EngineLoop.Exceptions);
 		}
 
 		[Fact]
@@ -71,38 +73,38 @@ namespace Game.Tests
 			HomePanel home = MainMenu.Instance.HomePanel;
 			home.OpenCoachBuildingPanel();
 			CoachBuildingPanel panel = home.CoachBuildingPanel;
-			panel.Upgrade();
-			panel.BuildingUpgradePopup.Confirm();
+			Click(panel.UpgradeButton);
+			Click(panel.BuildingUpgradePopup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsUpgrading));
 			Assert.True(Scheduled("CoachNotificationId"));
 
 			// Building the first level is hurried free.
-			panel.Upgrade();
+			Click(panel.UpgradeButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsBuilt));
 			Assert.False(User.Instance.CoachBuilding.IsUpgrading);
 			Assert.False(Scheduled("CoachNotificationId"));
 			Assert.Equal(50, User.Instance.FP);
 
 			CoachElement gk = panel.CoachElements.Find(x => x.Coach.ID == "coach_gk");
-			gk.UnlockCoach();
+			Click(gk);
 			Assert.True(ServerFixture.RunUntil(() => gk.Coach.IsUnlocked && gk.Skills[0].isActiveAndEnabled));
 			Assert.False(User.Instance.CoachBuilding.HasAvailableCoaches);
 
 			// The first skill, for coach points, is hurried free; the second, for coins, for fury points after a
 			// confirmation.
 			SkillElement points = gk.Skills.Find(x => x.Skill.ID == "gk_skill1"), coins = gk.Skills.Find(x => x.Skill.ID == "gk_skill2");
-			points.LearnSkill();
+			Click(points.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearning));
 			Assert.Equal(5, User.Instance.CP);
 			Assert.True(Scheduled("gk_skill1NotificationId"));
-			points.LearnSkill();
+			Click(points.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearned));
 			Assert.False(Scheduled("gk_skill1NotificationId"));
 
-			coins.LearnSkill();
+			Click(coins.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearning));
 			Assert.Equal(500, User.Instance.Coins);
-			coins.LearnSkill();
+			Click(coins.BuyButton.transform);
 			UnityEngine.Object.FindObjectOfType<Popup>().OnOkClicked();
 			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearned));
 			Assert.Equal(49, User.Instance.FP);
@@ -111,7 +113,7 @@ namespace Game.Tests
 
 			CoachSkill dear = gk.Coach.LevelSkills.Find(x => x.ID == "gk_skill4");
 			Assert.Equal("not enough coins", TestGame.Request(cb => gk.Coach.LearnSkill(dear, cb)));
-			Assert.Equal("", ClubErrors());
+			Assert.Empty(EngineLoop.Exceptions);
 		}
 	}
 }
