@@ -6,18 +6,6 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-	public partial class Server
-	{
-		/// <summary>
-		/// A player by key, or null (for tests that set a player's state up).
-		/// </summary>
-		public Player FindPlayer(long key)
-		{
-			Player p;
-			return m_players.TryGetValue(key, out p) ? p : null;
-		}
-	}
-
 	static class Club
 	{
 		#region Buildings
