@@ -20,8 +20,8 @@ namespace Game.Tests
 		// Changes the player's items on the server; a script message brings the change to the client.
 		private static void Give(string item, long n)
 		{
-			ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Add(item, n);
 			long count = User.Instance.Inventory.GetItemCount(item);
+			ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Add(item, n);
 			Manager.LocalPlayer.ScriptMessage<string>("updateTutorial", "End");
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.Inventory.GetItemCount(item) == count + n));
 		}
