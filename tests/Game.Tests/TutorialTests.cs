@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using GameHost;
+using GameServer;
 using MsgPack;
 using Playground.App;
 using UnityEngine;
@@ -21,6 +23,9 @@ namespace Game.Tests
 		public void Dispose() { TestGame.Stop(); }
 
 		static string Step() { return Manager.LocalPlayer.Property("tutorial", ""); }
+
+		// The step the server stand-in has recorded (its props come back with the next message).
+		static void AssertStep(string step) { Assert.True(ServerFixture.RunUntil(() => Step() == step), Step()); }
 
 		[Fact]
 		public void ANewGuestPlaysTheFirstGameThenNamesTheTeam()
@@ -51,6 +56,134 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => Step() == "LeagueGame1"), Step());
 			Assert.Equal("Rovers", Manager.LocalPlayer.Name);
 			Assert.True(User.Instance.HasName);
+			Assert.True(EngineLoop.Exceptions.Count == 0, string.Join("\n----\n", EngineLoop.Exceptions.Select(e => e.ToString())));
+		}
+
+		// A league game as its step leads it: the league button, the play button, the prematch, the match and the
+		// results' continue button; in the first one the superstar card is used and the next card dragged to its slot.
+		static void LeagueGame(bool cards)
+		{
+			MainMenu.Instance.HomePanel.OpenLeaguePanel();
+			MainMenu.Instance.HomePanel.LeaguePanel.PlayButton.onClick.Invoke();
+			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			if (cards)
+			{
+				CardSelectionPopup popup = PrematchMenu.Instance.CardSelectionPopup;
+				popup.Open();
+				popup.Cards.Find(x => x.TacticalCard.ID == "super_star1").OnClick();
+				popup.CardInfoPanel.OnButtonClicked();
+				EngineLoop.Run(5);
+				CardElement next = popup.Cards.Find(x => x.gameObject.activeSelf);
+				next.OnBeginDrag(new PointerEventData(EventSystem.current));
+				popup.GetFirstFreeSlot().OnDrop(new PointerEventData(EventSystem.current));
+				EngineLoop.Run(5);
+				popup.ConfirmCards();
+				Assert.Equal(2, MatchController.Instance.UserCards.Count);
+			}
+			PrematchMenu.Instance.Kickoff();
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				HalftimePopup halfTime = UnityEngine.Object.FindObjectOfType<HalftimePopup>();
+				if (halfTime != null)
+					halfTime.OnOkClicked();
+				return ResultsPanel.Instance != null && TutorialManager.Instance.Dialog.gameObject.activeSelf;
+			}, 200000), "no results");
+			ResultsPanel.Instance.GoBackToPrematch();
+			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null));
+		}
+
+		// A guest at this step in the main menu, once the step has begun (its dialog shows).
+		static void StartAt(string step)
+		{
+			TestGame.StartAtMainMenu(step);
+			Assert.True(ServerFixture.RunUntil(() => TutorialManager.Instance.Dialog.gameObject.activeSelf));
+		}
+
+		// Taps (the dialog, the bag's items) until the step changes.
+		static void TapUntilStepLeaves(string step)
+		{
+			for (int i = 0; i < 40 && Step() == step; i++)
+			{
+				EngineLoop.Tap();
+				ServerFixture.RunUntil(() => Step() != step, 0.3);
+			}
+		}
+
+		[Fact]
+		public void TheStepsAfterTheNameRunFromTheirScenesToTheEnd()
+		{
+			StartAt("LeagueGame1");
+			LeagueGame(true);
+			AssertStep("StadiumUpgrade");
+
+			// The stadium: opened from the island, upgraded, hurried.
+			HomePanel home = MainMenu.Instance.HomePanel;
+			home.OpenStadiumPanel();
+			home.StadiumPanel.Upgrade();
+			home.StadiumPanel.BuildingUpgradePopup.Confirm();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.IsUpgrading));
+			home.StadiumPanel.Upgrade();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.Level == 2));
+			TapUntilStepLeaves("StadiumUpgrade");
+			AssertStep("PlayerPackPurchase");
+
+			// A pack of two players the squad lacks (a drawn one may repeat a squad player, whom the server refuses on
+			// the pitch) waits when the menu opens: the first goes on the pitch in place of the pointed player, the
+			// second to the reserves.
+			Player server = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
+			Dictionary<string, object> squad = (Dictionary<string, object>)((Dictionary<string, object>)server["team"])["playerList"];
+			Dictionary<string, object> model = (Dictionary<string, object>)squad.Values.First();
+			server["currentPack"] = GameData.Instance.DBPlayers.Keys.Where(id => !squad.Values.Any(x => Convert.ToInt64(((Dictionary<string, object>)x)["playerDbID"]) == id)).Take(2)
+				.Select(id => (object)new Dictionary<string, object>(model) { ["playerID"] = 900000L + id, ["playerDbID"] = id, ["pitchPosition"] = -1L }).ToList();
+			Manager.LocalPlayer.ScriptMessage<string>("updateTutorial", "PlayerPackPurchase");
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.HasPendindPlayers));
+			SceneManager.LoadScene("MainMenu");
+			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf));
+			EngineLoop.Run(2);
+			TeamPanel team = MainMenu.Instance.TeamPanel.MainPanel;
+			MainMenu.Instance.PlayerSelectorPopup.CurrentCardPanel.OnAddToTeamClicked();
+			TeamElementPlayer pointed = null;
+			Assert.True(ServerFixture.RunUntil(() => (pointed = team.PlayerElements.Find(x => x.m_onClick.GetInvocationList().Length == 2)) != null));
+			pointed.OnClicked();
+			Assert.True(ServerFixture.RunUntil(() => team.AllowInteraction));
+			team.TeamElementAddPlayer.ConfirmButton.onClick.Invoke();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.GetPendingPlayers().Count == 1));
+			MainMenu.Instance.PlayerSelectorPopup.CurrentCardPanel.OnAddToTeamClicked();
+			MainMenu.Instance.TeamPanel.ReservePanel.GetFreeSlot().OnClick();
+			Assert.True(ServerFixture.RunUntil(() => Step() == "LeagueGame2"));
+
+			LeagueGame(false);
+			AssertStep("CoachUpgrade");
+
+			// The coach building: built and hurried, the midfield coach hired, his coins skill learned and hurried. The
+			// skill costs more than the two games brought after the stadium (tuning), so the player gets the coins.
+			server.Add("coins", 500);
+			Manager.LocalPlayer.ScriptMessage<string>("updateTutorial", "CoachUpgrade");
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.Coins >= 500));
+			home = MainMenu.Instance.HomePanel;
+			CoachBuildingPanel coaches = home.CoachBuildingPanel;
+			home.OpenCoachBuildingPanel();
+			coaches.Upgrade();
+			coaches.BuildingUpgradePopup.Confirm();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsUpgrading));
+			coaches.Upgrade();
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsBuilt));
+			coaches.CoachToggle.isOn = true;
+			CoachElement coach = coaches.CoachElements.Find(x => x.Coach.ID == "coach_mid");
+			coach.UnlockCoach();
+			Assert.True(ServerFixture.RunUntil(() => coach.Coach.IsUnlocked));
+			SkillElement skill = coach.Skills.Find(x => x.Skill.Currency == Currency.coins);
+			skill.LearnSkill();
+			Assert.True(ServerFixture.RunUntil(() => skill.Skill.IsLearning));
+			skill.LearnSkill();
+			Assert.True(ServerFixture.RunUntil(() => skill.Skill.IsLearned));
+			TapUntilStepLeaves("CoachUpgrade");
+			AssertStep("Freebag");
+
+			// The free bag: opened, its items tapped through, then the last dialog.
+			home.FreeBagButton.GetComponent<HomeFreeBagElement>().OpenFreeBag();
+			TapUntilStepLeaves("Freebag");
+			AssertStep("End");
 			Assert.True(EngineLoop.Exceptions.Count == 0, string.Join("\n----\n", EngineLoop.Exceptions.Select(e => e.ToString())));
 		}
 
