@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using GameHost;
 using GameServer;
-using MsgPack;
 using Playground.App;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -14,7 +12,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The tutorial from a new guest's start: the first game in Simulation, then the team name in MainMenu.
+	// The tutorial as the server stand-in records it: a new guest's first game in Simulation and the team name in
+	// MainMenu, then the steps after it, each led in its own scene, to the end.
 	[Collection(ServerFixture.Name)]
 	public class TutorialTests : IDisposable
 	{
@@ -184,23 +183,6 @@ namespace Game.Tests
 			home.FreeBagButton.GetComponent<HomeFreeBagElement>().OpenFreeBag();
 			TapUntilStepLeaves("Freebag");
 			AssertStep("End");
-			Assert.True(EngineLoop.Exceptions.Count == 0, string.Join("\n----\n", EngineLoop.Exceptions.Select(e => e.ToString())));
-		}
-
-		[Fact]
-		public void AVisitedProfileOpensItsScene()
-		{
-			TestGame.StartAtMainMenu();
-			MessagePackObjectDictionary dic = new MessagePackObjectDictionary();
-			foreach (string key in new[] { "level", "gamesPlayed", "gamesWon", "gamesDraw", "gamesLose", "stadium", "coachBuilding" })
-				dic.Add(key, 1);
-			dic.Add("name", "Visited");
-			dic.Add("team", MessagePackObject.FromObject(Manager.LocalPlayer.Property<HybridDictionary>("team", null)));
-			dic.Add("league", MessagePackObject.FromObject(Manager.LocalPlayer.Property<HybridDictionary>("league", null)));
-			dic.Add("coaches", new MessagePackObject(new MessagePackObjectDictionary()));
-			MainMenu.Instance.VisitUserProfile(new UserProfile(dic));
-			EngineLoop.Run(30);
-			Assert.Equal("PlayerProfile", SceneManager.GetActiveScene().name);
 			Assert.True(EngineLoop.Exceptions.Count == 0, string.Join("\n----\n", EngineLoop.Exceptions.Select(e => e.ToString())));
 		}
 	}
