@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using GameHost;
 using Playground;
@@ -33,10 +33,19 @@ namespace Game.Tests
 
 			MainMenu.Instance.HomePanel.CreateChallenge();
 			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			// The user picks a card in the card selection popup: opens a slot, taps a card, uses it, confirms.
+			PrematchMenu.Instance.AddCard(null);
+			CardSelectionPopup cards = PrematchMenu.Instance.CardSelectionPopup;
+			cards.Cards[0].onClicked(cards.Cards[0]);
+			cards.CardInfoPanel.OnButtonClicked();
+			EngineLoop.Frame();
+			cards.ConfirmCards();
+			TacticalCard card = MatchController.Instance.GetUserCard(0);
+			Assert.Equal(cards.Cards[0].TacticalCard, card);
 			PrematchMenu.Instance.Kickoff();
 
 			TeamEntity home = null, away = null;
-			bool halfTime = false, results = false;
+			bool halfTime = false, results = false, cardPlayed = false;
 			Assert.True(EngineLoop.RunUntil(() =>
 			{
 				if (home == null && Simulation.Instance != null && Simulation.Instance.HomeTeam != null)
@@ -44,10 +53,15 @@ namespace Game.Tests
 					home = Simulation.Instance.HomeTeam;
 					away = Simulation.Instance.AwayTeam;
 				}
+				if (home != null && Simulation.Instance != null && GameHUD.Instance.PlayerCards[0].gameObject.activeSelf && Simulation.Instance.GameMinutes >= 10 && !Simulation.Instance.IsPaused)
+					GameHUD.Instance.PlayCard(0, card);
 				HalftimePopup popup = UnityEngine.Object.FindObjectOfType<HalftimePopup>();
 				if (popup != null && !halfTime)
 				{
 					halfTime = true;
+					// The server took the user's card.
+					List<object> played = (List<object>)((Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"])["playedCards"];
+					cardPlayed = played.Cast<Dictionary<string, object>>().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == card.ID);
 					popup.OnOkClicked();
 				}
 				if (ResultsPanel.Instance != null && ResultsPanel.Instance.OnContinueButtonEnable == null)
@@ -55,7 +69,7 @@ namespace Game.Tests
 				return results;
 			}, 60000), "no results " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Skip(errors).Take(4)));
 
-			Assert.True(halfTime);
+			Assert.True(halfTime && cardPlayed);
 			Assert.Equal(errors, EngineLoop.Exceptions.Count);
 			League league = User.Instance.League;
 			Assert.Equal(home.Score, league.GoalsScored);
