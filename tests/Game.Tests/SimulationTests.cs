@@ -64,10 +64,10 @@ namespace Game.Tests
 					cardPlayed = played.Cast<Dictionary<string, object>>().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == card.ID);
 					popup.OnOkClicked();
 				}
-				if (ResultsPanel.Instance != null && ResultsPanel.Instance.OnContinueButtonEnable == null)
-					ResultsPanel.Instance.OnContinueButtonEnable = b => results = true;
-				return results;
-			}, 60000), "no results " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Skip(errors).Take(4)));
+				return ResultsPanel.Instance != null;
+			}, 40000), "no full time");
+			ResultsPanel.Instance.OnContinueButtonEnable = b => results = true;
+			Assert.True(ServerFixture.RunUntil(() => results), "no results");
 
 			Assert.True(halfTime && cardPlayed);
 			Assert.Equal(errors, EngineLoop.Exceptions.Count);
