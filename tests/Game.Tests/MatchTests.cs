@@ -112,7 +112,8 @@ namespace Game.Tests
 			Assert.False(played);
 		}
 
-		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup.
+		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup (the
+		// engine starts afresh, with no exceptions).
 		private static void Resume(string scene)
 		{
 			TestGame.Stop();
@@ -135,11 +136,15 @@ namespace Game.Tests
 			Assert.Equal(opponent, MatchController.Instance.OpponentName);
 			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
 
+			// The last game of a season: the results screen shows the level up and the promotion.
+			SetLeague("amateur", 8, 0, 1);
 			Resume("Results");
 			bool shown = false;
 			ResultsPanel.Instance.OnContinueButtonEnable = b => shown = true;
-			Assert.True(ServerFixture.RunUntil(() => shown), "no result");
-			Assert.Equal(1, User.Instance.League.PlayedGames);
+			Assert.True(ServerFixture.RunUntil(() => shown, 30), "no result");
+			Assert.Empty(EngineLoop.Exceptions);
+			Assert.Equal("l2", User.Instance.League.ID);
+			Assert.Equal(2, User.Instance.XPLevel);
 			Assert.Null(User.Instance.GetSessionData());
 		}
 	}
