@@ -258,7 +258,8 @@ namespace GameServer
 
 		/// <summary>
 		/// A preview of the team with a player (of the team or of the pending pack) at a pitch position in place of
-		/// another, rated; nothing is kept. A player whose card is already in the squad is refused.
+		/// another, rated; nothing is kept. A player whose card is already in the squad is refused, as the client
+		/// reads it ("playerDbID:" and the name).
 		/// </summary>
 		[ScriptRequest("simulateSub")]
 		private static object SimulateSub(Server s, Player p, Dictionary<string, object> args)
@@ -266,9 +267,11 @@ namespace GameServer
 			Dictionary<string, object> team = (Dictionary<string, object>)Copy(p["team"]);
 			Dictionary<string, object> players = (Dictionary<string, object>)team["playerList"];
 			string inId = Convert.ToString(args.GetValueOrDefault("playerID")), outId = Convert.ToString(args.GetValueOrDefault("otherPlayerId"));
+			List<Dictionary<string, object>> pack = ((List<object>)p["currentPack"] ?? new List<object>()).Cast<Dictionary<string, object>>().ToList();
 			Dictionary<string, object> playerIn = players.GetValueOrDefault(inId) as Dictionary<string, object>
-				?? ((List<object>)p["currentPack"] ?? new List<object>()).Cast<Dictionary<string, object>>().Where(x => x["playerID"].ToString() == inId).Select(x => (Dictionary<string, object>)Copy(x)).FirstOrDefault();
-			if (playerIn == null || !players.ContainsKey(outId))
+				?? pack.Where(x => x["playerID"].ToString() == inId).Select(x => (Dictionary<string, object>)Copy(x)).FirstOrDefault();
+			// Taking out a pending player (a preview undone) leaves the team as it is.
+			if (playerIn == null || !players.ContainsKey(outId) && !pack.Any(x => x["playerID"].ToString() == outId))
 				return Failure("no such player");
 			players.Remove(outId);
 			Dictionary<string, object> same = players.Values.Cast<Dictionary<string, object>>().FirstOrDefault(x => x != playerIn && Convert.ToInt64(x["playerDbID"]) == Convert.ToInt64(playerIn["playerDbID"]));

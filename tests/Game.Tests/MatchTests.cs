@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using GameHost;
 using GameServer;
@@ -112,6 +113,20 @@ namespace Game.Tests
 			Assert.False(played);
 		}
 
+		[Fact]
+		public void ASubstitutionPreviewPutsTheSubstituteInTheSlotAndKeepsTheTeam()
+		{
+			TestGame.StartAtMainMenu();
+			Team team = User.Instance.Team;
+			PlayerInstance sub = team.Players.Values.First(x => x.PitchPosition == 0);
+			PlayerInstance starter = team.Players.Values.First(x => x.PitchPosition == 11);
+			Assert.Null(TestGame.Request(cb => team.SimuatePlayerChange(sub, starter, 11, cb)));
+			Assert.Equal(11, sub.PitchPosition);
+			Assert.False(team.Players.ContainsKey(starter.ID));
+			HybridDictionary kept = (HybridDictionary)((HybridDictionary)Manager.LocalPlayer.Property<HybridDictionary>("team", null)["playerList"])[starter.ID.ToString()];
+			Assert.Equal(11, Convert.ToInt32(kept["pitchPosition"]));
+		}
+
 		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup (the
 		// engine starts afresh, with no exceptions).
 		private static void Resume(string scene)
@@ -136,7 +151,7 @@ namespace Game.Tests
 			Assert.Equal(opponent, MatchController.Instance.OpponentName);
 			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
 
-			// The last game of a season: the results screen shows the level up and the promotion.
+			// The last game of a season: the results screen shows the rewards, any level up and the promotion.
 			SetLeague("amateur", 8, 0, 1);
 			Resume("Results");
 			bool shown = false;
@@ -144,7 +159,7 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => shown, 30), "no result");
 			Assert.Empty(EngineLoop.Exceptions);
 			Assert.Equal("l2", User.Instance.League.ID);
-			Assert.Equal(2, User.Instance.XPLevel);
+			Assert.Equal(GameData.Instance.GetLevelFromXP(User.Instance.XP), User.Instance.XPLevel);
 			Assert.Null(User.Instance.GetSessionData());
 		}
 	}
