@@ -42,6 +42,9 @@ namespace Game.Tests
 			cards.ConfirmCards();
 			TacticalCard card = MatchController.Instance.GetUserCard(0);
 			Assert.Equal(cards.Cards[0].TacticalCard, card);
+			PrematchMenu.Instance.OpenTeamPanel();
+			EngineLoop.Frame();
+			PrematchMenu.Instance.CloseTeamPanel();
 			PrematchMenu.Instance.Kickoff();
 
 			TeamEntity home = null, away = null;
@@ -70,7 +73,7 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => results), "no results");
 
 			Assert.True(halfTime && cardPlayed);
-			Assert.Equal(errors, EngineLoop.Exceptions.Count);
+			Assert.True(errors == EngineLoop.Exceptions.Count, string.Join("\n", EngineLoop.Exceptions.Skip(errors)));
 			League league = User.Instance.League;
 			Assert.Equal(home.Score, league.GoalsScored);
 			Assert.Equal(away.Score, league.GoalsConceded);
