@@ -65,7 +65,9 @@ namespace Game.Tests
 					// The server took the user's card.
 					List<object> played = (List<object>)((Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"])["playedCards"];
 					cardPlayed = played.Cast<Dictionary<string, object>>().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == card.ID);
-					popup.OnOkClicked();
+					// Team management, then continue.
+					popup.OnCancelClicked();
+					UnityEngine.Object.FindObjectOfType<SimTeamPanel>().OnContinueClick();
 				}
 				return ResultsPanel.Instance != null;
 			}, 40000), "no full time");
