@@ -23,7 +23,7 @@ namespace Game.Tests
 		public void AMatchScoresTheServersGoalsThroughHalfTimeAndEndsOnTheResults()
 		{
 			TestGame.StartAtMainMenu();
-			// The exceptions from the Prematch scene on, counted before the builder makes it.
+			// The exceptions from the Prematch scene on to the main menu again, counted before the builder makes Prematch.
 			int errors = -1;
 			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> loaded = (s, m) => errors = errors < 0 ? EngineLoop.Exceptions.Count : errors;
 			SceneBuilder.Detach();
@@ -75,7 +75,6 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => results), "no results");
 
 			Assert.True(halfTime && cardPlayed);
-			Assert.True(errors == EngineLoop.Exceptions.Count, string.Join("\n", EngineLoop.Exceptions.Skip(errors)));
 			League league = User.Instance.League;
 			Assert.Equal(home.Score, league.GoalsScored);
 			Assert.Equal(away.Score, league.GoalsConceded);
@@ -84,9 +83,11 @@ namespace Game.Tests
 			Assert.True(User.Instance.XP > xp && User.Instance.Coins > coins);
 			Assert.Null(User.Instance.GetSessionData());
 
-			SceneManager.sceneLoaded -= loaded;
 			ResultsPanel.Instance.GoBackToPrematch();
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
+			EngineLoop.Run(5);
+			SceneManager.sceneLoaded -= loaded;
+			Assert.True(errors == EngineLoop.Exceptions.Count, string.Join("\n", EngineLoop.Exceptions.Skip(errors)));
 		}
 	}
 }
