@@ -106,7 +106,20 @@ namespace GameServer
 			if (c == null || !(bool)c["started"] || (bool)c["secondHalf"])
 				return Failure("no first half to end");
 			c["secondHalf"] = true;
+			Dictionary<string, object> was = (Dictionary<string, object>)((Dictionary<string, object>)c["team"])["playerList"];
 			c["team"] = Copy(p["team"]);
+			Dictionary<string, object> now = (Dictionary<string, object>)((Dictionary<string, object>)c["team"])["playerList"];
+			// The match finds a goal's scorer on the pitch: the goal of a player taken off goes to the one in his place.
+			foreach (Dictionary<string, object> goal in ((List<object>)c["goals"]).Cast<Dictionary<string, object>>().Where(g => Convert.ToInt64(g["team"]) == 0))
+			{
+				Dictionary<string, object> scorer = now.GetValueOrDefault(goal["playerID"].ToString()) as Dictionary<string, object>;
+				if (scorer != null && Convert.ToInt64(scorer["pitchPosition"]) > 0)
+					continue;
+				object pitch = ((Dictionary<string, object>)was[goal["playerID"].ToString()])["pitchPosition"];
+				Dictionary<string, object> on = now.Values.Cast<Dictionary<string, object>>().FirstOrDefault(x => Convert.ToInt64(x["pitchPosition"]) == Convert.ToInt64(pitch));
+				if (on != null)
+					goal["playerID"] = on["playerID"];
+			}
 			s.DrawGoals(p, c, 45, 90);
 			return Success();
 		}

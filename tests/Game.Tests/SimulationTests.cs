@@ -48,7 +48,7 @@ namespace Game.Tests
 			PrematchMenu.Instance.Kickoff();
 
 			TeamEntity home = null, away = null;
-			bool halfTime = false, results = false, cardPlayed = false;
+			bool halfTime = false, results = false, cardPlayed = false, subbed = false;
 			Assert.True(EngineLoop.RunUntil(() =>
 			{
 				if (home == null && Simulation.Instance != null && Simulation.Instance.HomeTeam != null)
@@ -65,16 +65,22 @@ namespace Game.Tests
 					// The server took the user's card.
 					List<object> played = (List<object>)((Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"])["playedCards"];
 					cardPlayed = played.Cast<Dictionary<string, object>>().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == card.ID);
-					// Team management, then continue.
+					// Team management: a substitute comes on for a forward, then continue.
 					popup.OnCancelClicked();
-					UnityEngine.Object.FindObjectOfType<SimTeamPanel>().OnContinueClick();
+					Team team = MatchController.Instance.Team;
+					PlayerInstance starter = team.Players.Values.First(x => x.PitchPosition == 11);
+					team.SubstitutePlayer(team.Players.Values.First(x => x.PitchPosition == 0), 11, starter, false, e =>
+					{
+						subbed = e == null && team.GetPlayerFromPitchosition(11) != starter;
+						UnityEngine.Object.FindObjectOfType<SimTeamPanel>().OnContinueClick();
+					});
 				}
 				return ResultsPanel.Instance != null;
 			}, 40000), "no full time");
 			ResultsPanel.Instance.OnContinueButtonEnable = b => results = true;
 			Assert.True(ServerFixture.RunUntil(() => results), "no results");
 
-			Assert.True(halfTime && cardPlayed);
+			Assert.True(halfTime && cardPlayed && subbed);
 			League league = User.Instance.League;
 			Assert.Equal(home.Score, league.GoalsScored);
 			Assert.Equal(away.Score, league.GoalsConceded);
