@@ -31,7 +31,10 @@ namespace Game.Tests
 			SceneBuilder.Attach(SceneBuilder.FindDataDir());
 			int xp = User.Instance.XP, coins = User.Instance.Coins;
 
-			MainMenu.Instance.HomePanel.CreateChallenge();
+			// The league panel's play button (HomePanel.CreateChallenge).
+			MainMenu.Instance.HomePanel.OpenLeaguePanel();
+			EngineLoop.Frame();
+			MainMenu.Instance.HomePanel.LeaguePanel.PlayButton.onClick.Invoke();
 			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
 			// The user picks a card in the card selection popup: opens a slot, taps a card, uses it, confirms.
 			PrematchMenu.Instance.AddCard(null);
@@ -91,7 +94,9 @@ namespace Game.Tests
 
 			ResultsPanel.Instance.GoBackToPrematch();
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
+			MainMenu.Instance.HomePanel.OpenLeaguePanel();
 			EngineLoop.Run(5);
+			Assert.Equal("1/10", MainMenu.Instance.HomePanel.LeaguePanel.transform.Find("Games").GetComponent<UnityEngine.UI.Text>().text);
 			SceneManager.sceneLoaded -= loaded;
 			Assert.True(errors == EngineLoop.Exceptions.Count, string.Join("\n", EngineLoop.Exceptions.Skip(errors)));
 		}
