@@ -134,7 +134,7 @@ public class TeamElementStats : MonoBehaviour
 
         m_conditionTimeLeft.text = String.Format("{0}m {1}s", (59 - timeLeft.Minutes).ToString("00"), (59 - timeLeft.Seconds).ToString("00"));
 
-        // Conditions are refreshed when the countdown reaches zero, at the full hour.
+        // Conditions are refreshed at the full hour, when the countdown has run out.
         if (timeLeft.Minutes == 0 && timeLeft.Seconds == 0)
             User.Instance.Team.RefreshPlayerConditions();
     }
