@@ -177,7 +177,8 @@ namespace Game.Tests
 		public void TheTeamScreenSubstitutesSellsAndSwitchesFormation()
 		{
 			PlayerInstance s4 = Starter(4);
-			PlayerInstance reserve = ToReserve(GivenPendingCopies(s4)[0]);
+			List<PlayerInstance> copies = GivenPendingCopies(s4, s4);
+			PlayerInstance reserve = ToReserve(copies[0]), copy = ToReserve(copies[1]);
 			MainMenu.Instance.TogglePanel(NavBarTab.Team);
 			TeamPanel teamPanel = MainMenu.Instance.TeamPanel.MainPanel;
 
@@ -196,6 +197,14 @@ namespace Game.Tests
 			ConfirmPopup();
 			Assert.True(ServerFixture.RunUntil(() => !Team.Players.ContainsKey(s4.ID)));
 			Assert.Equal(coins + s4.CoinsSellValue, (int)OnServer().Count("coins"));
+
+			// The card's upgrade button: the reserve copy takes the place of the one used up, then is hurried.
+			MainMenu.Instance.PlayerCardPopup.Show(copy);
+			MainMenu.Instance.PlayerCardPopup.CardPanel.OnUpgradeClicked();
+			Assert.True(ServerFixture.RunUntil(() => copy.IsUpgrading && copy.PitchPosition == 4));
+			Assert.Contains(teamPanel.PlayerElements, x => x.PlayerInstance == copy);
+			MainMenu.Instance.PlayerCardPopup.CardPanel.OnUpgradeClicked();
+			Assert.True(ServerFixture.RunUntil(() => copy.Level == 2));
 
 			// The formation popup.
 			teamPanel.OnFormationClicked();
