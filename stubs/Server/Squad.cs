@@ -66,55 +66,44 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Player in goes to pitchPosition (-1 the reserves, 0 the bench, 1-11 the pitch); the other player takes the
-		/// place player in leaves. A player in from the pending pack leaves no place: the other one then goes to the
-		/// reserves when one is free, else out of the squad. The "playerDbID:" refusal names a player already in the
-		/// match squad.
+		/// Player in (of the squad or of the pending pack) goes to pitchPosition (-1 the reserves, 0 the bench, 1-11 the
+		/// pitch); the other player takes the place player in leaves. One from the pack leaves no place: the other one
+		/// then goes to the reserves when one is free, else out of the squad, as it does when replaced in the reserves.
+		/// The "playerDbID:" refusal names a player already in the match squad.
 		/// </summary>
-		private string Move(Player p, Dictionary<string, object> team, Dictionary<string, object> args)
-		{
-			Dictionary<string, object> list = (Dictionary<string, object>)team["playerList"];
-			long pitch = Convert.ToInt64(args["pitchPosition"]);
-			object otherId;
-			args.TryGetValue("otherPlayerId", out otherId);
-			Dictionary<string, object> pin = InSquad(p, args["playerID"]);
-			bool pending = pin == null;
-			if (pending)
-				pin = (Dictionary<string, object>)Copy(InList(Pending(p), args["playerID"]));
-			else
-				pin = (Dictionary<string, object>)list[pin["playerID"].ToString()];
-			Dictionary<string, object> other = InSquad(p, otherId) != null ? (Dictionary<string, object>)list[Convert.ToInt64(otherId).ToString()] : null;
-			if (pin == null || (otherId != null && other == null) || pitch < -1 || pitch > 11)
-				return "Unknown player";
-			long from = pending ? -1 : Pitch(pin);
-			long otherTo = pending ? -1 : from;
-			if (pending && other != null && Pitch(other) >= 0 && list.Values.Count(x => Pitch((Dictionary<string, object>)x) < 0) >= ReserveSlots(p))
-				otherTo = -2;
-			if (pending && other == null && pitch < 0 && list.Values.Count(x => Pitch((Dictionary<string, object>)x) < 0) >= ReserveSlots(p))
-				return "Your squad is full";
-			if (pitch >= 0 && from < 0)
-			{
-				Dictionary<string, object> twin = list.Values.Cast<Dictionary<string, object>>().FirstOrDefault(x => x != pin && x != other && Pitch(x) >= 0 && x["playerDbID"].Equals(pin["playerDbID"]));
-				if (twin != null)
-					return "playerDbID:" + (string)Db(twin)["name"];
-			}
-			pin["pitchPosition"] = pitch;
-			list[pin["playerID"].ToString()] = pin;
-			if (other != null && (otherTo < -1 || (pending && pitch < 0)))
-				list.Remove(other["playerID"].ToString());
-			else if (other != null)
-				other["pitchPosition"] = otherTo;
-			RateTeam(team);
-			return null;
-		}
-
 		[ScriptRequest("modifyPlayer")]
 		private static object ModifyPlayer(Server s, Player p, Dictionary<string, object> args)
 		{
-			string refused = s.Move(p, p.Map("team"), args);
-			if (refused != null)
-				return Failure(refused);
-			Pending(p).RemoveAll(x => Convert.ToInt64(((Dictionary<string, object>)x)["playerID"]) == Convert.ToInt64(args["playerID"]));
+			Dictionary<string, object> list = Squad(p);
+			long pitch = Convert.ToInt64(args.GetValueOrDefault("pitchPosition", 0L));
+			object otherId = args.GetValueOrDefault("otherPlayerId");
+			Dictionary<string, object> pin = InSquad(p, args.GetValueOrDefault("playerID")), other = InSquad(p, otherId);
+			bool pending = pin == null;
+			if (pending)
+				pin = InList(Pending(p), args.GetValueOrDefault("playerID"));
+			if (pin == null || (otherId != null && other == null) || pitch < -1 || pitch > 11)
+				return Failure("Unknown player");
+			bool full = list.Values.Count(x => Pitch((Dictionary<string, object>)x) < 0) >= s.ReserveSlots(p);
+			if (pending && other == null && pitch < 0 && full)
+				return Failure("Your squad is full");
+			if (pitch >= 0 && (pending || Pitch(pin) < 0))
+			{
+				Dictionary<string, object> twin = list.Values.Cast<Dictionary<string, object>>()
+					.FirstOrDefault(x => x != pin && x != other && Pitch(x) >= 0 && x["playerDbID"].Equals(pin["playerDbID"]));
+				if (twin != null)
+					return Failure("playerDbID:" + (string)s.Db(twin)["name"]);
+			}
+			if (other != null && pending && (pitch < 0 || full))
+				list.Remove(other["playerID"].ToString());
+			else if (other != null)
+				other["pitchPosition"] = pending ? -1L : Pitch(pin);
+			pin["pitchPosition"] = pitch;
+			if (pending)
+			{
+				Pending(p).Remove(pin);
+				list[pin["playerID"].ToString()] = pin;
+			}
+			s.RateTeam(p.Map("team"));
 			return Success(new Dictionary<string, object> { { "team", p.Map("team") } });
 		}
 
