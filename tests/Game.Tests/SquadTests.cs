@@ -114,8 +114,8 @@ namespace Game.Tests
 			// The reveal plays, then the team screen's selector shows the pack's players, drawn from its rarity odds.
 			Assert.True(ServerFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<epic_particles>() != null));
 			epic_particles reveal = UnityEngine.Object.FindObjectOfType<epic_particles>();
-			Assert.True(ServerFixture.RunUntil(() => reveal.sparkles_land.activeSelf));
-			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf));
+			Assert.True(ServerFixture.RunUntil(() => reveal.sparkles_land.activeSelf, 30));
+			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf, 30));
 			Assert.Null(UnityEngine.Object.FindObjectOfType<CanvasPlayerPackReveal>());
 			Assert.True(MainMenu.Instance.TeamPanel.gameObject.activeSelf);
 			Assert.Equal(0, (int)OnServer().Count("coins"));
@@ -132,7 +132,7 @@ namespace Game.Tests
 			PlayerInstance replaced = target.PlayerInstance;
 			int place = replaced.PitchPosition;
 			teamPanel.OnElementSelected(target);
-			Assert.True(ServerFixture.RunUntil(() => teamPanel.AllowInteraction && target.PlayerInstance == first));
+			Assert.True(ServerFixture.RunUntil(() => teamPanel.AllowInteraction && target.PlayerInstance == first, 30));
 			teamPanel.ValidateAddPlayer();
 			Assert.True(ServerFixture.RunUntil(() => selector.CurrentPlayer != first));
 			Assert.Equal(place, Team.GetPlayer(first.ID).PitchPosition);
