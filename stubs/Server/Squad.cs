@@ -161,7 +161,7 @@ namespace GameServer
 			Dictionary<string, object> pl = InSquad(p, args.GetValueOrDefault("playerId"));
 			if (pl == null)
 				return Failure("Unknown player");
-			double condition = Math.Min(1, Convert.ToDouble(args["condition"])), now = Convert.ToDouble(pl["condition"]);
+			double condition = Math.Min(1, Convert.ToDouble(args.GetValueOrDefault("condition", 0.0))), now = Convert.ToDouble(pl["condition"]);
 			long price = (long)Math.Ceiling(Math.Round((condition - now) * 100, 3) * (double)s.Tuning.Get("info")["conditionPrice"]);
 			if (condition <= now)
 				return Failure("The condition is already higher");
