@@ -243,6 +243,7 @@ namespace GameServer
 			p.Session = s;
 			s.Player = p;
 			EndEvents();
+			DirectTransfers(p);
 			return new RspPlayerLogin { Time = Now(), Player = p.Payload(), Mailbox = MailboxInfo(p) };
 		}
 

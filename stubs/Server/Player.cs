@@ -172,7 +172,6 @@ namespace GameServer
 			p["coachBuilding_bt"] = 0L;
 			p["coaches"] = new List<object>();
 			p["tutorial"] = "FirstGame";
-			NewDirectTransfers(p);
 			p.Add("coins", StartCoins);
 			p.Add("fury_points", StartFuryPoints);
 			p.Add("coach_points", StartCoachPoints);

@@ -8,7 +8,8 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		private const int DirectTransfers = 3;
+		private const int DirectTransferCount = 3;
+		private const long Day = 24 * 3600 * 1000;
 
 		// The fury points price of hurrying: minutes left up to each limit cost the rate after it per minute.
 		private static readonly double[] s_hurryLimits = { 60, 122, 247, 501, 1017, 2064, 4189, 8500, 17248 };
@@ -272,11 +273,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The players offered for fury points; a bought one moves to currentPack.
+		/// The day's players offered for fury points, drawn anew at the first sign-in of each UTC day; a bought one
+		/// moves to currentPack.
 		/// </summary>
-		public void NewDirectTransfers(Player p)
+		public void DirectTransfers(Player p)
 		{
-			p["currentDirectTransfers"] = Tuning.Get("player_db").OrderBy(x => m_random.Next()).Take(DirectTransfers).Select(NewSquadPlayer).Cast<object>().ToList();
+			if (p["currentDirectTransfers"] != null && p.Long("transfers_lu") / Day == Now() / Day)
+				return;
+			p["currentDirectTransfers"] = Tuning.Get("player_db").OrderBy(x => m_random.Next()).Take(DirectTransferCount).Select(NewSquadPlayer).Cast<object>().ToList();
 			p["transfers_lu"] = Now();
 		}
 
