@@ -23,7 +23,7 @@ namespace Game.Tests
 		public void AMatchScoresTheServersGoalsThroughHalfTimeAndEndsOnTheResults()
 		{
 			TestGame.StartAtMainMenu();
-			// The exceptions from the Prematch scene on, counted before the builder makes it.
+			// The exceptions from the Prematch scene on to the main menu again, counted before the builder makes Prematch.
 			int errors = -1;
 			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> loaded = (s, m) => errors = errors < 0 ? EngineLoop.Exceptions.Count : errors;
 			SceneBuilder.Detach();
@@ -42,6 +42,9 @@ namespace Game.Tests
 			cards.ConfirmCards();
 			TacticalCard card = MatchController.Instance.GetUserCard(0);
 			Assert.Equal(cards.Cards[0].TacticalCard, card);
+			PrematchMenu.Instance.OpenTeamPanel();
+			EngineLoop.Frame();
+			PrematchMenu.Instance.CloseTeamPanel();
 			PrematchMenu.Instance.Kickoff();
 
 			TeamEntity home = null, away = null;
@@ -62,15 +65,16 @@ namespace Game.Tests
 					// The server took the user's card.
 					List<object> played = (List<object>)((Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"])["playedCards"];
 					cardPlayed = played.Cast<Dictionary<string, object>>().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == card.ID);
-					popup.OnOkClicked();
+					// Team management, then continue.
+					popup.OnCancelClicked();
+					UnityEngine.Object.FindObjectOfType<SimTeamPanel>().OnContinueClick();
 				}
-				if (ResultsPanel.Instance != null && ResultsPanel.Instance.OnContinueButtonEnable == null)
-					ResultsPanel.Instance.OnContinueButtonEnable = b => results = true;
-				return results;
-			}, 60000), "no results " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Skip(errors).Take(4)));
+				return ResultsPanel.Instance != null;
+			}, 40000), "no full time");
+			ResultsPanel.Instance.OnContinueButtonEnable = b => results = true;
+			Assert.True(ServerFixture.RunUntil(() => results), "no results");
 
 			Assert.True(halfTime && cardPlayed);
-			Assert.Equal(errors, EngineLoop.Exceptions.Count);
 			League league = User.Instance.League;
 			Assert.Equal(home.Score, league.GoalsScored);
 			Assert.Equal(away.Score, league.GoalsConceded);
@@ -79,9 +83,11 @@ namespace Game.Tests
 			Assert.True(User.Instance.XP > xp && User.Instance.Coins > coins);
 			Assert.Null(User.Instance.GetSessionData());
 
-			SceneManager.sceneLoaded -= loaded;
 			ResultsPanel.Instance.GoBackToPrematch();
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
+			EngineLoop.Run(5);
+			SceneManager.sceneLoaded -= loaded;
+			Assert.True(errors == EngineLoop.Exceptions.Count, string.Join("\n", EngineLoop.Exceptions.Skip(errors)));
 		}
 	}
 }
