@@ -45,14 +45,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// One more squad slot for fury points, priced by the slots held, up to player_slots' max.
+		/// One more squad slot for fury points, priced by the slots held; player_slots' max is the most one can buy.
 		/// </summary>
 		[ScriptRequest("buyPlayerSlot")]
 		private static object BuyPlayerSlot(Server s, Player p, Dictionary<string, object> args)
 		{
 			JToken slots = s.Tuning.Get("player_slots");
 			long held = (long)s.Tuning.Get("stadiums").Children<JProperty>().First(x => (long)x.Value["level"] == p.Long("stadium")).Value["maxPlayers"] + p.Long("extraSlots");
-			if (held >= (long)slots["max"] || held >= ((JArray)slots["prices"]).Count)
+			if (p.Long("fpSlotCount") >= (long)slots["max"] || held >= ((JArray)slots["prices"]).Count)
 				return Failure("No more squad slots to buy");
 			if (!p.Add("fury_points", -(long)slots["prices"][(int)held]))
 				return Failure("Not enough fury points");
