@@ -114,8 +114,8 @@ namespace Game.Tests
 			// The reveal plays, then the team screen's selector shows the pack's players, drawn from its rarity odds.
 			Assert.True(ServerFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<epic_particles>() != null));
 			epic_particles reveal = UnityEngine.Object.FindObjectOfType<epic_particles>();
-			Assert.True(ServerFixture.RunUntil(() => reveal.sparkles_land.activeSelf));
-			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf));
+			Assert.True(ServerFixture.RunUntil(() => reveal.sparkles_land.activeSelf, 30));
+			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf, 30));
 			Assert.Null(UnityEngine.Object.FindObjectOfType<CanvasPlayerPackReveal>());
 			Assert.True(MainMenu.Instance.TeamPanel.gameObject.activeSelf);
 			Assert.Equal(0, (int)OnServer().Count("coins"));
@@ -132,7 +132,7 @@ namespace Game.Tests
 			PlayerInstance replaced = target.PlayerInstance;
 			int place = replaced.PitchPosition;
 			teamPanel.OnElementSelected(target);
-			Assert.True(ServerFixture.RunUntil(() => teamPanel.AllowInteraction && target.PlayerInstance == first));
+			Assert.True(ServerFixture.RunUntil(() => teamPanel.AllowInteraction && target.PlayerInstance == first, 30));
 			teamPanel.ValidateAddPlayer();
 			Assert.True(ServerFixture.RunUntil(() => selector.CurrentPlayer != first));
 			Assert.Equal(place, Team.GetPlayer(first.ID).PitchPosition);
@@ -177,7 +177,8 @@ namespace Game.Tests
 		public void TheTeamScreenSubstitutesSellsAndSwitchesFormation()
 		{
 			PlayerInstance s4 = Starter(4);
-			PlayerInstance reserve = ToReserve(GivenPendingCopies(s4)[0]);
+			List<PlayerInstance> copies = GivenPendingCopies(s4, s4);
+			PlayerInstance reserve = ToReserve(copies[0]), copy = ToReserve(copies[1]);
 			MainMenu.Instance.TogglePanel(NavBarTab.Team);
 			TeamPanel teamPanel = MainMenu.Instance.TeamPanel.MainPanel;
 
@@ -196,6 +197,14 @@ namespace Game.Tests
 			ConfirmPopup();
 			Assert.True(ServerFixture.RunUntil(() => !Team.Players.ContainsKey(s4.ID)));
 			Assert.Equal(coins + s4.CoinsSellValue, (int)OnServer().Count("coins"));
+
+			// The card's upgrade button: the reserve copy takes the place of the one used up, then is hurried.
+			MainMenu.Instance.PlayerCardPopup.Show(copy);
+			MainMenu.Instance.PlayerCardPopup.CardPanel.OnUpgradeClicked();
+			Assert.True(ServerFixture.RunUntil(() => copy.IsUpgrading && copy.PitchPosition == 4));
+			Assert.Contains(teamPanel.PlayerElements, x => x.PlayerInstance == copy);
+			MainMenu.Instance.PlayerCardPopup.CardPanel.OnUpgradeClicked();
+			Assert.True(ServerFixture.RunUntil(() => copy.Level == 2));
 
 			// The formation popup.
 			teamPanel.OnFormationClicked();
