@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using GameHost;
 using Playground;
 using Playground.App;
@@ -96,7 +97,7 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
 			MainMenu.Instance.HomePanel.OpenLeaguePanel();
 			EngineLoop.Run(5);
-			Assert.Equal("1/10", MainMenu.Instance.HomePanel.LeaguePanel.transform.Find("Games").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Equal("1/10", ((UnityEngine.UI.Text)typeof(LeaguePanel).GetField("m_gamesPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainMenu.Instance.HomePanel.LeaguePanel)).text);
 			SceneManager.sceneLoaded -= loaded;
 			Assert.True(errors == EngineLoop.Exceptions.Count, string.Join("\n", EngineLoop.Exceptions.Skip(errors)));
 		}
