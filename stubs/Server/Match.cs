@@ -29,13 +29,12 @@ namespace GameServer
 
 		/// <summary>
 		/// A new match: an opponent drawn from player_db, its players a level up for each league above the first,
-		/// and the cards it will play. An unfinished match is answered as it is.
+		/// and the cards it will play. It replaces a saved match, which the client only leaves behind when it drops
+		/// it (LoginMenu: its event has ended).
 		/// </summary>
 		[ScriptRequest("requestChallenge")]
 		private static object RequestChallenge(Server s, Player p, Dictionary<string, object> args)
 		{
-			if (Challenge(p) != null)
-				return Success();
 			string eventId = args.GetValueOrDefault("eventId") as string;
 			if (eventId != null)
 			{
