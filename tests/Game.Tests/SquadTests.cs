@@ -148,7 +148,7 @@ namespace Game.Tests
 			selector.CurrentCardPanel.OnSellClicked();
 			ConfirmPopup();
 			Assert.True(ServerFixture.RunUntil(() => !selector.gameObject.activeSelf));
-			Assert.Equal(third.CoinsSellValue, (int)OnServer().Count("coins"));
+			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == third.CoinsSellValue));
 			Assert.True(MainMenu.Instance.EnableNavBar);
 
 			// Refused on the screen: too few coins for another pack.
@@ -196,7 +196,7 @@ namespace Game.Tests
 			MainMenu.Instance.PlayerCardPopup.CardPanel.OnSellClicked();
 			ConfirmPopup();
 			Assert.True(ServerFixture.RunUntil(() => !Team.Players.ContainsKey(s4.ID)));
-			Assert.Equal(coins + s4.CoinsSellValue, (int)OnServer().Count("coins"));
+			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == coins + s4.CoinsSellValue));
 
 			// The card's upgrade button: the reserve copy takes the place of the one used up, then is hurried.
 			MainMenu.Instance.PlayerCardPopup.Show(copy);
