@@ -29,13 +29,12 @@ namespace GameServer
 
 		/// <summary>
 		/// A new match: an opponent drawn from player_db, its players a level up for each league above the first,
-		/// and the cards it will play. An unfinished match is answered as it is.
+		/// and the cards it will play. It replaces a saved match, which the client only leaves behind when it drops
+		/// it (LoginMenu: its event has ended).
 		/// </summary>
 		[ScriptRequest("requestChallenge")]
 		private static object RequestChallenge(Server s, Player p, Dictionary<string, object> args)
 		{
-			if (Challenge(p) != null)
-				return Success();
 			string eventId = args.GetValueOrDefault("eventId") as string;
 			if (eventId != null)
 			{
@@ -106,7 +105,20 @@ namespace GameServer
 			if (c == null || !(bool)c["started"] || (bool)c["secondHalf"])
 				return Failure("no first half to end");
 			c["secondHalf"] = true;
+			Dictionary<string, object> was = (Dictionary<string, object>)((Dictionary<string, object>)c["team"])["playerList"];
 			c["team"] = Copy(p["team"]);
+			Dictionary<string, object> now = (Dictionary<string, object>)((Dictionary<string, object>)c["team"])["playerList"];
+			// The match finds a goal's scorer on the pitch: the goal of a player taken off goes to the one in his place.
+			foreach (Dictionary<string, object> goal in ((List<object>)c["goals"]).Cast<Dictionary<string, object>>().Where(g => Convert.ToInt64(g["team"]) == 0))
+			{
+				Dictionary<string, object> scorer = now.GetValueOrDefault(goal["playerID"].ToString()) as Dictionary<string, object>;
+				if (scorer != null && Convert.ToInt64(scorer["pitchPosition"]) > 0)
+					continue;
+				object pitch = ((Dictionary<string, object>)was[goal["playerID"].ToString()])["pitchPosition"];
+				Dictionary<string, object> on = now.Values.Cast<Dictionary<string, object>>().FirstOrDefault(x => Convert.ToInt64(x["pitchPosition"]) == Convert.ToInt64(pitch));
+				if (on != null)
+					goal["playerID"] = on["playerID"];
+			}
 			s.DrawGoals(p, c, 45, 90);
 			return Success();
 		}
@@ -258,7 +270,8 @@ namespace GameServer
 
 		/// <summary>
 		/// A preview of the team with a player (of the team or of the pending pack) at a pitch position in place of
-		/// another, rated; nothing is kept. A player whose card is already in the squad is refused.
+		/// another, rated; nothing is kept. A player whose card is already in the squad is refused, as the client
+		/// reads it ("playerDbID:" and the name).
 		/// </summary>
 		[ScriptRequest("simulateSub")]
 		private static object SimulateSub(Server s, Player p, Dictionary<string, object> args)
@@ -266,9 +279,11 @@ namespace GameServer
 			Dictionary<string, object> team = (Dictionary<string, object>)Copy(p["team"]);
 			Dictionary<string, object> players = (Dictionary<string, object>)team["playerList"];
 			string inId = Convert.ToString(args.GetValueOrDefault("playerID")), outId = Convert.ToString(args.GetValueOrDefault("otherPlayerId"));
+			List<Dictionary<string, object>> pack = ((List<object>)p["currentPack"] ?? new List<object>()).Cast<Dictionary<string, object>>().ToList();
 			Dictionary<string, object> playerIn = players.GetValueOrDefault(inId) as Dictionary<string, object>
-				?? ((List<object>)p["currentPack"] ?? new List<object>()).Cast<Dictionary<string, object>>().Where(x => x["playerID"].ToString() == inId).Select(x => (Dictionary<string, object>)Copy(x)).FirstOrDefault();
-			if (playerIn == null || !players.ContainsKey(outId))
+				?? pack.Where(x => x["playerID"].ToString() == inId).Select(x => (Dictionary<string, object>)Copy(x)).FirstOrDefault();
+			// Taking out a pending player (a preview undone) leaves the team as it is.
+			if (playerIn == null || !players.ContainsKey(outId) && !pack.Any(x => x["playerID"].ToString() == outId))
 				return Failure("no such player");
 			players.Remove(outId);
 			Dictionary<string, object> same = players.Values.Cast<Dictionary<string, object>>().FirstOrDefault(x => x != playerIn && Convert.ToInt64(x["playerDbID"]) == Convert.ToInt64(playerIn["playerDbID"]));

@@ -8,7 +8,8 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		private const int DirectTransfers = 3;
+		private const int DirectTransferCount = 3;
+		private const long Day = 24 * 3600 * 1000;
 
 		// The fury points price of hurrying: minutes left up to each limit cost the rate after it per minute.
 		private static readonly double[] s_hurryLimits = { 60, 122, 247, 501, 1017, 2064, 4189, 8500, 17248 };
@@ -66,55 +67,44 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Player in goes to pitchPosition (-1 the reserves, 0 the bench, 1-11 the pitch); the other player takes the
-		/// place player in leaves. A player in from the pending pack leaves no place: the other one then goes to the
-		/// reserves when one is free, else out of the squad. The "playerDbID:" refusal names a player already in the
-		/// match squad.
+		/// Player in (of the squad or of the pending pack) goes to pitchPosition (-1 the reserves, 0 the bench, 1-11 the
+		/// pitch); the other player takes the place player in leaves. One from the pack leaves no place: the other one
+		/// then goes to the reserves when one is free, else out of the squad, as it does when replaced in the reserves.
+		/// The "playerDbID:" refusal names a player already in the match squad.
 		/// </summary>
-		private string Move(Player p, Dictionary<string, object> team, Dictionary<string, object> args)
-		{
-			Dictionary<string, object> list = (Dictionary<string, object>)team["playerList"];
-			long pitch = Convert.ToInt64(args["pitchPosition"]);
-			object otherId;
-			args.TryGetValue("otherPlayerId", out otherId);
-			Dictionary<string, object> pin = InSquad(p, args["playerID"]);
-			bool pending = pin == null;
-			if (pending)
-				pin = (Dictionary<string, object>)Copy(InList(Pending(p), args["playerID"]));
-			else
-				pin = (Dictionary<string, object>)list[pin["playerID"].ToString()];
-			Dictionary<string, object> other = InSquad(p, otherId) != null ? (Dictionary<string, object>)list[Convert.ToInt64(otherId).ToString()] : null;
-			if (pin == null || (otherId != null && other == null) || pitch < -1 || pitch > 11)
-				return "Unknown player";
-			long from = pending ? -1 : Pitch(pin);
-			long otherTo = pending ? -1 : from;
-			if (pending && other != null && Pitch(other) >= 0 && list.Values.Count(x => Pitch((Dictionary<string, object>)x) < 0) >= ReserveSlots(p))
-				otherTo = -2;
-			if (pending && other == null && pitch < 0 && list.Values.Count(x => Pitch((Dictionary<string, object>)x) < 0) >= ReserveSlots(p))
-				return "Your squad is full";
-			if (pitch >= 0 && from < 0)
-			{
-				Dictionary<string, object> twin = list.Values.Cast<Dictionary<string, object>>().FirstOrDefault(x => x != pin && x != other && Pitch(x) >= 0 && x["playerDbID"].Equals(pin["playerDbID"]));
-				if (twin != null)
-					return "playerDbID:" + (string)Db(twin)["name"];
-			}
-			pin["pitchPosition"] = pitch;
-			list[pin["playerID"].ToString()] = pin;
-			if (other != null && (otherTo < -1 || (pending && pitch < 0)))
-				list.Remove(other["playerID"].ToString());
-			else if (other != null)
-				other["pitchPosition"] = otherTo;
-			RateTeam(team);
-			return null;
-		}
-
 		[ScriptRequest("modifyPlayer")]
 		private static object ModifyPlayer(Server s, Player p, Dictionary<string, object> args)
 		{
-			string refused = s.Move(p, p.Map("team"), args);
-			if (refused != null)
-				return Failure(refused);
-			Pending(p).RemoveAll(x => Convert.ToInt64(((Dictionary<string, object>)x)["playerID"]) == Convert.ToInt64(args["playerID"]));
+			Dictionary<string, object> list = Squad(p);
+			long pitch = Convert.ToInt64(args.GetValueOrDefault("pitchPosition", 0L));
+			object otherId = args.GetValueOrDefault("otherPlayerId");
+			Dictionary<string, object> pin = InSquad(p, args.GetValueOrDefault("playerID")), other = InSquad(p, otherId);
+			bool pending = pin == null;
+			if (pending)
+				pin = InList(Pending(p), args.GetValueOrDefault("playerID"));
+			if (pin == null || (otherId != null && other == null) || pitch < -1 || pitch > 11)
+				return Failure("Unknown player");
+			bool full = list.Values.Count(x => Pitch((Dictionary<string, object>)x) < 0) >= s.ReserveSlots(p);
+			if (pending && other == null && pitch < 0 && full)
+				return Failure("Your squad is full");
+			if (pitch >= 0 && (pending || Pitch(pin) < 0))
+			{
+				Dictionary<string, object> twin = list.Values.Cast<Dictionary<string, object>>()
+					.FirstOrDefault(x => x != pin && x != other && Pitch(x) >= 0 && x["playerDbID"].Equals(pin["playerDbID"]));
+				if (twin != null)
+					return Failure("playerDbID:" + (string)s.Db(twin)["name"]);
+			}
+			if (other != null && pending && (pitch < 0 || full))
+				list.Remove(other["playerID"].ToString());
+			else if (other != null)
+				other["pitchPosition"] = pending ? -1L : Pitch(pin);
+			pin["pitchPosition"] = pitch;
+			if (pending)
+			{
+				Pending(p).Remove(pin);
+				list[pin["playerID"].ToString()] = pin;
+			}
+			s.RateTeam(p.Map("team"));
 			return Success(new Dictionary<string, object> { { "team", p.Map("team") } });
 		}
 
@@ -172,7 +162,7 @@ namespace GameServer
 			Dictionary<string, object> pl = InSquad(p, args.GetValueOrDefault("playerId"));
 			if (pl == null)
 				return Failure("Unknown player");
-			double condition = Math.Min(1, Convert.ToDouble(args["condition"])), now = Convert.ToDouble(pl["condition"]);
+			double condition = Math.Min(1, Convert.ToDouble(args.GetValueOrDefault("condition", 0.0))), now = Convert.ToDouble(pl["condition"]);
 			long price = (long)Math.Ceiling(Math.Round((condition - now) * 100, 3) * (double)s.Tuning.Get("info")["conditionPrice"]);
 			if (condition <= now)
 				return Failure("The condition is already higher");
@@ -283,11 +273,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The players offered for fury points; a bought one moves to currentPack.
+		/// The day's players offered for fury points, drawn anew at the first sign-in of each UTC day; a bought one
+		/// moves to currentPack.
 		/// </summary>
-		public void NewDirectTransfers(Player p)
+		public void DirectTransfers(Player p)
 		{
-			p["currentDirectTransfers"] = Tuning.Get("player_db").OrderBy(x => m_random.Next()).Take(DirectTransfers).Select(NewSquadPlayer).Cast<object>().ToList();
+			if (p["currentDirectTransfers"] != null && p.Long("transfers_lu") / Day == Now() / Day)
+				return;
+			p["currentDirectTransfers"] = Tuning.Get("player_db").OrderBy(x => m_random.Next()).Take(DirectTransferCount).Select(NewSquadPlayer).Cast<object>().ToList();
 			p["transfers_lu"] = Now();
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using GameHost;
 using GameServer;
@@ -112,7 +113,22 @@ namespace Game.Tests
 			Assert.False(played);
 		}
 
-		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup.
+		[Fact]
+		public void ASubstitutionPreviewPutsTheSubstituteInTheSlotAndKeepsTheTeam()
+		{
+			TestGame.StartAtMainMenu();
+			Team team = User.Instance.Team;
+			PlayerInstance sub = team.Players.Values.First(x => x.PitchPosition == 0);
+			PlayerInstance starter = team.Players.Values.First(x => x.PitchPosition == 11);
+			Assert.Null(TestGame.Request(cb => team.SimuatePlayerChange(sub, starter, 11, cb)));
+			Assert.Equal(11, sub.PitchPosition);
+			Assert.False(team.Players.ContainsKey(starter.ID));
+			HybridDictionary kept = (HybridDictionary)((HybridDictionary)Manager.LocalPlayer.Property<HybridDictionary>("team", null)["playerList"])[starter.ID.ToString()];
+			Assert.Equal(11, Convert.ToInt32(kept["pitchPosition"]));
+		}
+
+		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup (the
+		// engine starts afresh, with no exceptions).
 		private static void Resume(string scene)
 		{
 			TestGame.Stop();
@@ -135,11 +151,15 @@ namespace Game.Tests
 			Assert.Equal(opponent, MatchController.Instance.OpponentName);
 			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
 
+			// The last game of a season: the results screen shows the rewards, any level up and the promotion.
+			SetLeague("amateur", 8, 0, 1);
 			Resume("Results");
 			bool shown = false;
 			ResultsPanel.Instance.OnContinueButtonEnable = b => shown = true;
-			Assert.True(ServerFixture.RunUntil(() => shown), "no result");
-			Assert.Equal(1, User.Instance.League.PlayedGames);
+			Assert.True(ServerFixture.RunUntil(() => shown, 30), "no result");
+			Assert.Empty(EngineLoop.Exceptions);
+			Assert.Equal("l2", User.Instance.League.ID);
+			Assert.Equal(GameData.Instance.GetLevelFromXP(User.Instance.XP), User.Instance.XPLevel);
 			Assert.Null(User.Instance.GetSessionData());
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using GameHost;
 using Playground;
 using Playground.App;
@@ -23,7 +24,7 @@ namespace Game.Tests
 		public void AMatchScoresTheServersGoalsThroughHalfTimeAndEndsOnTheResults()
 		{
 			TestGame.StartAtMainMenu();
-			// The exceptions from the Prematch scene on, counted before the builder makes it.
+			// The exceptions from the Prematch scene on to the main menu again, counted before the builder makes Prematch.
 			int errors = -1;
 			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> loaded = (s, m) => errors = errors < 0 ? EngineLoop.Exceptions.Count : errors;
 			SceneBuilder.Detach();
@@ -31,12 +32,27 @@ namespace Game.Tests
 			SceneBuilder.Attach(SceneBuilder.FindDataDir());
 			int xp = User.Instance.XP, coins = User.Instance.Coins;
 
-			MainMenu.Instance.HomePanel.CreateChallenge();
+			// The league panel's play button (HomePanel.CreateChallenge).
+			MainMenu.Instance.HomePanel.OpenLeaguePanel();
+			EngineLoop.Frame();
+			MainMenu.Instance.HomePanel.LeaguePanel.PlayButton.onClick.Invoke();
 			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			// The user picks a card in the card selection popup: opens a slot, taps a card, uses it, confirms.
+			PrematchMenu.Instance.AddCard(null);
+			CardSelectionPopup cards = PrematchMenu.Instance.CardSelectionPopup;
+			cards.Cards[0].onClicked(cards.Cards[0]);
+			cards.CardInfoPanel.OnButtonClicked();
+			EngineLoop.Frame();
+			cards.ConfirmCards();
+			TacticalCard card = MatchController.Instance.GetUserCard(0);
+			Assert.Equal(cards.Cards[0].TacticalCard, card);
+			PrematchMenu.Instance.OpenTeamPanel();
+			EngineLoop.Frame();
+			PrematchMenu.Instance.CloseTeamPanel();
 			PrematchMenu.Instance.Kickoff();
 
 			TeamEntity home = null, away = null;
-			bool halfTime = false, results = false;
+			bool halfTime = false, results = false, cardPlayed = false, subbed = false;
 			Assert.True(EngineLoop.RunUntil(() =>
 			{
 				if (home == null && Simulation.Instance != null && Simulation.Instance.HomeTeam != null)
@@ -44,19 +60,31 @@ namespace Game.Tests
 					home = Simulation.Instance.HomeTeam;
 					away = Simulation.Instance.AwayTeam;
 				}
+				if (home != null && Simulation.Instance != null && GameHUD.Instance.PlayerCards[0].gameObject.activeSelf && Simulation.Instance.GameMinutes >= 10 && !Simulation.Instance.IsPaused)
+					GameHUD.Instance.PlayCard(0, card);
 				HalftimePopup popup = UnityEngine.Object.FindObjectOfType<HalftimePopup>();
 				if (popup != null && !halfTime)
 				{
 					halfTime = true;
-					popup.OnOkClicked();
+					// The server took the user's card.
+					List<object> played = (List<object>)((Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"])["playedCards"];
+					cardPlayed = played.Cast<Dictionary<string, object>>().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == card.ID);
+					// Team management: a substitute comes on for a forward, then continue.
+					popup.OnCancelClicked();
+					Team team = MatchController.Instance.Team;
+					PlayerInstance starter = team.Players.Values.First(x => x.PitchPosition == 11);
+					team.SubstitutePlayer(team.Players.Values.First(x => x.PitchPosition == 0), 11, starter, false, e =>
+					{
+						subbed = e == null && team.GetPlayerFromPitchosition(11) != starter;
+						UnityEngine.Object.FindObjectOfType<SimTeamPanel>().OnContinueClick();
+					});
 				}
-				if (ResultsPanel.Instance != null && ResultsPanel.Instance.OnContinueButtonEnable == null)
-					ResultsPanel.Instance.OnContinueButtonEnable = b => results = true;
-				return results;
-			}, 60000), "no results " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Skip(errors).Take(4)));
+				return ResultsPanel.Instance != null;
+			}, 40000), "no full time");
+			ResultsPanel.Instance.OnContinueButtonEnable = b => results = true;
+			Assert.True(ServerFixture.RunUntil(() => results), "no results");
 
-			Assert.True(halfTime);
-			Assert.Equal(errors, EngineLoop.Exceptions.Count);
+			Assert.True(halfTime && cardPlayed && subbed);
 			League league = User.Instance.League;
 			Assert.Equal(home.Score, league.GoalsScored);
 			Assert.Equal(away.Score, league.GoalsConceded);
@@ -65,9 +93,13 @@ namespace Game.Tests
 			Assert.True(User.Instance.XP > xp && User.Instance.Coins > coins);
 			Assert.Null(User.Instance.GetSessionData());
 
-			SceneManager.sceneLoaded -= loaded;
 			ResultsPanel.Instance.GoBackToPrematch();
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
+			MainMenu.Instance.HomePanel.OpenLeaguePanel();
+			EngineLoop.Run(5);
+			Assert.Equal("1/10", ((UnityEngine.UI.Text)typeof(LeaguePanel).GetField("m_gamesPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainMenu.Instance.HomePanel.LeaguePanel)).text);
+			SceneManager.sceneLoaded -= loaded;
+			Assert.True(errors == EngineLoop.Exceptions.Count, string.Join("\n", EngineLoop.Exceptions.Skip(errors)));
 		}
 	}
 }
