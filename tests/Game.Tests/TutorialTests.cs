@@ -86,7 +86,7 @@ namespace Game.Tests
 				if (halfTime != null)
 					halfTime.OnOkClicked();
 				return ResultsPanel.Instance != null && TutorialManager.Instance.Dialog.gameObject.activeSelf;
-			}, 200000), "no results");
+			}, 200000), "no results " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Take(3)));
 			ResultsPanel.Instance.GoBackToPrematch();
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null));
 		}
