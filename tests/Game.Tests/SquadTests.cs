@@ -151,7 +151,10 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == third.CoinsSellValue));
 			Assert.True(MainMenu.Instance.EnableNavBar);
 
-			// Refused on the screen: too few coins for another pack.
+			// Refused on the screen: too few coins for another pack (a sold epic would pay for one, so none are left).
+			OnServer().Add("coins", -OnServer().Count("coins"));
+			Manager.LocalPlayer.ScriptMessage("updatePlayersCondition");
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.Coins == 0));
 			OpenMarket();
 			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "starter").OnClick();
 			Assert.True(ServerFixture.RunUntil(() => Shown() == "You don't have enough currency to buy this pack"));

@@ -25,6 +25,7 @@ namespace Game.Tests
 			if (Manager.IsOnline)
 				Manager.Stop();
 			MatchController.Instance.Reset();
+			TeamPanel.OnPlayerAddedToTeam = null; // a tutorial step of an earlier game may still wait on this static
 			EngineLoop.Reset();
 		}
 
