@@ -51,7 +51,7 @@ namespace Game.Tests
 			Click(home.StadiumPanel.UpgradeButton);
 			Click(home.StadiumPanel.BuildingUpgradePopup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.IsUpgrading));
-			Assert.Equal(0, User.Instance.Coins);
+			Assert.Equal(500, User.Instance.Coins);
 			Assert.InRange(User.Instance.Stadium.UpgradeTimeLeft, 55, 60);
 			Assert.True(Scheduled("StadiumNotificationId"));
 

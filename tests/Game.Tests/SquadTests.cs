@@ -107,9 +107,13 @@ namespace Game.Tests
 		[Fact]
 		public void BuyAPackAndATransferAndPlaceTheirPlayersFromTheScreens()
 		{
+			// Given: the premium pack's 100 fury points.
+			OnServer().Add("fury_points", 50);
+			Manager.LocalPlayer.ScriptMessage("updatePlayersCondition");
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.FP == 100));
 			OpenMarket();
 			PlayerPackPanel packs = MainMenu.Instance.HomePanel.PlayerMarket.PlayerPackPanel;
-			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "starter").OnClick();
+			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "premium").OnClick();
 
 			// The reveal plays, then the team screen's selector shows the pack's players, drawn from its rarity odds.
 			Assert.True(ServerFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<epic_particles>() != null));
@@ -118,10 +122,10 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf, 30));
 			Assert.Null(UnityEngine.Object.FindObjectOfType<CanvasPlayerPackReveal>());
 			Assert.True(MainMenu.Instance.TeamPanel.gameObject.activeSelf);
-			Assert.Equal(0, (int)OnServer().Count("coins"));
+			Assert.Equal(0, (int)OnServer().Count("fury_points"));
 			List<PlayerInstance> pending = User.Instance.GetPendingPlayers();
 			Assert.Equal(3, pending.Count);
-			Assert.All(pending, p => Assert.Contains(p.Category, new[] { PlayerRarity.gold, PlayerRarity.epic }));
+			Assert.Contains(pending, p => p.Category != PlayerRarity.gold);
 			PlayerSelectorPopup selector = MainMenu.Instance.PlayerSelectorPopup;
 			TeamPanel teamPanel = MainMenu.Instance.TeamPanel.MainPanel;
 
@@ -148,12 +152,12 @@ namespace Game.Tests
 			selector.CurrentCardPanel.OnSellClicked();
 			ConfirmPopup();
 			Assert.True(ServerFixture.RunUntil(() => !selector.gameObject.activeSelf));
-			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == third.CoinsSellValue));
+			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == 1000 + third.CoinsSellValue));
 			Assert.True(MainMenu.Instance.EnableNavBar);
 
-			// Refused on the screen: too few coins for another pack.
+			// Refused on the screen: too few fury points for another pack.
 			OpenMarket();
-			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "starter").OnClick();
+			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "premium").OnClick();
 			Assert.True(ServerFixture.RunUntil(() => Shown() == "You don't have enough currency to buy this pack"));
 			ConfirmPopup();
 

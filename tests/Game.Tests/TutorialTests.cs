@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using GameHost;
-using GameServer;
 using Playground.App;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -126,18 +124,11 @@ namespace Game.Tests
 			TapUntilStepLeaves("StadiumUpgrade");
 			AssertStep("PlayerPackPurchase");
 
-			// A pack of two players the squad lacks (a drawn one may repeat a squad player, whom the server refuses on
-			// the pitch) waits when the menu opens: the first goes on the pitch in place of the pointed player, the
-			// second to the reserves.
-			Player server = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
-			Dictionary<string, object> squad = (Dictionary<string, object>)((Dictionary<string, object>)server["team"])["playerList"];
-			Dictionary<string, object> model = (Dictionary<string, object>)squad.Values.First();
-			server["currentPack"] = GameData.Instance.DBPlayers.Keys.Where(id => !squad.Values.Any(x => Convert.ToInt64(((Dictionary<string, object>)x)["playerDbID"]) == id)).Take(2)
-				.Select(id => (object)new Dictionary<string, object>(model) { ["playerID"] = 900000L + id, ["playerDbID"] = id, ["pitchPosition"] = -1L }).ToList();
-			Manager.LocalPlayer.ScriptMessage<string>("updateTutorial", "PlayerPackPurchase");
-			Assert.True(ServerFixture.RunUntil(() => User.Instance.HasPendindPlayers));
-			SceneManager.LoadScene("MainMenu");
-			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf));
+			// The free starter pack, bought in the player market, brings two players the squad lacks: the first goes on
+			// the pitch in place of the pointed player, the second to the reserves.
+			home.OpenPlayerMarket();
+			home.PlayerMarket.PlayerPackPanel.PlayerPackElements.Find(x => x.PlayerPackData.ID == "starter").OnClick();
+			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf, 30));
 			EngineLoop.Run(2);
 			TeamPanel team = MainMenu.Instance.TeamPanel.MainPanel;
 			MainMenu.Instance.PlayerSelectorPopup.CurrentCardPanel.OnAddToTeamClicked();
@@ -154,11 +145,7 @@ namespace Game.Tests
 			LeagueGame(false);
 			AssertStep("CoachUpgrade");
 
-			// The coach building: built and hurried, the midfield coach hired, his coins skill learned and hurried. The
-			// skill costs more than the two games brought after the stadium (tuning), so the player gets the coins.
-			server.Add("coins", 500);
-			Manager.LocalPlayer.ScriptMessage<string>("updateTutorial", "CoachUpgrade");
-			Assert.True(ServerFixture.RunUntil(() => User.Instance.Coins >= 500));
+			// The coach building: built and hurried, the midfield coach hired, his coins skill learned and hurried.
 			home = MainMenu.Instance.HomePanel;
 			CoachBuildingPanel coaches = home.CoachBuildingPanel;
 			home.OpenCoachBuildingPanel();
