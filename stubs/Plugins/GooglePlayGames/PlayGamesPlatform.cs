@@ -3,7 +3,7 @@ using System;
 
 namespace GooglePlayGames.BasicApi
 {
-	public enum CommonStatusCodes { Success = 0, SignInRequired = 4, Canceled = 16 }
+	public enum CommonStatusCodes { SignInRequired = 4 }
 }
 
 namespace GooglePlayGames

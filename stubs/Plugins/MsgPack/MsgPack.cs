@@ -42,7 +42,6 @@ namespace MsgPack
 		public int AsInt32() { return System.Convert.ToInt32(mValue, CultureInfo.InvariantCulture); }
 		public long AsInt64() { return System.Convert.ToInt64(mValue, CultureInfo.InvariantCulture); }
 		public float AsSingle() { return System.Convert.ToSingle(mValue, CultureInfo.InvariantCulture); }
-		public double AsDouble() { return System.Convert.ToDouble(mValue, CultureInfo.InvariantCulture); }
 
 		public string AsString()
 		{

@@ -118,8 +118,6 @@ namespace UnityEngine
 		public void SetBool(string name, bool value) { m_bools[StringToHash(name)] = value; }
 		public void SetBool(int id, bool value) { m_bools[id] = value; }
 
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-
 		public bool GetBool(int id)
 		{
 			bool v;

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine's audio: AudioClip, AudioSource, AudioListener (silent; play state is kept).
+// Stands in for UnityEngine's audio: AudioClip, AudioSource, AudioListener (silent).
 using System;
 
 namespace UnityEngine
@@ -11,14 +11,12 @@ namespace UnityEngine
 	{
 		[SerializeField] internal AudioClip m_Clip;
 		[SerializeField] internal bool m_Loop;
-		[NonSerialized] bool m_playing;
 
 		public AudioClip clip { get { return m_Clip; } set { m_Clip = value; } }
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-		public bool isPlaying { get { return m_playing && isActiveAndEnabled; } }
 
-		public void Play() { m_playing = (object)m_Clip != null; }
-		public void Stop() { m_playing = false; }
+		public void Play() { }
+		public void Stop() { }
 		public void PlayOneShot(AudioClip clip) { }
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }

@@ -50,10 +50,6 @@ namespace UnityEngine
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
-		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, routine, null); }
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, null, routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this, null, null); }
-
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Engine.CancelInvoke(this, null); }

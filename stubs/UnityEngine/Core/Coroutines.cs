@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Coroutine and the yield instructions (WaitForSeconds, WaitForEndOfFrame, WaitUntil...).
+// Stands in for UnityEngine.Coroutine and the yield instructions (WaitForSeconds, WaitForEndOfFrame...).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -50,23 +50,5 @@ namespace UnityEngine
 		public object Current { get { return null; } }
 		public bool MoveNext() { return keepWaiting; }
 		public void Reset() { }
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_predicate;
-
-		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-
-		public override bool keepWaiting { get { return !m_predicate(); } }
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_predicate;
-
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-
-		public override bool keepWaiting { get { return m_predicate(); } }
 	}
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return s_delta; } }
 		public static float time { get { return (float)s_time; } }
 		public static float unscaledDeltaTime { get { return s_unscaledDelta; } }
-		public static float unscaledTime { get { return (float)s_realtime; } }
 		public static float realtimeSinceStartup { get { return (float)s_realtime; } }
 		public static int frameCount { get { return s_frame; } }
 
@@ -152,9 +151,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class HeaderAttribute : Attribute

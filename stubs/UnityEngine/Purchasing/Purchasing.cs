@@ -7,7 +7,7 @@ namespace UnityEngine.Purchasing
 	public enum ProductType { Consumable }
 	public enum PurchaseProcessingResult { Complete, Pending }
 	public enum InitializationFailureReason { PurchasingUnavailable }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
 
 	public interface IPurchasingModule { }
 	public interface IStoreExtension { }

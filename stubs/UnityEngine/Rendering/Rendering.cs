@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
 
 	// A fixed 1280x720 screen; the projection is a plain pinhole of the camera's transform (60 degree vertical field).
 	public class Camera : Behaviour
