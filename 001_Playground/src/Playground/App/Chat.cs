@@ -114,7 +114,7 @@ namespace Playground.App
 		/// Send calls drop the message silently when not ready, since they take no callback;
 		/// expires defaults to 172800, that is 48 hours if the unit is seconds.
 		/// </summary>
-		public void SendRoomMessage(string room, string message, byte[] data = null, int expires = 172800)
+		public void SendRoomMessage(string room, string message, byte[] data, int expires = 172800)
 		{
 			if (mReady)
 			{
