@@ -44,12 +44,12 @@ namespace Game.Tests
 			Give("super_star1", 2);
 			InventoryPanel panel = OpenInventory();
 			LockerCardElement element = Card(panel, "super_star1");
-			ClubTests.Click(element);
+			TestGame.Click(element);
 			CardInfoPanel info = panel.GetComponentInChildren<CardInfoPanel>();
 			Assert.Same(element.TacticalCard, info.TacticalCard);
 			Assert.True(info.Button.gameObject.activeSelf && info.Button.interactable);
 
-			ClubTests.Click(info.Button);
+			TestGame.Click(info.Button);
 			Assert.True(ServerFixture.RunUntil(() => element.TacticalCard.Level == 2));
 			Assert.Equal(1, element.TacticalCard.Count);
 			Assert.Equal(900, User.Instance.Coins);

@@ -36,20 +36,14 @@ namespace Game.Tests
 			return PlayerPrefs.HasKey(pref) && NotificationManager.Scheduled.Any(n => n.id == PlayerPrefs.GetInt(pref));
 		}
 
-		// A tap on a button, which does nothing unless it is active and interactable.
-		internal static void Click(Component button)
-		{
-			button.GetComponent<Button>().OnPointerClick(null);
-		}
-
 		[Fact]
 		public void TheStadiumUpgradeEndsWhenTheServerClockPassesItThenTheNextLevelWantsAHigherXPLevel()
 		{
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
 			home.OpenStadiumPanel();
-			Click(home.StadiumPanel.UpgradeButton);
-			Click(home.StadiumPanel.BuildingUpgradePopup.ConfirmButton);
+			TestGame.Click(home.StadiumPanel.UpgradeButton);
+			TestGame.Click(home.StadiumPanel.BuildingUpgradePopup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.IsUpgrading));
 			Assert.Equal(500, User.Instance.Coins);
 			Assert.InRange(User.Instance.Stadium.UpgradeTimeLeft, 55, 60);
@@ -73,39 +67,39 @@ namespace Game.Tests
 			HomePanel home = MainMenu.Instance.HomePanel;
 			home.OpenCoachBuildingPanel();
 			CoachBuildingPanel panel = home.CoachBuildingPanel;
-			Click(panel.UpgradeButton);
-			Click(panel.BuildingUpgradePopup.ConfirmButton);
+			TestGame.Click(panel.UpgradeButton);
+			TestGame.Click(panel.BuildingUpgradePopup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsUpgrading));
 			Assert.True(Scheduled("CoachNotificationId"));
 
 			// Building the first level is hurried free.
-			Click(panel.UpgradeButton);
+			TestGame.Click(panel.UpgradeButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsBuilt));
 			Assert.False(User.Instance.CoachBuilding.IsUpgrading);
 			Assert.False(Scheduled("CoachNotificationId"));
 			Assert.Equal(50, User.Instance.FP);
 
 			CoachElement gk = panel.CoachElements.Find(x => x.Coach.ID == "coach_gk");
-			Click(gk);
+			TestGame.Click(gk);
 			Assert.True(ServerFixture.RunUntil(() => gk.Coach.IsUnlocked && gk.Skills[0].isActiveAndEnabled));
 			Assert.False(User.Instance.CoachBuilding.HasAvailableCoaches);
 
 			// The first skill, for coach points, is hurried free; the second, for coins, for fury points after a
 			// confirmation.
 			SkillElement points = gk.Skills.Find(x => x.Skill.ID == "gk_skill1"), coins = gk.Skills.Find(x => x.Skill.ID == "gk_skill2");
-			Click(points.BuyButton.transform);
+			TestGame.Click(points.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearning));
 			Assert.Equal(5, User.Instance.CP);
 			Assert.True(Scheduled("gk_skill1NotificationId"));
-			Click(points.BuyButton.transform);
+			TestGame.Click(points.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearned));
 			Assert.False(Scheduled("gk_skill1NotificationId"));
 
-			Click(coins.BuyButton.transform);
+			TestGame.Click(coins.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearning));
 			Assert.Equal(500, User.Instance.Coins);
-			Click(coins.BuyButton.transform);
-			UnityEngine.Object.FindObjectOfType<Popup>().OnOkClicked();
+			TestGame.Click(coins.BuyButton.transform);
+			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearned));
 			Assert.Equal(49, User.Instance.FP);
 			Assert.Equal(2, gk.Coach.Level);

@@ -46,7 +46,7 @@ namespace Game.Tests
 		private static void JoinThroughPanel(EventInstance ev)
 		{
 			Row(ev).OnClick();
-			UnityEngine.Object.FindObjectOfType<Popup>().OnOkClicked();
+			TestGame.PressPopup();
 		}
 
 		[Fact]

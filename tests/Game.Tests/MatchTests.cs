@@ -136,7 +136,7 @@ namespace Game.Tests
 			SceneManager.LoadScene("Login");
 			Popup popup = null;
 			Assert.True(ServerFixture.RunUntil(() => (popup = UnityEngine.Object.FindObjectOfType<Popup>()) != null && popup.OnOk != null, 30), "no popup");
-			popup.OnOkClicked();
+			TestGame.Click(popup.OkButton);
 			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == scene), "not in " + scene);
 		}
 

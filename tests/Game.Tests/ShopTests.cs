@@ -41,11 +41,6 @@ namespace Game.Tests
 			return Popup.gameObject.activeSelf ? Field<Text>(Popup, "m_content").text : null;
 		}
 
-		private static void Click(Component c)
-		{
-			c.GetComponent<Button>().OnPointerClick(null);
-		}
-
 		private static ShopElement ShopItem(string id)
 		{
 			MainMenu.Instance.TogglePanel(NavBarTab.Shop);
@@ -71,7 +66,7 @@ namespace Game.Tests
 		{
 			HomeFreeBagElement freeBag = MainMenu.Instance.HomePanel.FreeBagButton.GetComponent<HomeFreeBagElement>();
 			int coins = Inventory.Coins;
-			Click(freeBag);
+			TestGame.Click(freeBag);
 			Assert.True(ServerFixture.RunUntil(() => Inventory.FreeBagsCount == 1));
 			Assert.Equal(coins + Reward("coins"), Inventory.Coins);
 			Assert.InRange(Reward("coins"), 50, 100);
@@ -82,7 +77,7 @@ namespace Game.Tests
 			int reminder = PlayerPrefs.GetInt("FreebagNotificationId");
 			Assert.Contains(NotificationManager.Scheduled, n => n.id == reminder);
 
-			Click(freeBag);
+			TestGame.Click(freeBag);
 			Assert.True(ServerFixture.RunUntil(() => Inventory.FreeBagsCount == 0));
 			Assert.DoesNotContain(NotificationManager.Scheduled, n => n.id == reminder);
 			Assert.Contains(NotificationManager.Scheduled, n => n.id == PlayerPrefs.GetInt("FreebagNotificationId"));
@@ -103,18 +98,18 @@ namespace Game.Tests
 		[Fact]
 		public void ItemsBoughtWithFuryPointsAndCoinsUntilTheBagCannotBePaid()
 		{
-			Click(ShopItem("coins_1000"));
-			Popup.OnOkClicked();
+			TestGame.Click(ShopItem("coins_1000"));
+			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => Shown() == "Purchase Success!"));
 			Assert.Equal(2000, Inventory.Coins);
 			Assert.Equal(40, Inventory.FP);
 
 			// A bag shows its contents first, then its rewards.
-			Click(ShopItem("bag_small"));
+			TestGame.Click(ShopItem("bag_small"));
 			BagContentPopup contents = UnityEngine.Object.FindObjectOfType<BagContentPopup>();
 			Assert.Equal("200\n-\n400", Field<Text>(contents, "m_coins").text);
 			contents.PurchaseBag();
-			Popup.OnOkClicked();
+			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.ShopPanel.BagRewardPanel.gameObject.activeSelf));
 			Assert.False(contents.gameObject.activeSelf);
 			Assert.Equal(1000 + Reward("coins"), Inventory.Coins);
@@ -123,7 +118,7 @@ namespace Game.Tests
 
 			// The big bag costs 50 fury points: the screen refuses it, and so does the server.
 			int fp = Inventory.FP;
-			Click(ShopItem("bag_big"));
+			TestGame.Click(ShopItem("bag_big"));
 			contents.PurchaseBag();
 			Assert.Equal("You don't have enough currency to buy this item", Shown());
 			ShopItem bigBag = GameData.Instance.ShopData.GetShopItems(ShopCategory.bags).First(i => i.ID == "bag_big");
@@ -140,7 +135,7 @@ namespace Game.Tests
 			TeamReserveUnlock unlock = UnityEngine.Object.FindObjectsOfType<TeamReserveUnlock>().First(u => u.gameObject.activeSelf && !u.Locked);
 			Assert.Equal("10", Field<Text>(unlock, "m_price").text);
 			unlock.Buy();
-			Popup.OnOkClicked();
+			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.PlayerSlots == 6));
 			Assert.Equal(40, Inventory.FP);
 			Assert.Equal(1, User.Instance.SlotsPurchased);
@@ -155,8 +150,8 @@ namespace Game.Tests
 		[Fact]
 		public void AnUnpaidInAppPurchaseReachesThePlayerAndCreditsNothing()
 		{
-			Click(ShopItem("fp_100"));
-			Popup.OnOkClicked();
+			TestGame.Click(ShopItem("fp_100"));
+			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => Shown() == "PaymentDeclined"));
 			EngineLoop.Run(30);
 			Assert.Equal(50, Inventory.FP);

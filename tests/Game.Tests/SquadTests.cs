@@ -87,11 +87,6 @@ namespace Game.Tests
 			return popup.gameObject.activeSelf ? ((UnityEngine.UI.Text)typeof(BasePopup).GetField("m_content", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).text : null;
 		}
 
-		private static void ConfirmPopup()
-		{
-			MainMenu.Instance.transform.Find("Popup").GetComponent<Popup>().OnOkClicked();
-		}
-
 		private static void OpenMarket()
 		{
 			MainMenu.Instance.TogglePanel(NavBarTab.Home);
@@ -150,7 +145,7 @@ namespace Game.Tests
 			Assert.True(Team.GetPlayer(second.ID).IsReserve);
 			PlayerInstance third = selector.CurrentPlayer;
 			selector.CurrentCardPanel.OnSellClicked();
-			ConfirmPopup();
+			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => !selector.gameObject.activeSelf));
 			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == 1000 + third.CoinsSellValue));
 			Assert.True(MainMenu.Instance.EnableNavBar);
@@ -159,7 +154,7 @@ namespace Game.Tests
 			OpenMarket();
 			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "premium").OnClick();
 			Assert.True(ServerFixture.RunUntil(() => Shown() == "You don't have enough currency to buy this pack"));
-			ConfirmPopup();
+			TestGame.PressPopup();
 
 			// A direct transfer for fury points; then, with none left, a refusal shows the server's message.
 			int offers = User.Instance.GetDirectTransferPlayers().Count;
@@ -198,7 +193,7 @@ namespace Game.Tests
 			int coins = User.Instance.Coins;
 			MainMenu.Instance.PlayerCardPopup.Show(s4);
 			MainMenu.Instance.PlayerCardPopup.CardPanel.OnSellClicked();
-			ConfirmPopup();
+			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => !Team.Players.ContainsKey(s4.ID)));
 			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == coins + s4.CoinsSellValue));
 

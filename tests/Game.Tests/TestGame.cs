@@ -5,6 +5,7 @@ using Playground;
 using Playground.App;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -43,6 +44,20 @@ namespace Game.Tests
 			SceneManager.LoadScene("Login");
 			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 30), "not in MainMenu");
 			return name;
+		}
+
+		// A tap on a button, which does nothing unless it is active and interactable.
+		public static void Click(Component button)
+		{
+			button.GetComponent<Button>().OnPointerClick(null);
+		}
+
+		// A tap on the OK (or Cancel) button of the popup that shows.
+		public static void PressPopup(bool ok = true)
+		{
+			Popup popup = UnityEngine.Object.FindObjectOfType<Popup>();
+			Assert.NotNull(popup);
+			Click(ok ? popup.OkButton : popup.CancelButton);
 		}
 
 		// Runs one of the game's server calls that answers an error string (null on success) and returns it.
