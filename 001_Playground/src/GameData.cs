@@ -7,6 +7,7 @@ using MsgPack.Serialization;
 using Playground;
 using App = Playground.App;
 using Playground.App;
+using Playground.UI;
 using Playground.Extension;
 using UnityEngine;
 

@@ -688,8 +688,8 @@ public class PlayerEntity : MonoBehaviour
     }
 
     /// <summary>
-    /// Midpoint of the group centre and a point pushed away from neighbours: 10 yards for the side
-    /// with the ball, 7.5 for the other. y is always 0.
+    /// Midpoint of the group centre and a point pushed away from neighbours: 10 yards for the home
+    /// team, 7.5 for the away team. y is always 0.
     /// </summary>
     public Vector3 ComputeFlockingPosition()
     {

@@ -14,7 +14,8 @@ public enum PlayerPostition
 	WER = 10
 }
 
-// The other names are the same value as ATT: the side that has the ball.
+// A team's side, fixed when Simulation makes the team: ATT for the home team (the away team in the tutorial's first
+// game), DEF for the other. The other names are the same value as ATT.
 public enum TeamSide
 {
 	ATT,

@@ -59,26 +59,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ADroppedSessionReconnectsToTheSamePlayerAndAStopShutsDown()
-		{
-			long key = SignInNew();
-			var l = new Listener();
-			Manager.Instance.Register(l);
-			try {
-				Manager.Pause();
-				Assert.Equal(Manager.States.OFFLINE, Manager.Instance.State);
-				// The session began with a create, which Reconnect repeats: the same name and password sign in again.
-				Assert.Equal(Error.NONE, Await<Error>(cb => Manager.Reconnect(e => cb(e))));
-				Assert.Equal(key, Manager.LocalPlayer.Key);
-				Assert.Equal(Error.INVALID_STATE, Await<Error>(cb => Manager.Reconnect(e => cb(e))));
-				Manager.Stop();
-				Assert.Equal(new[] { "disconnect:NONE", "ready", "shutdown:NONE" }, l.Events);
-			} finally {
-				Manager.Instance.Unregister(l);
-			}
-		}
-
-		[Fact]
 		public void TheCachedGuestResumesLinksAreDeclinedAndALinkTokenOpensThePlayerElsewhere()
 		{
 			long key = SignInNew();

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using GameHost;
 using Playground;
 using Playground.App;
@@ -16,15 +15,12 @@ namespace Game.Tests
 	{
 		public StartTests()
 		{
-			if (Manager.IsOnline)
-				Manager.Stop();
-			EngineLoop.Reset();
-			EngineLoop.DataPath = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+			TestGame.Reset();
 		}
 
 		public void Dispose()
 		{
-			Stop();
+			TestGame.Stop();
 		}
 
 		// Loads "Login" as the host does and runs it until the game leaves it; returns the saved guest name.
@@ -54,23 +50,13 @@ namespace Game.Tests
 			return PlayerPrefs.GetString("userId");
 		}
 
-		// Quits as the device would, without building the "Login" that AppController loads on sign-out.
-		private static void Stop()
-		{
-			SceneBuilder.Detach();
-			if (Manager.IsOnline)
-				Manager.Stop();
-			MatchController.Instance.Reset();
-			EngineLoop.Reset();
-		}
-
 		[Fact]
 		public void ANewGuestReachesTheFirstGameAndSignsInAgainWithTheSavedCredentials()
 		{
 			string guest = Start();
 			Assert.StartsWith("GuestUser-", guest);
 			long key = Manager.LocalPlayer.Key;
-			Stop();
+			TestGame.Stop();
 			Assert.Equal(guest, Start());
 			Assert.Equal(key, Manager.LocalPlayer.Key);
 		}

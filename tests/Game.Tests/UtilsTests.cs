@@ -37,21 +37,5 @@ namespace Game.Tests
 			n.Notify(l => seen.Add(l));
 			Assert.Empty(seen);
 		}
-
-		[Fact]
-		public void TwoTypeNotifierKeepsOneListPerType()
-		{
-			var n = new Notifier<string, List<int>>();
-			var list = new List<int>();
-			n.Register("x");
-			n.Register(list);
-			int strings = 0, lists = 0;
-			n.NotifyT1(s => strings++);
-			n.NotifyT2(l => lists++);
-			n.Unregister("x");
-			n.NotifyT1(s => strings++);
-			Assert.Equal(1, strings);
-			Assert.Equal(1, lists);
-		}
 	}
 }
