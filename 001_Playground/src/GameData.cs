@@ -206,7 +206,9 @@ public class GameData : MonoBehaviour {
                 CardRarity rarity = (CardRarity)Enum.Parse(typeof(CardRarity), entryKey);
                 CardRarityData cardData = m_cardRarityData.Find(x => x.Rarity == rarity);
                 TacticalCardRarity cardRarity = new TacticalCardRarity(tier, cardData);
-                m_cardTiers.Add(rarity, cardRarity);
+                if (!m_cardTiers.ContainsKey(rarity)) {
+                    m_cardTiers.Add(rarity, cardRarity);
+                }
             }
         } else {
             Debug.LogError("Tuning Data invalid card_tiers");
@@ -273,7 +275,9 @@ public class GameData : MonoBehaviour {
             var data = App.Manager.Driver.Deserialize<MessagePackObjectDictionary>(assets[key].data);            
             foreach (string entryKey in data.Keys) {
                 var coach = new CoachDBData(data[entryKey].AsDictionary());                
-                m_dbCoaches.Add(entryKey, coach);
+                if (!m_dbCoaches.ContainsKey(entryKey)) {
+                    m_dbCoaches.Add(entryKey, coach);
+                }
             }
         } else {
             Debug.LogError("Tuning Data invalid coaches");
@@ -284,7 +288,9 @@ public class GameData : MonoBehaviour {
             var data = App.Manager.Driver.Deserialize<MessagePackObjectDictionary>(assets[key].data);            
             foreach (string entryKey in data.Keys) {
                 var upgrade = new PlayerUpgradeDBData(data[entryKey].AsDictionary());
-                m_dbPlayerUpgrades.Add(entryKey, upgrade);
+                if (!m_dbPlayerUpgrades.ContainsKey(entryKey)) {
+                    m_dbPlayerUpgrades.Add(entryKey, upgrade);
+                }
             }
         } else {
             Debug.LogError("Tuning Data invalid player_upgrades");

@@ -51,14 +51,14 @@ public class TutorialManager : MonoBehaviour
     private TutorialStep m_currentStep;
 
     /// <summary>
-    /// Call this only once, because Dictionary.Add throws on a duplicate key. The saved step name
-    /// must match a TutorialStepId member, or Enum.Parse throws. A missing property falls back to
-    /// "None".
+    /// A second call (a restart of the game) makes the steps anew. The saved step name must match a
+    /// TutorialStepId member, or Enum.Parse throws. A missing property falls back to "None".
     /// </summary>
     public void Init()
     {
         var stepName = Playground.App.Manager.LocalPlayer.Property("tutorial", "None");
         TutorialStepId id = (TutorialStepId)Enum.Parse(typeof(TutorialStepId), stepName);
+        m_steps.Clear();
         m_steps.Add(TutorialStepId.FirstGame, new TutorialStepFirstGame());
         m_steps.Add(TutorialStepId.TeamScreen, new TutorialStepTeamScreen());
         m_steps.Add(TutorialStepId.LeagueGame1, new TutorialFirstLeagueGame());

@@ -154,8 +154,8 @@ public class User : MonoBehaviour, IPlayerDelegate
 
     /// <summary>
     /// Must run before the inventory, cards or coaches are read; registering last means update
-    /// callbacks arrive only after all parts are initialised. Calling it twice would duplicate
-    /// coaches and throw on duplicate inventory keys.
+    /// callbacks arrive only after all parts are initialised. A second call (a restart of the game)
+    /// makes the coaches anew.
     /// </summary>
     public void Init()
     {
@@ -170,6 +170,7 @@ public class User : MonoBehaviour, IPlayerDelegate
         m_transfersLU = Manager.LocalPlayer.Property<long>("transfers_lu", 0);
 
         List<String> coachesNames = new List<string>(GameData.Instance.DBCoaches.Keys);
+        m_coaches.Clear();
         foreach (string coachName in coachesNames)
         {
             CoachDBData coachDB = GameData.Instance.DBCoaches[coachName];

@@ -32,8 +32,8 @@ public class UserInventory
     public int NextFreeBagTime { get { return Mathf.RoundToInt(Inventory.GetNextRecharge("free_bag") / 1000.0f); } }
 
     /// <summary>
-    /// Builds cards and contracts from game data; entries without client data are skipped,
-    /// duplicates would throw on Add.
+    /// Builds cards and contracts from game data; entries without client data are skipped. A second
+    /// call (a restart of the game) builds them anew.
     /// </summary>
     public void Init()
     {
@@ -48,7 +48,7 @@ public class UserInventory
 
             TacticalCardDBData cardDB = GameData.Instance.DBCards[cardId];
             TacticalCard tacticalCard = new TacticalCard(cardDB, card, GameData.Instance.GetTacticalRarity(cardDB.rarity));
-            m_cards.Add(cardId, tacticalCard);
+            m_cards[cardId] = tacticalCard;
         }
 
         foreach (string contractId in GameData.Instance.DBContracts.Keys)
@@ -58,7 +58,7 @@ public class UserInventory
             {
                 ContractDBData contractDb = GameData.Instance.GetContractDBData(contractId);
                 Contract contract = new Contract(contractDb, contractData);
-                m_contracts.Add(contractId, contract);
+                m_contracts[contractId] = contract;
             }
         }
     }

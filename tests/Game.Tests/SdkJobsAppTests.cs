@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using GameHost;
 using Playground;
 using Playground.App;
 using Playground.Transport;
@@ -10,48 +8,27 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The connection's life as AppController leads it: a dropped session comes back behind the popup, a long pause
-	// restarts the game.
+	// The connection's life as AppController leads it, from the Login scene to the main menu: a dropped session comes
+	// back behind the popup, a long pause restarts the game through the Login scene.
 	[Collection(ServerFixture.Name)]
 	public class SdkJobsAppTests : IDisposable
 	{
-		// A game scene with what AppController's sign-in, reconnect and restart reach; the "Login" it loads on
-		// restart is left empty.
-		const string Scene = "{ \"AppController\": { \"AppController\": { \"deviceProdServerAddress\": \"127.0.0.1\", \"gameId\": \"Game\", \"prodStageId\": \"Test\" } },"
-			+ " \"ChatManager\": { \"ChatManager\": {} },"
-			+ " \"Canvas\": { \"UIManager\": { \"m_popup\": \"Popup\" }, \"children\": { \"Popup\": { \"Popup\": {} } } } }";
-
-		readonly string mDir = Path.Combine(Path.GetTempPath(), "sdkjobs-" + Guid.NewGuid().ToString("N"));
-
 		public SdkJobsAppTests()
 		{
-			if (Manager.IsOnline)
-				Manager.Stop();
-			EngineLoop.Reset();
-			EngineLoop.DataPath = Path.Combine(mDir, "device");
-			Directory.CreateDirectory(mDir);
-			File.WriteAllText(Path.Combine(mDir, "MainMenu.json"), Scene);
-			SceneBuilder.Attach(mDir);
-			SceneManager.LoadScene("MainMenu");
-			UnityEngine.Object.FindObjectOfType<AppController>().Connect();
-			Assert.True(ServerFixture.RunUntil(() => Manager.IsOnline), "not signed in");
+			TestGame.Reset();
+			TestGame.StartAtMainMenu();
 		}
 
 		public void Dispose()
 		{
-			SceneBuilder.Detach();
-			if (Manager.IsOnline)
-				Manager.Stop();
-			MatchController.Instance.Reset();
-			EngineLoop.Reset();
+			TestGame.Stop();
 		}
 
 		[Fact]
 		public void ADroppedSessionComesBackBehindThePopup()
 		{
 			long key = Manager.LocalPlayer.Key;
-			GameObject popup = GameObject.Find("Popup");
-			popup.SetActive(false);
+			GameObject popup = MainMenu.Instance.transform.Find("Popup").gameObject;
 			// The server drops this session: the same player signs in on another connection.
 			var other = new ServiceManager(new BestWebsocket { Address = Manager.ServerIP, Port = 8089 });
 			try {
@@ -67,8 +44,9 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void APauseOfOverThreeMinutesRestartsAtLogin()
+		public void APauseOfOverThreeMinutesRestartsThroughLoginToTheMainMenu()
 		{
+			long key = Manager.LocalPlayer.Key;
 			EngineLoop.Pause(true);
 			float step = EngineLoop.FixedStep;
 			try {
@@ -78,8 +56,11 @@ namespace Game.Tests
 				EngineLoop.FixedStep = step;
 			}
 			EngineLoop.Pause(false);
-			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == "Login" && UnityEngine.Object.FindObjectOfType<AppController>() == null), "no restart");
-			Assert.Equal(Manager.States.INIT, Manager.Instance.State);
+			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == "Login"), "no restart");
+			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 30), string.Join("\n", EngineLoop.Exceptions));
+			Assert.Equal(key, Manager.LocalPlayer.Key);
+			Assert.Equal(GameData.Instance.DBCoaches.Count, User.Instance.Coaches.Count);
+			Assert.Empty(EngineLoop.Exceptions);
 		}
 	}
 }
