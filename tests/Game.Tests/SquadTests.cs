@@ -113,6 +113,7 @@ namespace Game.Tests
 			// The reveal plays, then the team screen's selector shows the pack's players, drawn from its rarity odds.
 			Assert.True(ServerFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<epic_particles>() != null));
 			epic_particles reveal = UnityEngine.Object.FindObjectOfType<epic_particles>();
+			Assert.Same(Camera.main, reveal.GetComponent<Canvas>().worldCamera);
 			Assert.True(ServerFixture.RunUntil(() => reveal.sparkles_land.activeSelf, 30));
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf, 30));
 			Assert.Null(UnityEngine.Object.FindObjectOfType<CanvasPlayerPackReveal>());

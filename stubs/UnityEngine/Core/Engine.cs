@@ -470,17 +470,12 @@ namespace UnityEngine
 			{
 				Time.Advance(EngineLoop.FixedStep);
 				MonoBehaviour[] all = Behaviours();
-				foreach (MonoBehaviour mb in all)
-				{
-					if (!mb.m_started && mb.m_enableSent && !mb.m_destroyed)
-					{
-						mb.m_started = true;
-						Message(mb, "Start");
-					}
-				}
+				StartNew(all);
 				foreach (MonoBehaviour mb in all)
 					if (mb.m_started && mb.m_enableSent && !mb.m_destroyed)
 						Message(mb, "Update");
+				// What the Updates enabled starts in this frame, before the coroutines and its first LateUpdate.
+				StartNew(Behaviours());
 				RunCoroutines();
 				RunLater();
 				RunInvokes();
@@ -506,6 +501,18 @@ namespace UnityEngine
 			{
 				s_inFrame = false;
 				s_endPhase = false;
+			}
+		}
+
+		static void StartNew(MonoBehaviour[] all)
+		{
+			foreach (MonoBehaviour mb in all)
+			{
+				if (!mb.m_started && mb.m_enableSent && !mb.m_destroyed)
+				{
+					mb.m_started = true;
+					Message(mb, "Start");
+				}
 			}
 		}
 
