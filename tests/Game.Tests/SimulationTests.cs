@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GameHost;
+using GameServer;
 using Playground;
 using Playground.App;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -13,6 +15,7 @@ namespace Game.Tests
 {
 	// A league match as the user plays it: the home panel asks for a challenge, Prematch kicks off, the host builds
 	// "Simulation" and the match plays the server's goal timeline, Results takes the result, back to the main menu.
+	// It is the season's last game, with the points for the play-offs.
 	[Collection(ServerFixture.Name)]
 	public class SimulationTests : IDisposable
 	{
@@ -31,28 +34,46 @@ namespace Game.Tests
 			SceneManager.sceneLoaded += loaded;
 			SceneBuilder.Attach(SceneBuilder.FindDataDir());
 			int xp = User.Instance.XP, coins = User.Instance.Coins;
+			Dictionary<string, object> record = Server.NewLeagueRecord("amateur");
+			record["won"] = 4L;
+			record["draw"] = 2L;
+			record["lost"] = 3L;
+			ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key)["league"] = record;
 
 			// The league panel's play button (HomePanel.CreateChallenge).
 			MainMenu.Instance.HomePanel.OpenLeaguePanel();
 			EngineLoop.Frame();
-			MainMenu.Instance.HomePanel.LeaguePanel.PlayButton.onClick.Invoke();
+			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
 			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
-			// The user picks a card in the card selection popup: opens a slot, taps a card, uses it, confirms.
-			PrematchMenu.Instance.AddCard(null);
-			CardSelectionPopup cards = PrematchMenu.Instance.CardSelectionPopup;
-			cards.Cards[0].onClicked(cards.Cards[0]);
-			cards.CardInfoPanel.OnButtonClicked();
+			// The user picks a card: the card selector opens the popup, a tap on a card shows it, once shown its button
+			// puts it in a slot, and confirm.
+			PrematchMenu menu = PrematchMenu.Instance;
+			TestGame.Click(menu.CardSelector.transform);
+			CardSelectionPopup cards = menu.CardSelectionPopup;
+			TestGame.Click(cards.Cards[0]);
+			EngineLoop.Run(10);
+			TestGame.Click(cards.CardInfoPanel.Button);
 			EngineLoop.Frame();
-			cards.ConfirmCards();
+			TestGame.Click(cards.ConfirmButton);
 			TacticalCard card = MatchController.Instance.GetUserCard(0);
 			Assert.Equal(cards.Cards[0].TacticalCard, card);
-			PrematchMenu.Instance.OpenTeamPanel();
-			EngineLoop.Frame();
-			PrematchMenu.Instance.CloseTeamPanel();
-			PrematchMenu.Instance.Kickoff();
+			// The team panel: another formation from the formation popup.
+			Team team = MatchController.Instance.Team;
+			TestGame.Click(menu.transform.Find("TeamButton"));
+			TeamPanel teamPanel = UnityEngine.Object.FindObjectOfType<TeamPanel>();
+			TestGame.Click(teamPanel.transform.Find("FormationButton"));
+			FormationElement formation = UnityEngine.Object.FindObjectsOfType<FormationElement>().First(x => x.Data.ID != team.Formation.ID);
+			formation.GetComponent<UnityEngine.UI.Toggle>().OnPointerClick(null);
+			TestGame.Click(UnityEngine.Object.FindObjectOfType<FormationPopup>().OkButton);
+			Assert.True(ServerFixture.RunUntil(() => team.Formation.ID == formation.Data.ID), "no formation change");
+			TestGame.Click(teamPanel.transform.parent.Find("Close"));
+			TestGame.Click(menu.KickoffButton);
+			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null), "no kick-off");
 
+			// The match: the card dragged from its slot onto the pitch after ten minutes, on to half time.
 			TeamEntity home = null, away = null;
-			bool halfTime = false, results = false, cardPlayed = false, subbed = false;
+			HalftimePopup halfTime = null;
+			bool dragged = false;
 			Assert.True(EngineLoop.RunUntil(() =>
 			{
 				if (home == null && Simulation.Instance != null && Simulation.Instance.HomeTeam != null)
@@ -60,44 +81,61 @@ namespace Game.Tests
 					home = Simulation.Instance.HomeTeam;
 					away = Simulation.Instance.AwayTeam;
 				}
-				if (home != null && Simulation.Instance != null && GameHUD.Instance.PlayerCards[0].gameObject.activeSelf && Simulation.Instance.GameMinutes >= 10 && !Simulation.Instance.IsPaused)
-					GameHUD.Instance.PlayCard(0, card);
-				HalftimePopup popup = UnityEngine.Object.FindObjectOfType<HalftimePopup>();
-				if (popup != null && !halfTime)
+				if (home != null && !dragged && Simulation.Instance.GameMinutes >= 10 && !Simulation.Instance.IsPaused)
 				{
-					halfTime = true;
-					// The server took the user's card.
-					List<object> played = (List<object>)((Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"])["playedCards"];
-					cardPlayed = played.Cast<Dictionary<string, object>>().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == card.ID);
-					// Team management: a substitute comes on for a forward, then continue.
-					popup.OnCancelClicked();
-					Team team = MatchController.Instance.Team;
-					PlayerInstance starter = team.Players.Values.First(x => x.PitchPosition == 11);
-					team.SubstitutePlayer(team.Players.Values.First(x => x.PitchPosition == 0), 11, starter, false, e =>
-					{
-						subbed = e == null && team.GetPlayerFromPitchosition(11) != starter;
-						UnityEngine.Object.FindObjectOfType<SimTeamPanel>().OnContinueClick();
-					});
+					dragged = true;
+					GameHUD.Instance.PlayerCards[0].OnBeginDrag(new PointerEventData(EventSystem.current));
+					UnityEngine.Object.FindObjectOfType<CardDropHandler>().OnDrop(new PointerEventData(EventSystem.current));
 				}
-				return ResultsPanel.Instance != null;
-			}, 40000), "no full time");
-			ResultsPanel.Instance.OnContinueButtonEnable = b => results = true;
-			Assert.True(ServerFixture.RunUntil(() => results), "no results");
+				return (halfTime = UnityEngine.Object.FindObjectOfType<HalftimePopup>()) != null;
+			}, 40000), "no half time");
+			// The server took the user's card.
+			List<object> played = (List<object>)((Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"])["playedCards"];
+			Assert.Contains(played.Cast<Dictionary<string, object>>(), x => (long)x["team"] == 0 && (string)x["cardId"] == card.ID);
+			// Team management: a tap on a substitute, the card's sub button, a tap on the forward he replaces, continue.
+			TestGame.Click(halfTime.CancelButton);
+			teamPanel = UnityEngine.Object.FindObjectOfType<SimTeamPanel>().GetComponentInChildren<TeamPanel>();
+			PlayerInstance sub = teamPanel.PlayerElements.First(x => x.PlayerInstance.IsSub).PlayerInstance;
+			PlayerInstance starter = team.GetPlayerFromPitchosition(11);
+			TestGame.Click(teamPanel.PlayerElements.Find(x => x.PlayerInstance == sub));
+			EngineLoop.Run(10);
+			TestGame.Click(teamPanel.PlayerCardPopup.CardPanel.SubButton);
+			TestGame.Click(teamPanel.PlayerElements.Find(x => x.PlayerInstance == starter));
+			Assert.True(ServerFixture.RunUntil(() => team.GetPlayerFromPitchosition(11) == sub && teamPanel.AllowInteraction), "no substitution");
+			TestGame.Click(UnityEngine.Object.FindObjectOfType<SimTeamPanel>().transform.Find("Continue"));
 
-			Assert.True(halfTime && cardPlayed && subbed);
+			Assert.True(EngineLoop.RunUntil(() => ResultsPanel.Instance != null, 40000), "no full time");
+			UnityEngine.UI.Button continueButton = null;
+			ResultsPanel.Instance.OnContinueButtonEnable = b => continueButton = b;
+			// The play-offs are reached: the league panel tells so until the user closes it.
+			LeagueChangePanel leagueChange = null;
+			Assert.True(ServerFixture.RunUntil(() => (leagueChange = UnityEngine.Object.FindObjectOfType<LeagueChangePanel>()) != null, 30), "no league change");
+			EngineLoop.Run(10);
+			Assert.Null(continueButton);
+			TestGame.Click(leagueChange.transform.Find("Close"));
+			Assert.True(ServerFixture.RunUntil(() => continueButton != null), "no results");
+
 			League league = User.Instance.League;
 			Assert.Equal(home.Score, league.GoalsScored);
 			Assert.Equal(away.Score, league.GoalsConceded);
-			Assert.Equal(1, league.PlayedGames);
-			Assert.Equal(home.Score > away.Score ? 1 : 0, league.Won);
+			Assert.Equal(10, league.PlayedGames);
+			Assert.Equal(home.Score > away.Score ? 5 : 4, league.Won);
+			Assert.NotNull(league.PlayOffs);
 			Assert.True(User.Instance.XP > xp && User.Instance.Coins > coins);
 			Assert.Null(User.Instance.GetSessionData());
 
-			ResultsPanel.Instance.GoBackToPrematch();
+			TestGame.Click(continueButton);
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
 			MainMenu.Instance.HomePanel.OpenLeaguePanel();
 			EngineLoop.Run(5);
-			Assert.Equal("1/10", ((UnityEngine.UI.Text)typeof(LeaguePanel).GetField("m_gamesPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainMenu.Instance.HomePanel.LeaguePanel)).text);
+			Assert.Equal("10/10", ((UnityEngine.UI.Text)typeof(LeaguePanel).GetField("m_gamesPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainMenu.Instance.HomePanel.LeaguePanel)).text);
+			// The next prematch starts with the card used last in its first slot, and no longer in the grid.
+			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
+			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no second prematch");
+			TestGame.Click(PrematchMenu.Instance.CardSelector.transform);
+			cards = PrematchMenu.Instance.CardSelectionPopup;
+			Assert.Equal(card.ID, cards.SelectedCards[0].TacticalCard.ID);
+			Assert.False(cards.Cards.Find(x => x.TacticalCard.ID == card.ID).gameObject.activeSelf);
 			SceneManager.sceneLoaded -= loaded;
 			Assert.True(errors == EngineLoop.Exceptions.Count, string.Join("\n", EngineLoop.Exceptions.Skip(errors)));
 		}

@@ -56,36 +56,56 @@ namespace Game.Tests
 			Assert.True(EngineLoop.Exceptions.Count == 0, string.Join("\n----\n", EngineLoop.Exceptions.Select(e => e.ToString())));
 		}
 
+		// The player waits until the tutorial's dialog lets taps through to this object only.
+		static void WaitForPointer(Component target)
+		{
+			Assert.True(ServerFixture.RunUntil(() => UIManager.Instance.InputTarget == target.transform), "not pointed at " + target.name);
+		}
+
 		// A league game as its step leads it: the league button, the play button, the prematch, the match and the
 		// results' continue button; in the first one the superstar card is used and the next card dragged to its slot.
 		static void LeagueGame(bool cards)
 		{
 			MainMenu.Instance.HomePanel.OpenLeaguePanel();
-			MainMenu.Instance.HomePanel.LeaguePanel.PlayButton.onClick.Invoke();
+			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
 			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			PrematchMenu menu = PrematchMenu.Instance;
 			if (cards)
 			{
-				CardSelectionPopup popup = PrematchMenu.Instance.CardSelectionPopup;
-				popup.Open();
-				popup.Cards.Find(x => x.TacticalCard.ID == "super_star1").OnClick();
-				popup.CardInfoPanel.OnButtonClicked();
-				EngineLoop.Run(5);
-				CardElement next = popup.Cards.Find(x => x.gameObject.activeSelf);
+				CardSelectionPopup popup = menu.CardSelectionPopup;
+				WaitForPointer(menu.CardSelector.transform);
+				TestGame.Click(menu.CardSelector.transform);
+				CardElement star = popup.Cards.Find(x => x.TacticalCard.ID == "super_star1");
+				WaitForPointer(star);
+				TestGame.Click(star);
+				// The use button, once the card's info has scaled in.
+				WaitForPointer(popup.CardInfoPanel.Button);
+				TestGame.Click(popup.CardInfoPanel.Button);
+				CardElement next = popup.Cards.Find(x => x.TacticalCard.ID != "super_star1");
+				WaitForPointer(next);
 				next.OnBeginDrag(new PointerEventData(EventSystem.current));
 				popup.GetFirstFreeSlot().OnDrop(new PointerEventData(EventSystem.current));
-				EngineLoop.Run(5);
-				popup.ConfirmCards();
+				WaitForPointer(popup.ConfirmButton);
+				TestGame.Click(popup.ConfirmButton);
 				Assert.Equal(2, MatchController.Instance.UserCards.Count);
 			}
-			PrematchMenu.Instance.Kickoff();
+			WaitForPointer(menu.KickoffButton);
+			TestGame.Click(menu.KickoffButton);
+			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null), "no kick-off");
+			bool pressed = false;
 			Assert.True(EngineLoop.RunUntil(() =>
 			{
 				HalftimePopup halfTime = UnityEngine.Object.FindObjectOfType<HalftimePopup>();
-				if (halfTime != null)
-					halfTime.OnOkClicked();
-				return ResultsPanel.Instance != null && TutorialManager.Instance.Dialog.gameObject.activeSelf;
-			}, 200000), "no results " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Take(3)));
-			ResultsPanel.Instance.GoBackToPrematch();
+				if (halfTime != null && !pressed)
+				{
+					TestGame.Click(halfTime.OkButton);
+					pressed = true;
+				}
+				return ResultsPanel.Instance != null;
+			}, 200000), "no full time " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Take(3)));
+			// The server's result, then the dialog that points at the continue button.
+			Assert.True(ServerFixture.RunUntil(() => TutorialManager.Instance.Dialog.gameObject.activeSelf, 30), "no results");
+			TestGame.Click(ResultsPanel.Instance.transform.Find("Bottom/Continue"));
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null));
 		}
 
