@@ -48,7 +48,20 @@ namespace UnityEngine.UI
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 
-		internal bool Usable { get { return isActiveAndEnabled && m_Interactable; } }
+		// As in Unity, a CanvasGroup above that is not interactable holds the presses too.
+		internal bool Usable
+		{
+			get
+			{
+				for (Transform t = transform; isActiveAndEnabled && m_Interactable && t != null; t = t.parent)
+				{
+					CanvasGroup g = t.GetComponent<CanvasGroup>();
+					if (g != null && g.enabled && !g.interactable)
+						return false;
+				}
+				return isActiveAndEnabled && m_Interactable;
+			}
+		}
 	}
 
 	public class Button : Selectable, IPointerClickHandler
