@@ -41,6 +41,13 @@ namespace UnityEngine
 		// The left button goes down during the next frame.
 		public static void Tap() { Input.s_tapFrame = Time.frameCount + 1; }
 
+		// The same, with the pointer moved to this screen point first.
+		public static void Tap(Vector2 position)
+		{
+			Input.s_position = position;
+			Tap();
+		}
+
 		public static void Pause(bool paused)
 		{
 			Engine.Broadcast("OnApplicationFocus", !paused);
@@ -532,6 +539,7 @@ namespace UnityEngine
 			lock (s_later)
 				s_later.Clear();
 			s_pendingScene = null;
+			Input.s_position = Vector2.zero;
 			EngineLoop.Exceptions.Clear();
 			Debug.unityLogger.logEnabled = true;
 			Time.ResetClock();

@@ -138,12 +138,14 @@ namespace UnityEngine
 		public Vector2 deltaPosition { get; set; }
 	}
 
-	// No pointer device: no touches; a click only where the host or a test taps (EngineLoop.Tap).
+	// No pointer device: no touches; a click only where the host or a test taps (EngineLoop.Tap), at the pointer's
+	// last position.
 	public static class Input
 	{
 		internal static int s_tapFrame = -1;
+		internal static Vector2 s_position;
 		public static int touchCount { get { return 0; } }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector3 mousePosition { get { return s_position; } }
 		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_tapFrame == Time.frameCount; }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }

@@ -7,9 +7,60 @@ namespace UnityEngine.EventSystems
 	{
 	}
 
+	// With the input module's part: a tap (EngineLoop.Tap) is a press and release at the pointer. The click goes to the
+	// topmost raycast target there (a Graphic under a GraphicRaycaster, the last drawn, that the raycast filters and
+	// canvas groups above it let through), to the nearest object up from it that has a click handler.
 	public class EventSystem : UIBehaviour
 	{
 		public static EventSystem current { get { return (EventSystem)Object.FindObjectOfType(typeof(EventSystem)); } }
+
+		void Update()
+		{
+			if (!Input.GetMouseButtonDown(0))
+				return;
+			Vector2 point = Input.mousePosition;
+			GameObject hit = null;
+			foreach (Object o in Engine.FindLive(typeof(UI.GraphicRaycaster)))
+				hit = Raycast(((Component)o).transform, point) ?? hit;
+			for (Transform t = (object)hit != null ? hit.transform : null; (object)t != null; t = t.parent)
+			{
+				bool handled = false;
+				foreach (IPointerClickHandler h in t.gameObject.GetComponents<IPointerClickHandler>())
+					if (((Behaviour)h).isActiveAndEnabled)
+					{
+						h.OnPointerClick(new PointerEventData(this) { position = point });
+						handled = true;
+					}
+				if (handled)
+					return;
+			}
+		}
+
+		static GameObject Raycast(Transform t, Vector2 point)
+		{
+			if (!t.gameObject.activeInHierarchy)
+				return null;
+			UI.Graphic g = t.GetComponent<UI.Graphic>();
+			GameObject hit = null;
+			if (g != null && g.isActiveAndEnabled && g.raycastTarget && RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, point) && LetThrough(t, point))
+				hit = t.gameObject;
+			foreach (Transform child in t)
+				hit = Raycast(child, point) ?? hit;
+			return hit;
+		}
+
+		static bool LetThrough(Transform t, Vector2 point)
+		{
+			for (; (object)t != null; t = t.parent)
+				foreach (Component c in t.GetComponents<Component>())
+				{
+					if (c is CanvasGroup && ((CanvasGroup)c).enabled && !((CanvasGroup)c).blocksRaycasts)
+						return false;
+					if (c is ICanvasRaycastFilter && (!(c is Behaviour) || ((Behaviour)c).enabled) && !((ICanvasRaycastFilter)c).IsRaycastLocationValid(point, null))
+						return false;
+				}
+			return true;
+		}
 	}
 
 	public class BaseEventData
