@@ -9,8 +9,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The club from the home screen: the stadium and coach building upgrades, coaches and their skills, each through
-	// its panel's handler and the server stand-in.
+	// The club from the home screen: the stadium and coach building, opened by a tap on the island, their upgrades,
+	// coaches and their skills, each through its panel's buttons and the server stand-in.
 	[Collection(ServerFixture.Name)]
 	public class ClubTests : IDisposable
 	{
@@ -31,6 +31,16 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => Manager.ServerNowUtc - before > seconds * 1000L - 5000));
 		}
 
+		// Taps the island view where its camera shows the building with this tag.
+		private static void TapIsland(string tag)
+		{
+			IslandController island = MainMenu.Instance.HomePanel.IslandController;
+			RectTransform view = island.GetComponent<RectTransform>();
+			Vector3 v = island.Camera.WorldToViewportPoint(GameObject.FindWithTag(tag).transform.position);
+			EngineLoop.Tap(new Vector2(view.position.x + (v.x - 0.5f) * view.sizeDelta.x, view.position.y + (v.y - 0.5f) * view.sizeDelta.y));
+			EngineLoop.Run(2);
+		}
+
 		private static bool Scheduled(string pref)
 		{
 			return PlayerPrefs.HasKey(pref) && NotificationManager.Scheduled.Any(n => n.id == PlayerPrefs.GetInt(pref));
@@ -41,9 +51,17 @@ namespace Game.Tests
 		{
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
-			home.OpenStadiumPanel();
+			TapIsland("Stadium");
+			Assert.True(home.StadiumPanel.gameObject.activeSelf);
+			Assert.False(home.CoachBuildingPanel.gameObject.activeSelf);
+			// The upgrade popup closes unconfirmed, then opens again and is confirmed.
+			BuildingUpgradePopup popup = home.StadiumPanel.BuildingUpgradePopup;
 			TestGame.Click(home.StadiumPanel.UpgradeButton);
-			TestGame.Click(home.StadiumPanel.BuildingUpgradePopup.ConfirmButton);
+			TestGame.Click(popup.transform.Find("CloseButton"));
+			Assert.False(popup.gameObject.activeSelf);
+			Assert.True(home.IslandController.Camera.enabled);
+			TestGame.Click(home.StadiumPanel.UpgradeButton);
+			TestGame.Click(popup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.IsUpgrading));
 			Assert.Equal(500, User.Instance.Coins);
 			Assert.InRange(User.Instance.Stadium.UpgradeTimeLeft, 55, 60);
@@ -65,8 +83,10 @@ namespace Game.Tests
 		{
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
-			home.OpenCoachBuildingPanel();
+			TapIsland("CoachBuilding");
 			CoachBuildingPanel panel = home.CoachBuildingPanel;
+			Assert.True(panel.gameObject.activeSelf);
+			Assert.False(home.StadiumPanel.gameObject.activeSelf);
 			TestGame.Click(panel.UpgradeButton);
 			TestGame.Click(panel.BuildingUpgradePopup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsUpgrading));
@@ -107,6 +127,8 @@ namespace Game.Tests
 
 			CoachSkill dear = gk.Coach.LevelSkills.Find(x => x.ID == "gk_skill4");
 			Assert.Equal("not enough coins", TestGame.Request(cb => gk.Coach.LearnSkill(dear, cb)));
+			TestGame.Click(panel.transform.Find("BackButton"));
+			Assert.False(panel.gameObject.activeSelf);
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 	}
