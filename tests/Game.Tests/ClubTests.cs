@@ -131,5 +131,31 @@ namespace Game.Tests
 			Assert.False(panel.gameObject.activeSelf);
 			Assert.Empty(EngineLoop.Exceptions);
 		}
+
+		[Fact]
+		public void TheLeaguePanelShowsThePromotionRewardsAndGoesBackHome()
+		{
+			TestGame.StartAtMainMenu();
+			HomePanel home = MainMenu.Instance.HomePanel;
+			TestGame.Click(home.LeagueButton);
+			Transform panel = home.LeaguePanel.transform;
+			Assert.True(panel.gameObject.activeSelf);
+			Assert.False(home.gameObject.activeSelf);
+
+			// One row a promotion, the highest first, and the play-offs'.
+			TestGame.Click(panel.Find("Rewards"));
+			LeagueRewardsPopup rewards = panel.Find("RewardsPopup").GetComponent<LeagueRewardsPopup>();
+			Assert.True(rewards.gameObject.activeSelf);
+			LeagueDBData.Promotion[] promotions = User.Instance.League.Promotions.Values.OrderBy(p => -p.minPoints).ToArray();
+			Assert.Equal(promotions.Select(p => p.coinsReward.ToString()), new[] { "First", "Second", "Third" }.Select(r => panel.Find("RewardsPopup/" + r + "/Coins").GetComponent<Text>().text));
+			Assert.Equal(User.Instance.League.PlayOffsData.xpReward.ToString(), panel.Find("RewardsPopup/PlayOffs/XP/Value").GetComponent<Text>().text);
+			TestGame.Click(rewards.OkButton);
+			Assert.True(EngineLoop.RunUntil(() => !rewards.gameObject.activeSelf, 30));
+
+			TestGame.Click(panel.Find("Back"));
+			Assert.False(panel.gameObject.activeSelf);
+			Assert.True(home.gameObject.activeSelf);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
 	}
 }

@@ -4,6 +4,7 @@ using GameHost;
 using GameServer;
 using Playground.App;
 using Playground.Extension;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -27,10 +28,16 @@ namespace Game.Tests
 			return UnityEngine.Object.FindObjectsOfType<EventElement>().First(e => e.Event == ev && e.gameObject.activeInHierarchy);
 		}
 
+		// The home screen's events button opens the panel.
+		private static void OpenPanel()
+		{
+			TestGame.Click(MainMenu.Instance.HomePanel.transform.Find("EventsButton"));
+		}
+
 		private static void ReopenPanel()
 		{
-			MainMenu.Instance.HomePanel.CloseEventsPanel();
-			MainMenu.Instance.HomePanel.OpenEventsPanel();
+			TestGame.Click(MainMenu.Instance.HomePanel.transform.Find("EventsPanel/Close"));
+			OpenPanel();
 		}
 
 		// The same player opens the game again.
@@ -45,7 +52,7 @@ namespace Game.Tests
 		// Clicks the row, then OK on the popup it opens.
 		private static void JoinThroughPanel(EventInstance ev)
 		{
-			Row(ev).OnClick();
+			TestGame.Click(Row(ev));
 			TestGame.PressPopup();
 		}
 
@@ -55,7 +62,7 @@ namespace Game.Tests
 			TestGame.StartAtMainMenu();
 			EventInstance cup = EventsManager.Instance.Events["weekend_cup"];
 			Assert.True(ServerFixture.RunUntil(() => cup.Icon != null, 5), "no icon");
-			MainMenu.Instance.HomePanel.OpenEventsPanel();
+			OpenPanel();
 			int coins = User.Instance.Coins;
 			JoinThroughPanel(cup);
 			Assert.True(ServerFixture.RunUntil(() => cup.HasJoined && cup.NumPlayers > 0));
@@ -78,12 +85,12 @@ namespace Game.Tests
 			Server.ClockOffset = (long)(cup.EndDate - DateTime.UtcNow).TotalMilliseconds + 1000;
 			StartAgain();
 			Assert.Null(Manager.LocalPlayer.Property<object>("session", null));
-			MainMenu.Instance.HomePanel.OpenEventsPanel();
+			OpenPanel();
 			EventInstance prize = EventsManager.Instance.Prizes.Values.Single();
 			Assert.Equal(1, prize.GamesPlayed);
 			EventDBData.PrizeItemDBData item = prize.Prize.items.Single();
 			long before = Inventory.GetCount(item.id);
-			Row(prize).OnClick();
+			TestGame.Click(Row(prize));
 			Assert.True(ServerFixture.RunUntil(() => EventsManager.Instance.Prizes.Count == 0 && Inventory.GetCount(item.id) == before + item.value));
 			Assert.Null(Manager.LocalPlayer.Property<object>("weekend_cup", null));
 		}
@@ -94,7 +101,11 @@ namespace Game.Tests
 			TestGame.StartAtMainMenu();
 			EventInstance cup = EventsManager.Instance.Events["pro_cup"];
 			int fp = User.Instance.FP;
-			Assert.Equal("Pro Cup is not open to your tier", TestGame.Request(cb => cup.Join(cb)));
+			OpenPanel();
+			JoinThroughPanel(cup);
+			Assert.True(ServerFixture.RunUntil(() => TestGame.Shown() == "Pro Cup is not open to your tier"));
+			TestGame.PressPopup();
+			Assert.True(EngineLoop.RunUntil(() => TestGame.Shown() == null, 30));
 			Assert.False(cup.HasJoined);
 			Assert.Equal(fp, User.Instance.FP);
 		}

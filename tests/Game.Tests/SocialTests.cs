@@ -102,7 +102,7 @@ namespace Game.Tests
 				Assert.True(ServerFixture.RunUntil(() => ChatManager.Instance.SyncMessages != null));
 				Assert.Contains(ChatManager.Instance.SyncMessages, m => m.Text == earlier && m.Player.Key == other);
 
-				MainMenu.Instance.HomePanel.OpenChatWindow();
+				TestGame.Click(MainMenu.Instance.HomePanel.transform.Find("ChatButton"));
 				ChatWindow window = UnityEngine.Object.FindObjectOfType<ChatWindow>();
 				Transform rows = window.transform.Find("Scroll/Messages");
 				Assert.True(ServerFixture.RunUntil(() => rows.childCount > 0));
@@ -110,7 +110,7 @@ namespace Game.Tests
 
 				string text = "hello " + Manager.LocalPlayer.Key;
 				window.transform.Find("Input").GetComponent<InputField>().text = text;
-				window.transform.Find("Send").GetComponent<Button>().OnPointerClick(null);
+				TestGame.Click(window.transform.Find("Send"));
 				Assert.True(ServerFixture.RunUntil(() => member.RoomMessages().Any(m => m.Text == text)));
 				Assert.Equal(Manager.LocalPlayer.Key, member.RoomMessages().First(m => m.Text == text).Player.Key);
 				// Back from the server, the sender's own message shows in its window too, as its own.
@@ -121,7 +121,7 @@ namespace Game.Tests
 				// Back in the main menu from another scene, the new window shows what the other member says next.
 				SceneManager.LoadScene("MainMenu");
 				Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.HomePanel != null));
-				MainMenu.Instance.HomePanel.OpenChatWindow();
+				TestGame.Click(MainMenu.Instance.HomePanel.transform.Find("ChatButton"));
 				rows = UnityEngine.Object.FindObjectOfType<ChatWindow>().transform.Find("Scroll/Messages");
 				string later = "later " + other;
 				member.Send(ChatSerialize.RoomMessage(Room, later, null, 0));
@@ -156,7 +156,7 @@ namespace Game.Tests
 			TestGame.StartAtMainMenu();
 			long me = Manager.LocalPlayer.Key;
 
-			MainMenu.Instance.HomePanel.OpenLeaderboardPanel();
+			TestGame.Click(MainMenu.Instance.HomePanel.transform.Find("LeaderboardButton"));
 			Transform content = MainMenu.Instance.HomePanel.transform.Find("LeaderboardPanel/Content");
 			Assert.True(ServerFixture.RunUntil(() => content.childCount == 3));
 			LeaderboardElement[] rows = content.Cast<Transform>().Select(t => t.GetComponent<LeaderboardElement>()).ToArray();
@@ -165,7 +165,7 @@ namespace Game.Tests
 			Assert.NotEqual("0", TextOf(rows[0].transform, "Score"));
 
 			Assert.Equal("no such player", TestGame.Request(cb => User.Instance.RequestPlayerProfile(-1, (err, profile) => cb(err))));
-			rows[0].GetComponent<Button>().OnPointerClick(null);
+			TestGame.Click(rows[0]);
 			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == "PlayerProfile"));
 			EngineLoop.Frame();
 			Transform profile = UIManager.Instance.transform;
@@ -183,7 +183,7 @@ namespace Game.Tests
 		{
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
-			home.OpenSettingsPanel();
+			TestGame.Click(home.transform.Find("SettingsButton"));
 			home.transform.Find("SettingsPanel/Sound").GetComponent<Slider>().value = 0.25f;
 			home.transform.Find("SettingsPanel/Notifications").GetComponent<Toggle>().isOn = false;
 			Assert.Equal(0.25f, AudioListener.volume);
@@ -191,7 +191,7 @@ namespace Game.Tests
 			Assert.False(PushNotificationController.EnableNotifications);
 			Assert.Equal(0, PlayerPrefs.GetInt("notifications"));
 
-			home.OpenHelpPanel();
+			TestGame.Click(home.transform.Find("HelpButton"));
 			Dictionary<string, object> meta = HelpshiftSdk.FaqsShown.Last();
 			Assert.Equal(User.Instance.Coins, meta["coins"]);
 			Assert.Equal(User.Instance.League.Name, meta["league"]);

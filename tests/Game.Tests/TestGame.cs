@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using GameHost;
 using Playground;
 using Playground.App;
@@ -58,6 +59,13 @@ namespace Game.Tests
 			Popup popup = UnityEngine.Object.FindObjectOfType<Popup>();
 			Assert.NotNull(popup);
 			Click(ok ? popup.OkButton : popup.CancelButton);
+		}
+
+		// The text of the popup that shows, null when none shows.
+		public static string Shown()
+		{
+			Popup popup = UnityEngine.Object.FindObjectOfType<Popup>();
+			return popup != null ? ((Text)typeof(BasePopup).GetField("m_content", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).text : null;
 		}
 
 		// Runs one of the game's server calls that answers an error string (null on success) and returns it.
