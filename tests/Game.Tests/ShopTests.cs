@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Assets.SimpleAndroidNotifications;
+using Playground;
+using Playground.App;
+using Playground.Extension;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
@@ -11,7 +14,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// The shop jobs from the main menu: the free bag, shop items, squad slots and in-app items, each from its screen's
-	// handler through the game's classes to the server (or store) stand-in and back to the screen.
+	// buttons through the game's classes to the server (or store) stand-in and back to the screen.
 	[Collection(ServerFixture.Name)]
 	public class ShopTests : IDisposable
 	{
@@ -33,17 +36,10 @@ namespace Game.Tests
 			return (T)t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
-		private static Popup Popup { get { return MainMenu.Instance.transform.Find("Popup").GetComponent<Popup>(); } }
-
-		// The shared popup's text, when it shows.
-		private static string Shown()
-		{
-			return Popup.gameObject.activeSelf ? Field<Text>(Popup, "m_content").text : null;
-		}
-
+		// The item's element in the shop, which the top bar's shop button opens.
 		private static ShopElement ShopItem(string id)
 		{
-			MainMenu.Instance.TogglePanel(NavBarTab.Shop);
+			TestGame.Click(MainMenu.Instance.transform.Find("TopBar/Shop"));
 			EngineLoop.Run(2);
 			return UnityEngine.Object.FindObjectsOfType<ShopElement>().First(e => Field<ShopItem>(e, "m_item") != null && Field<ShopItem>(e, "m_item").ID == id);
 		}
@@ -73,7 +69,7 @@ namespace Game.Tests
 			Assert.InRange(Inventory.NextFreeBagTime, 14390, 14400);
 			// The bag drops its first item, the coins.
 			BagItem revealed = Field<BagItem>(MainMenu.Instance.ShopPanel.BagRewardPanel, "m_rewardItem");
-			Assert.True(ServerFixture.RunUntil(() => Field<Text>(revealed, "m_quantity").text == "+" + Reward("coins")));
+			Assert.True(ServerFixture.RunUntil(() => revealed.gameObject.activeSelf && Field<Text>(revealed, "m_quantity").text == "+" + Reward("coins")));
 			int reminder = PlayerPrefs.GetInt("FreebagNotificationId");
 			Assert.Contains(NotificationManager.Scheduled, n => n.id == reminder);
 
@@ -100,7 +96,7 @@ namespace Game.Tests
 		{
 			TestGame.Click(ShopItem("coins_1000"));
 			TestGame.PressPopup();
-			Assert.True(ServerFixture.RunUntil(() => Shown() == "Purchase Success!"));
+			Assert.True(ServerFixture.RunUntil(() => TestGame.Shown() == "Purchase Success!"));
 			Assert.Equal(2000, Inventory.Coins);
 			Assert.Equal(40, Inventory.FP);
 
@@ -108,19 +104,38 @@ namespace Game.Tests
 			TestGame.Click(ShopItem("bag_small"));
 			BagContentPopup contents = UnityEngine.Object.FindObjectOfType<BagContentPopup>();
 			Assert.Equal("200\n-\n400", Field<Text>(contents, "m_coins").text);
-			contents.PurchaseBag();
+			TestGame.Click(contents.transform.Find("Buy"));
 			TestGame.PressPopup();
-			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.ShopPanel.BagRewardPanel.gameObject.activeSelf));
+			BagRewardPanel panel = MainMenu.Instance.ShopPanel.BagRewardPanel;
+			Assert.True(ServerFixture.RunUntil(() => panel.gameObject.activeSelf));
 			Assert.False(contents.gameObject.activeSelf);
 			Assert.Equal(1000 + Reward("coins"), Inventory.Coins);
 			Assert.Equal(40 + Reward("fury_points"), Inventory.FP);
 			Assert.Equal(1, Reward("contract_5") + Reward("contract_10"));
 
+			// The bag drops its first reward, then one more a tap, and shows the summary after the last.
+			BagItem item = Field<BagItem>(panel, "m_rewardItem");
+			GameObject summary = panel.transform.Find("Summary").gameObject;
+			List<BagRewardElement> rewards = Field<List<BagRewardElement>>(panel, "m_rewardElements");
+			List<string> dropped = new List<string>();
+			while (dropped.Count < rewards.Count)
+			{
+				Assert.False(summary.activeSelf);
+				Assert.True(EngineLoop.RunUntil(() => item.gameObject.activeSelf, 30));
+				dropped.Add(Field<Text>(item, "m_quantity").text);
+				EngineLoop.Tap();
+				EngineLoop.Frame();
+			}
+			Assert.Equal(rewards.Select(e => "+" + e.Reward.m_quantity), dropped);
+			Assert.True(EngineLoop.RunUntil(() => summary.activeSelf, 30));
+			TestGame.Click(summary.transform.Find("Close"));
+			Assert.False(panel.gameObject.activeSelf);
+
 			// The big bag costs 50 fury points: the screen refuses it, and so does the server.
 			int fp = Inventory.FP;
 			TestGame.Click(ShopItem("bag_big"));
-			contents.PurchaseBag();
-			Assert.Equal("You don't have enough currency to buy this item", Shown());
+			TestGame.Click(contents.transform.Find("Buy"));
+			Assert.Equal("You don't have enough currency to buy this item", TestGame.Shown());
 			ShopItem bigBag = GameData.Instance.ShopData.GetShopItems(ShopCategory.bags).First(i => i.ID == "bag_big");
 			Assert.Equal("Not enough fury points", TestGame.Request(cb => ShopController.Instance.BuyItem(bigBag, (e, r) => cb(e))));
 			Assert.Equal(fp, Inventory.FP);
@@ -148,14 +163,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnUnpaidInAppPurchaseReachesThePlayerAndCreditsNothing()
+		public void AnInAppPurchaseCreditsNothingUnpaidAndItsFuryPointsOnceWhenPaid()
 		{
 			TestGame.Click(ShopItem("fp_100"));
 			TestGame.PressPopup();
-			Assert.True(ServerFixture.RunUntil(() => Shown() == "PaymentDeclined"));
+			Assert.True(ServerFixture.RunUntil(() => TestGame.Shown() == "PaymentDeclined"));
 			EngineLoop.Run(30);
 			Assert.Equal(50, Inventory.FP);
 			Assert.Empty(StandInStore.ConfirmedTransactions);
+
+			// Paid, the store's receipt goes to the server, which credits it and refuses it a second time.
+			TestGame.PressPopup();
+			StandInStore.PayNextPurchase = true;
+			TestGame.Click(ShopItem("fp_100"));
+			TestGame.PressPopup();
+			Assert.True(ServerFixture.RunUntil(() => TestGame.Shown() == "Purchase Success!"));
+			Assert.Equal(150, Inventory.FP);
+			Product paid = Bank.GetStoreProduct("fp_100");
+			Assert.Equal(new[] { paid.transactionID }, StandInStore.ConfirmedTransactions);
+			Error again = Error.NONE;
+			bool answered = false;
+			Manager.LocalPlayer.Purchase("fp_100", paid.receipt, e => { again = e; answered = true; });
+			Assert.True(ServerFixture.RunUntil(() => answered));
+			Assert.NotEqual(Error.NONE, again);
+			EngineLoop.Run(30);
+			Assert.Equal(150, Inventory.FP);
 			Assert.Equal("", Errors());
 		}
 	}
