@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using GameHost;
 using Playground;
 using Playground.App;
@@ -69,6 +70,12 @@ namespace Game.Tests
 		{
 			string guest = Start();
 			Assert.StartsWith("GuestUser-", guest);
+			// The first game's tutorial dialog shows its text, not its id.
+			TutorialDialog dialog = TutorialManager.Instance.Dialog;
+			Assert.True(ServerFixture.RunUntil(() => dialog.gameObject.activeSelf, 30));
+			string text = ((Text)typeof(TutorialDialog).GetField("m_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).text;
+			Assert.NotEmpty(text);
+			Assert.DoesNotContain("ID_", text);
 			long key = Manager.LocalPlayer.Key;
 			Stop();
 			Assert.Equal(guest, Start());
