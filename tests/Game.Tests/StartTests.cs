@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using GameHost;
 using Playground;
 using Playground.App;
@@ -55,6 +56,12 @@ namespace Game.Tests
 		{
 			string guest = Start();
 			Assert.StartsWith("GuestUser-", guest);
+			// The first game's tutorial dialog shows its text, not its id.
+			TutorialDialog dialog = TutorialManager.Instance.Dialog;
+			Assert.True(ServerFixture.RunUntil(() => dialog.gameObject.activeSelf, 30));
+			string text = ((Text)typeof(TutorialDialog).GetField("m_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).text;
+			Assert.NotEmpty(text);
+			Assert.DoesNotContain("ID_", text);
 			long key = Manager.LocalPlayer.Key;
 			TestGame.Stop();
 			Assert.Equal(guest, Start());
