@@ -448,7 +448,8 @@ namespace UnityEngine
 			GameObject root = go.m_transform.root.m_gameObject;
 			if (root.m_keep)
 				return true;
-			return root.m_placeholder && Object.Alive(root.m_owner) && Kept(root.m_owner);
+			// An owner moved under its own placeholder (a card dragged into a blank container) ends the chain.
+			return root.m_placeholder && Object.Alive(root.m_owner) && (object)root.m_owner.m_transform.root != root.m_transform && Kept(root.m_owner);
 		}
 
 		static void DoLoadScene(string name)
