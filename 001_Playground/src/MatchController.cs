@@ -74,14 +74,18 @@ public class MatchController
 		m_opponent.SetTeamValues(session.opponentTeamData);
 		m_goals = session.goals ?? new List<GoalEvent>();
 
-		// The opponent plays the cards it used last; ids the inventory does not know are skipped.
+		// The opponent plays the cards it used last, as its own objects (the HUD tells the sides' cards apart by
+		// object); ids the inventory does not know are skipped.
 		m_aiCards.Clear();
 		if (session.opponentUsedCardsHistory != null)
 		{
 			foreach (object id in session.opponentUsedCardsHistory)
 			{
 				if (User.Instance.Inventory.Cards.ContainsKey(id.ToString()))
-					m_aiCards.Add(User.Instance.Inventory.Cards[id.ToString()]);
+				{
+					TacticalCardDBData cardDB = GameData.Instance.DBCards[id.ToString()];
+					m_aiCards.Add(new TacticalCard(cardDB, GameData.Instance.CardsData.GetCard(id.ToString()), GameData.Instance.GetTacticalRarity(cardDB.rarity)));
+				}
 			}
 		}
 	}

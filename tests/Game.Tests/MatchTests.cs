@@ -6,6 +6,7 @@ using GameHost;
 using GameServer;
 using Playground.App;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -113,18 +114,50 @@ namespace Game.Tests
 			Assert.False(played);
 		}
 
+		// Given: the cards the user played last match (the pre-match slots take them). The league panel's play button and
+		// the kick-off, up to the match playing.
+		private static void KickOff(params string[] cards)
+		{
+			Player p = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
+			p["usedCardsHistory0"] = cards.Cast<object>().ToList();
+			p["usedCardsHistoryId"] = 0L;
+			MainMenu.Instance.HomePanel.OpenLeaguePanel();
+			EngineLoop.Frame();
+			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
+			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			PrematchMenu.Instance.Kickoff();
+			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null && Simulation.Instance.IsPlaying), "no match");
+		}
+
+		// The user drags his card onto the pitch, once play runs.
+		private static void Drop(string card)
+		{
+			Assert.True(EngineLoop.RunUntil(() => !Simulation.Instance.IsPaused, 3000));
+			GameHUD.Instance.PlayerCards.First(x => x.TacticalCard != null && x.TacticalCard.ID == card).OnBeginDrag(new PointerEventData(EventSystem.current));
+			UnityEngine.Object.FindObjectOfType<CardDropHandler>().OnDrop(new PointerEventData(EventSystem.current));
+		}
+
+		private static List<Dictionary<string, object>> PlayedCards()
+		{
+			Dictionary<string, object> challenge = (Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"];
+			return ((List<object>)challenge["playedCards"]).Cast<Dictionary<string, object>>().ToList();
+		}
+
 		[Fact]
-		public void ASubstitutionPreviewPutsTheSubstituteInTheSlotAndKeepsTheTeam()
+		public void TheOpponentPlaysACardTheUserHoldsAndTheUserThenPlaysHis()
 		{
 			TestGame.StartAtMainMenu();
-			Team team = User.Instance.Team;
-			PlayerInstance sub = team.Players.Values.First(x => x.PitchPosition == 0);
-			PlayerInstance starter = team.Players.Values.First(x => x.PitchPosition == 11);
-			Assert.Null(TestGame.Request(cb => team.SimuatePlayerChange(sub, starter, 11, cb)));
-			Assert.Equal(11, sub.PitchPosition);
-			Assert.False(team.Players.ContainsKey(starter.ID));
-			HybridDictionary kept = (HybridDictionary)((HybridDictionary)Manager.LocalPlayer.Property<HybridDictionary>("team", null)["playerList"])[starter.ID.ToString()];
-			Assert.Equal(11, Convert.ToInt32(kept["pitchPosition"]));
+			// The first league's opponent holds its two cards, the user's among them, and plays both by minute 44.
+			KickOff("super_star1");
+			CardElement mine = GameHUD.Instance.PlayerCards[0];
+			CardElement its = GameHUD.Instance.AICards.First(x => x.TacticalCard != null && x.TacticalCard.ID == "super_star1");
+			Assert.True(EngineLoop.RunUntil(() => !its.Interactable || !mine.Interactable, 30000), "the opponent played no card");
+			Assert.True(its.gameObject.activeSelf && mine.Interactable);
+
+			Drop("super_star1");
+			Assert.True(ServerFixture.RunUntil(() => PlayedCards().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == "super_star1")), "the user's card was not played");
+			Assert.Contains(PlayedCards(), x => (long)x["team"] == 1 && (string)x["cardId"] == "super_star1");
+			Assert.Empty(EngineLoop.Exceptions);
 		}
 
 		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup (the
