@@ -160,6 +160,31 @@ namespace Game.Tests
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 
+		[Fact]
+		public void TheLongBallDownTheChannelsAndSuperSubCardsPutTheTeamInTheirStates()
+		{
+			TestGame.StartAtMainMenu();
+			// Given the cards of the fifth and sixth leagues; promoted to the seventh, the user gets its card.
+			Player p = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
+			p["long_ball"] = new Dictionary<string, object> { { "level", 1L }, { "unlocked", true } };
+			p["down_the_channels"] = new Dictionary<string, object> { { "level", 1L }, { "unlocked", true } };
+			SetLeague("l6", 8, 0, 1);
+			int points;
+			Assert.Equal(new List<string> { "super_sub" }, Play(out points).unlockedCards);
+			KickOff("long_ball", "down_the_channels", "super_sub");
+			TeamEntity home = Simulation.Instance.HomeTeam;
+			Dictionary<string, Type> states = new Dictionary<string, Type>
+			{
+				{ "long_ball", typeof(StateTeamLongBall) }, { "down_the_channels", typeof(StateTeamDownTheChannels) }, { "super_sub", typeof(StateTeamSuperSub) }
+			};
+			foreach (KeyValuePair<string, Type> card in states)
+			{
+				Drop(card.Key);
+				Assert.True(EngineLoop.RunUntil(() => home.FSM.CurrentState.GetType() == card.Value, 3000), card.Key);
+			}
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
 		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup (the
 		// engine starts afresh, with no exceptions).
 		private static void Resume(string scene)
