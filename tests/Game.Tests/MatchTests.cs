@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using GameHost;
 using GameServer;
@@ -13,7 +12,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// The match requests through MatchController as the scenes call it: the league change at the end of a season
-	// and of the play-offs, the refusals, and a saved match resumed at sign-in.
+	// and of the play-offs, the refusals, a saved match resumed at sign-in; the cards of both sides played in a match.
 	[Collection(ServerFixture.Name)]
 	public class MatchTests : IDisposable
 	{
@@ -151,7 +150,9 @@ namespace Game.Tests
 			KickOff("super_star1");
 			CardElement mine = GameHUD.Instance.PlayerCards[0];
 			CardElement its = GameHUD.Instance.AICards.First(x => x.TacticalCard != null && x.TacticalCard.ID == "super_star1");
-			Assert.True(EngineLoop.RunUntil(() => !its.Interactable || !mine.Interactable, 30000), "the opponent played no card");
+			TeamEntity.CardAIData plan = Simulation.Instance.AwayTeam.AICards.First(x => x.m_TacticalCard.ID == "super_star1");
+			Assert.True(EngineLoop.RunUntil(() => plan.m_playedInSession, 30000), "the opponent played no card");
+			Assert.True(ServerFixture.RunUntil(() => !its.Interactable || !mine.Interactable), "no card shown played");
 			Assert.True(its.gameObject.activeSelf && mine.Interactable);
 
 			Drop("super_star1");
@@ -180,7 +181,7 @@ namespace Game.Tests
 			foreach (KeyValuePair<string, Type> card in states)
 			{
 				Drop(card.Key);
-				Assert.True(EngineLoop.RunUntil(() => home.FSM.CurrentState.GetType() == card.Value, 3000), card.Key);
+				Assert.True(ServerFixture.RunUntil(() => home.FSM.CurrentState.GetType() == card.Value), card.Key);
 			}
 			Assert.Empty(EngineLoop.Exceptions);
 		}
