@@ -7,12 +7,14 @@ using Playground.App;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
 	// The match requests through MatchController as the scenes call it: the league change at the end of a season
-	// and of the play-offs, the refusals, a saved match resumed at sign-in; the cards of both sides played in a match.
+	// and of the play-offs, the refusals, a saved match resumed at sign-in; the cards of both sides played in a match;
+	// the squad preview of a new player from the player selector.
 	[Collection(ServerFixture.Name)]
 	public class MatchTests : IDisposable
 	{
@@ -183,6 +185,34 @@ namespace Game.Tests
 				Drop(card.Key);
 				Assert.True(ServerFixture.RunUntil(() => home.FSM.CurrentState.GetType() == card.Value), card.Key);
 			}
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
+		public void APreviewFromThePlayerSelectorIsUndoneByBackAndTheSquadIsKept()
+		{
+			TestGame.StartAtMainMenu();
+			Team team = User.Instance.Team;
+			PlayerInstance starter = team.GetPlayerFromPitchosition(9);
+			List<long> squad = team.Players.Keys.OrderBy(x => x).ToList();
+			long copy = SquadTests.GivenPendingCopies(starter)[0].ID;
+
+			// The team tab shows the selector; add to team, then a tap on the starter's jersey previews the new player there.
+			MainMenu.Instance.transform.Find("NavBar/Team").GetComponent<Toggle>().isOn = true;
+			PlayerSelectorPopup selector = MainMenu.Instance.PlayerSelectorPopup;
+			Assert.True(selector.gameObject.activeSelf);
+			TestGame.Click(selector.CurrentCardPanel.AddToTeamButton);
+			TeamPanel panel = MainMenu.Instance.TeamPanel.MainPanel;
+			TeamElementPlayer jersey = panel.PlayerElements.First(x => x.PlayerInstance == starter);
+			TestGame.Click(jersey);
+			Assert.True(ServerFixture.RunUntil(() => panel.AllowInteraction && jersey.PlayerInstance.ID == copy), "no preview");
+			Assert.True(team.Players.ContainsKey(copy) && !team.Players.ContainsKey(starter.ID));
+
+			// Back: the starter returns, the squad is the server's again and the selector offers the new player once more.
+			TestGame.Click(panel.TeamElementAddPlayer.BackButton);
+			Assert.True(ServerFixture.RunUntil(() => panel.AllowInteraction && jersey.PlayerInstance == starter), "not undone");
+			Assert.Equal(squad, team.Players.Keys.OrderBy(x => x).ToList());
+			Assert.True(selector.gameObject.activeSelf && selector.CurrentPlayer.ID == copy);
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 

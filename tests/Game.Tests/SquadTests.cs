@@ -42,7 +42,7 @@ namespace Game.Tests
 		private static long s_copyId = 900000;
 
 		// Given: copies of these squad players (level 1) wait in the pending pack; returns them as the client sees them.
-		private static List<PlayerInstance> GivenPendingCopies(params PlayerInstance[] of)
+		internal static List<PlayerInstance> GivenPendingCopies(params PlayerInstance[] of)
 		{
 			List<object> pack = new List<object>();
 			foreach (PlayerInstance pi in of)
