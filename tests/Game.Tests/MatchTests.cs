@@ -1,18 +1,20 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using GameHost;
 using GameServer;
 using Playground.App;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
 	// The match requests through MatchController as the scenes call it: the league change at the end of a season
-	// and of the play-offs, the refusals, and a saved match resumed at sign-in.
+	// and of the play-offs, the refusals, a saved match resumed at sign-in; the cards of both sides played in a match;
+	// the squad preview of a new player from the player selector.
 	[Collection(ServerFixture.Name)]
 	public class MatchTests : IDisposable
 	{
@@ -113,18 +115,105 @@ namespace Game.Tests
 			Assert.False(played);
 		}
 
+		// Given: the cards the user played last match (the pre-match slots take them). The league panel's play button and
+		// the kick-off, up to the match playing.
+		private static void KickOff(params string[] cards)
+		{
+			Player p = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
+			p["usedCardsHistory0"] = cards.Cast<object>().ToList();
+			p["usedCardsHistoryId"] = 0L;
+			MainMenu.Instance.HomePanel.OpenLeaguePanel();
+			EngineLoop.Frame();
+			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
+			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			PrematchMenu.Instance.Kickoff();
+			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null && Simulation.Instance.IsPlaying), "no match");
+		}
+
+		// The user drags his card onto the pitch, once play runs.
+		private static void Drop(string card)
+		{
+			Assert.True(EngineLoop.RunUntil(() => !Simulation.Instance.IsPaused, 3000));
+			GameHUD.Instance.PlayerCards.First(x => x.TacticalCard != null && x.TacticalCard.ID == card).OnBeginDrag(new PointerEventData(EventSystem.current));
+			UnityEngine.Object.FindObjectOfType<CardDropHandler>().OnDrop(new PointerEventData(EventSystem.current));
+		}
+
+		private static List<Dictionary<string, object>> PlayedCards()
+		{
+			Dictionary<string, object> challenge = (Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"];
+			return ((List<object>)challenge["playedCards"]).Cast<Dictionary<string, object>>().ToList();
+		}
+
 		[Fact]
-		public void ASubstitutionPreviewPutsTheSubstituteInTheSlotAndKeepsTheTeam()
+		public void TheOpponentPlaysACardTheUserHoldsAndTheUserThenPlaysHis()
+		{
+			TestGame.StartAtMainMenu();
+			// The first league's opponent holds its two cards, the user's among them, and plays both by minute 44.
+			KickOff("super_star1");
+			CardElement mine = GameHUD.Instance.PlayerCards[0];
+			CardElement its = GameHUD.Instance.AICards.First(x => x.TacticalCard != null && x.TacticalCard.ID == "super_star1");
+			TeamEntity.CardAIData plan = Simulation.Instance.AwayTeam.AICards.First(x => x.m_TacticalCard.ID == "super_star1");
+			Assert.True(EngineLoop.RunUntil(() => plan.m_playedInSession, 30000), "the opponent played no card");
+			Assert.True(ServerFixture.RunUntil(() => !its.Interactable || !mine.Interactable), "no card shown played");
+			Assert.True(its.gameObject.activeSelf && mine.Interactable);
+
+			Drop("super_star1");
+			Assert.True(ServerFixture.RunUntil(() => PlayedCards().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == "super_star1")), "the user's card was not played");
+			Assert.Contains(PlayedCards(), x => (long)x["team"] == 1 && (string)x["cardId"] == "super_star1");
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
+		public void TheLongBallDownTheChannelsAndSuperSubCardsPutTheTeamInTheirStates()
+		{
+			TestGame.StartAtMainMenu();
+			// Given the cards of the fifth and sixth leagues; promoted to the seventh, the user gets its card.
+			Player p = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
+			p["long_ball"] = new Dictionary<string, object> { { "level", 1L }, { "unlocked", true } };
+			p["down_the_channels"] = new Dictionary<string, object> { { "level", 1L }, { "unlocked", true } };
+			SetLeague("l6", 8, 0, 1);
+			int points;
+			Assert.Equal(new List<string> { "super_sub" }, Play(out points).unlockedCards);
+			KickOff("long_ball", "down_the_channels", "super_sub");
+			TeamEntity home = Simulation.Instance.HomeTeam;
+			Dictionary<string, Type> states = new Dictionary<string, Type>
+			{
+				{ "long_ball", typeof(StateTeamLongBall) }, { "down_the_channels", typeof(StateTeamDownTheChannels) }, { "super_sub", typeof(StateTeamSuperSub) }
+			};
+			foreach (KeyValuePair<string, Type> card in states)
+			{
+				Drop(card.Key);
+				Assert.True(ServerFixture.RunUntil(() => home.FSM.CurrentState.GetType() == card.Value), card.Key);
+			}
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+
+		[Fact]
+		public void APreviewFromThePlayerSelectorIsUndoneByBackAndTheSquadIsKept()
 		{
 			TestGame.StartAtMainMenu();
 			Team team = User.Instance.Team;
-			PlayerInstance sub = team.Players.Values.First(x => x.PitchPosition == 0);
-			PlayerInstance starter = team.Players.Values.First(x => x.PitchPosition == 11);
-			Assert.Null(TestGame.Request(cb => team.SimuatePlayerChange(sub, starter, 11, cb)));
-			Assert.Equal(11, sub.PitchPosition);
-			Assert.False(team.Players.ContainsKey(starter.ID));
-			HybridDictionary kept = (HybridDictionary)((HybridDictionary)Manager.LocalPlayer.Property<HybridDictionary>("team", null)["playerList"])[starter.ID.ToString()];
-			Assert.Equal(11, Convert.ToInt32(kept["pitchPosition"]));
+			PlayerInstance starter = team.GetPlayerFromPitchosition(9);
+			List<long> squad = team.Players.Keys.OrderBy(x => x).ToList();
+			long copy = SquadTests.GivenPendingCopies(starter)[0].ID;
+
+			// The team tab shows the selector; add to team, then a tap on the starter's jersey previews the new player there.
+			MainMenu.Instance.transform.Find("NavBar/Team").GetComponent<Toggle>().isOn = true;
+			PlayerSelectorPopup selector = MainMenu.Instance.PlayerSelectorPopup;
+			Assert.True(selector.gameObject.activeSelf);
+			TestGame.Click(selector.CurrentCardPanel.AddToTeamButton);
+			TeamPanel panel = MainMenu.Instance.TeamPanel.MainPanel;
+			TeamElementPlayer jersey = panel.PlayerElements.First(x => x.PlayerInstance == starter);
+			TestGame.Click(jersey);
+			Assert.True(ServerFixture.RunUntil(() => panel.AllowInteraction && jersey.PlayerInstance.ID == copy), "no preview");
+			Assert.True(team.Players.ContainsKey(copy) && !team.Players.ContainsKey(starter.ID));
+
+			// Back: the starter returns, the squad is the server's again and the selector offers the new player once more.
+			TestGame.Click(panel.TeamElementAddPlayer.BackButton);
+			Assert.True(ServerFixture.RunUntil(() => panel.AllowInteraction && jersey.PlayerInstance == starter), "not undone");
+			Assert.Equal(squad, team.Players.Keys.OrderBy(x => x).ToList());
+			Assert.True(selector.gameObject.activeSelf && selector.CurrentPlayer.ID == copy);
+			Assert.Empty(EngineLoop.Exceptions);
 		}
 
 		// Signs in again through the Login scene with the saved credentials and answers its "continue" popup (the
