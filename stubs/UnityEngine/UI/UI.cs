@@ -85,10 +85,11 @@ namespace UnityEngine.UI
 			{
 				if (m_IsOn == value)
 					return;
-				if (!value && Object.Alive(m_Group) && !m_Group.m_AllowSwitchOff && m_Group.OnlyOn(this))
+				// The group rules apply to an active toggle only, as in Unity.
+				if (!value && Object.Alive(m_Group) && isActiveAndEnabled && !m_Group.m_AllowSwitchOff && m_Group.OnlyOn(this))
 					return;
 				m_IsOn = value;
-				if (value && Object.Alive(m_Group))
+				if (value && Object.Alive(m_Group) && isActiveAndEnabled)
 					m_Group.TurnOffOthers(this);
 				m_OnValueChanged.Invoke(value);
 			}
