@@ -134,7 +134,7 @@ namespace Game.Tests
 			EngineLoop.Run(2);
 			TeamReserveUnlock unlock = UnityEngine.Object.FindObjectsOfType<TeamReserveUnlock>().First(u => u.gameObject.activeSelf && !u.Locked);
 			Assert.Equal("10", Field<Text>(unlock, "m_price").text);
-			unlock.Buy();
+			TestGame.Click(unlock);
 			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.PlayerSlots == 6));
 			Assert.Equal(40, Inventory.FP);

@@ -21,6 +21,7 @@ namespace Game.Tests
 
 		public void Dispose()
 		{
+			GameServer.Server.ClockOffset = 0;
 			TestGame.Stop();
 		}
 
@@ -80,6 +81,11 @@ namespace Game.Tests
 			return ok.Value;
 		}
 
+		private static string Label(Component c, string field)
+		{
+			return ((UnityEngine.UI.Text)c.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c)).text;
+		}
+
 		// The shared popup's text, when it shows.
 		private static string Shown()
 		{
@@ -87,10 +93,30 @@ namespace Game.Tests
 			return popup.gameObject.activeSelf ? ((UnityEngine.UI.Text)typeof(BasePopup).GetField("m_content", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).text : null;
 		}
 
+		private static PlayerCardPanel Card { get { return MainMenu.Instance.PlayerCardPopup.CardPanel; } }
+
+		// A tap on the button at this path under the object.
+		private static void Press(Component under, string path)
+		{
+			TestGame.Click(under.transform.Find(path));
+		}
+
+		// A tap on a toggle (a tab).
+		private static void Tap(Component toggle)
+		{
+			toggle.GetComponent<UnityEngine.UI.Toggle>().OnPointerClick(null);
+		}
+
+		// The jersey of a player on the team screen's pitch or bench, or in a reserve slot.
+		private static TeamElementPlayer Jersey(PlayerInstance pi)
+		{
+			return MainMenu.Instance.TeamPanel.MainPanel.PlayerElements.Concat(UnityEngine.Object.FindObjectsOfType<TeamReserveSlot>().Select(x => x.PlayerElement)).First(x => x != null && x.isActiveAndEnabled && x.PlayerInstance == pi);
+		}
+
 		private static void OpenMarket()
 		{
 			MainMenu.Instance.TogglePanel(NavBarTab.Home);
-			MainMenu.Instance.HomePanel.OpenPlayerMarket();
+			TestGame.Click(MainMenu.Instance.HomePanel.PlayerMarketButton.transform);
 		}
 
 		private static TeamElementPlayer Offer()
@@ -108,7 +134,7 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.FP == 100));
 			OpenMarket();
 			PlayerPackPanel packs = MainMenu.Instance.HomePanel.PlayerMarket.PlayerPackPanel;
-			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "premium").OnClick();
+			TestGame.Click(packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "premium"));
 
 			// The reveal plays, then the team screen's selector shows the pack's players, drawn from its rarity odds.
 			Assert.True(ServerFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<epic_particles>() != null));
@@ -126,25 +152,25 @@ namespace Game.Tests
 
 			// The first goes on the pitch in place of a player (its own copy if the squad has one) shown as a preview.
 			PlayerInstance first = selector.CurrentPlayer;
-			selector.CurrentCardPanel.OnAddToTeamClicked();
+			TestGame.Click(selector.CurrentCardPanel.AddToTeamButton);
 			TeamElementPlayer target = teamPanel.PlayerElements.FirstOrDefault(x => x.PlayerInstance.DatabaseID == first.DatabaseID) ?? teamPanel.PlayerElements.First(x => x.PlayerInstance.PitchPosition == 9);
 			PlayerInstance replaced = target.PlayerInstance;
 			int place = replaced.PitchPosition;
-			teamPanel.OnElementSelected(target);
+			TestGame.Click(target);
 			Assert.True(ServerFixture.RunUntil(() => teamPanel.AllowInteraction && target.PlayerInstance == first, 30));
-			teamPanel.ValidateAddPlayer();
+			TestGame.Click(teamPanel.TeamElementAddPlayer.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => selector.CurrentPlayer != first));
 			Assert.Equal(place, Team.GetPlayer(first.ID).PitchPosition);
 			Assert.True(Team.GetPlayer(replaced.ID).IsReserve);
 
 			// The second to the reserves, the third sold.
 			PlayerInstance second = selector.CurrentPlayer;
-			selector.CurrentCardPanel.OnAddToTeamClicked();
-			MainMenu.Instance.TeamPanel.ReservePanel.GetFreeSlot().OnClick();
+			TestGame.Click(selector.CurrentCardPanel.AddToTeamButton);
+			TestGame.Click(MainMenu.Instance.TeamPanel.ReservePanel.GetFreeSlot());
 			Assert.True(ServerFixture.RunUntil(() => selector.CurrentPlayer != second));
 			Assert.True(Team.GetPlayer(second.ID).IsReserve);
 			PlayerInstance third = selector.CurrentPlayer;
-			selector.CurrentCardPanel.OnSellClicked();
+			Press(selector.CurrentCardPanel, "BuyBar/Sell");
 			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => !selector.gameObject.activeSelf));
 			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == 1000 + third.CoinsSellValue));
@@ -152,7 +178,7 @@ namespace Game.Tests
 
 			// Refused on the screen: too few fury points for another pack.
 			OpenMarket();
-			packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "premium").OnClick();
+			TestGame.Click(packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "premium"));
 			Assert.True(ServerFixture.RunUntil(() => Shown() == "You don't have enough currency to buy this pack"));
 			TestGame.PressPopup();
 
@@ -160,15 +186,18 @@ namespace Game.Tests
 			int offers = User.Instance.GetDirectTransferPlayers().Count;
 			TeamElementPlayer offer = Offer();
 			OnServer().Add("fury_points", offer.PlayerInstance.FP - OnServer().Count("fury_points"));
-			offer.OnClicked();
-			MainMenu.Instance.PlayerCardPopup.CardPanel.OnTransferClicked();
+			TestGame.Click(offer);
+			Press(Card, "TransferBar/Transfer");
 			Assert.True(ServerFixture.RunUntil(() => selector.gameObject.activeSelf && selector.CurrentPlayer.ID == offer.PlayerInstance.ID));
 			Assert.Equal(0, (int)OnServer().Count("fury_points"));
 			Assert.Equal(offers - 1, User.Instance.GetDirectTransferPlayers().Count);
 			OpenMarket();
-			Offer().OnClicked();
-			MainMenu.Instance.PlayerCardPopup.CardPanel.OnTransferClicked();
+			TestGame.Click(Offer());
+			Press(Card, "TransferBar/Transfer");
 			Assert.True(ServerFixture.RunUntil(() => Shown() == "Not enough fury points"));
+			TestGame.PressPopup();
+			Press(MainMenu.Instance.HomePanel.PlayerMarket, "Back");
+			Assert.True(MainMenu.Instance.HomePanel.gameObject.activeSelf && !MainMenu.Instance.HomePanel.PlayerMarket.gameObject.activeSelf);
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 
@@ -182,33 +211,39 @@ namespace Game.Tests
 			TeamPanel teamPanel = MainMenu.Instance.TeamPanel.MainPanel;
 
 			// The reserve's card, Sub, then the starter's jersey: they change places.
-			UnityEngine.Object.FindObjectsOfType<TeamReserveSlot>().First(x => x.Player == reserve).OnClick();
+			TestGame.Click(Jersey(reserve));
 			Assert.True(MainMenu.Instance.PlayerCardPopup.gameObject.activeSelf);
-			MainMenu.Instance.PlayerCardPopup.CardPanel.OnSubClicked();
-			teamPanel.OnElementSelected(teamPanel.PlayerElements.First(x => x.PlayerInstance == s4));
+			TestGame.Click(Card.SubButton);
+			TestGame.Click(Jersey(s4));
 			Assert.True(ServerFixture.RunUntil(() => teamPanel.AllowInteraction && reserve.PitchPosition == 4));
 			Assert.True(s4.IsReserve);
 
 			// The card of a reserve sells it.
 			int coins = User.Instance.Coins;
-			MainMenu.Instance.PlayerCardPopup.Show(s4);
-			MainMenu.Instance.PlayerCardPopup.CardPanel.OnSellClicked();
+			TestGame.Click(Jersey(s4));
+			Press(Card, "SubBar/Sell");
 			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => !Team.Players.ContainsKey(s4.ID)));
 			Assert.True(ServerFixture.RunUntil(() => (int)OnServer().Count("coins") == coins + s4.CoinsSellValue));
 
-			// The card's upgrade button: the reserve copy takes the place of the one used up, then is hurried.
-			MainMenu.Instance.PlayerCardPopup.Show(copy);
-			MainMenu.Instance.PlayerCardPopup.CardPanel.OnUpgradeClicked();
+			// The upgrade tab's button: the reserve copy takes the place of the one used up, then is hurried.
+			TestGame.Click(Jersey(copy));
+			Tap(Card.transform.Find("Tabs/Upgrade"));
+			Press(Card, "Upgrade/Button");
 			Assert.True(ServerFixture.RunUntil(() => copy.IsUpgrading && copy.PitchPosition == 4));
 			Assert.Contains(teamPanel.PlayerElements, x => x.PlayerInstance == copy);
-			MainMenu.Instance.PlayerCardPopup.CardPanel.OnUpgradeClicked();
+			Press(Card, "Upgrade/Button");
 			Assert.True(ServerFixture.RunUntil(() => copy.Level == 2));
 
-			// The formation popup.
-			teamPanel.OnFormationClicked();
-			UnityEngine.Object.FindObjectsOfType<FormationElement>().First(x => x.Data.ID == "451").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-			UnityEngine.Object.FindObjectOfType<FormationPopup>().OnOkClicked();
+			// The formation popup: a choice cancelled, then one confirmed.
+			FormationPopup formations = MainMenu.Instance.transform.Find("FormationPopup").GetComponent<FormationPopup>();
+			Press(teamPanel, "Formation");
+			Tap(formations.GetComponentsInChildren<FormationElement>().First(x => x.Data.ID == "532"));
+			TestGame.Click(formations.CancelButton);
+			Assert.True(ServerFixture.RunUntil(() => !formations.gameObject.activeSelf));
+			Press(teamPanel, "Formation");
+			Tap(formations.GetComponentsInChildren<FormationElement>().First(x => x.Data.ID == "451"));
+			TestGame.Click(formations.OkButton);
 			Assert.True(ServerFixture.RunUntil(() => Team.Formation.ID == "451"));
 			Assert.Empty(EngineLoop.Exceptions);
 		}
@@ -273,33 +308,49 @@ namespace Game.Tests
 			Assert.True(ServerTeam().ContainsKey(s2.ID.ToString()));
 			Assert.Equal(coins + reserve.CoinsSellValue, (int)OnServer().Count("coins"));
 
-			// A contract dropped on the player card's contracts adds its games.
-			MainMenu.Instance.PlayerCardPopup.Show(s2);
-			PlayerContractDropArea drop = MainMenu.Instance.PlayerCardPopup.transform.Find("Card/Contracts").GetComponent<PlayerContractDropArea>();
-			drop.gameObject.SetActive(true);
+			// A contract dragged from the card's contracts tab onto the player adds its games; the tab shows them.
+			MainMenu.Instance.TogglePanel(NavBarTab.Team);
+			TestGame.Click(Jersey(s2));
+			Tap(Card.transform.Find("Tabs/Contracts"));
+			PlayerContractDropArea drop = Card.transform.Find("Contracts").GetComponent<PlayerContractDropArea>();
 			int games = s2.GamesLeft;
-			ContractElement.s_draggingContract = UnityEngine.Object.FindObjectsOfType<ContractElement>().First(x => x.Contract != null && x.Contract.ID == "contract_5");
+			drop.GetComponentsInChildren<ContractElement>().First(x => x.Contract.ID == "contract_5").OnBeginDrag(null);
 			drop.OnDrop(null);
 			Assert.True(ServerFixture.RunUntil(() => Team.GetPlayer(s2.ID).GamesLeft == games + 5));
+			Assert.Equal((games + 5).ToString(), Label(drop.GetComponent<PlayerContractPanel>(), "m_gamesLeft"));
 			Assert.Equal(1, (int)OnServer().Count("contract_5"));
 			// Refused: no such contract in the inventory.
 			Assert.False(Ok(cb => User.Instance.ApplyContractToPlayer("contract_10", s2.ID, cb)));
 
-			// Condition bought back with fury points (50): 0.7 would cost 60, 0.6 costs 40.
+			// Condition bought back on the card's condition tab with fury points (50): 0.8 would cost 60, 0.6 costs 40.
 			((Dictionary<string, object>)ServerTeam()[s2.ID.ToString()])["condition"] = 0.2;
 			Manager.LocalPlayer.ScriptMessage("updatePlayersCondition");
-			Assert.True(ServerFixture.RunUntil(() => { Team.SyncData(); return s2.Condition < 0.3f; }));
-			Assert.False(Ok(cb => Team.RecoverPlayerCondition(s2.ID, 0.9f, cb)));
-			Assert.True(Ok(cb => Team.RecoverPlayerCondition(s2.ID, 0.6f, cb)));
+			Assert.True(ServerFixture.RunUntil(() => s2.Condition < 0.3f));
+			Press(MainMenu.Instance.PlayerCardPopup, "Background");
+			TestGame.Click(Jersey(s2));
+			for (int i = 0; i < 6; i++)
+				Press(Card, "Condition/Increase");
+			Press(Card, "Condition/Ok");
+			Assert.True(ServerFixture.RunUntil(() => Label(Card.transform.Find("Condition").GetComponent<PlayerConditionPanel>(), "m_buttonText") == "0"));
+			Assert.True(s2.Condition < 0.3f);
+			for (int i = 0; i < 4; i++)
+				Press(Card, "Condition/Increase");
+			Press(Card, "Condition/Ok");
+			Assert.True(ServerFixture.RunUntil(() => s2.Condition > 0.5f));
 			Assert.Equal(0.6f, s2.Condition, 3);
 			Assert.Equal(10, (int)OnServer().Count("fury_points"));
+			// The card opened again shows it.
+			Press(MainMenu.Instance.PlayerCardPopup, "Background");
+			TestGame.Click(Jersey(s2));
+			Assert.Equal("60%", Label(Card.transform.Find("Condition").GetComponent<PlayerConditionPanel>(), "m_conditionPercentage"));
 
-			// The periodic message: ten minutes since the last one restore 0.1 and the screen hears of it.
+			// The team screen's hourly refresh: ten minutes since the last one restore 0.1 and the screen hears of it.
+			GameServer.Server.ClockOffset = 3600000 - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() % 3600000 - 2000;
+			Manager.ClockSync();
 			Dictionary<string, object> team = OnServer().Map("team");
-			team["condition_lu"] = Convert.ToInt64(team["condition_lu"]) - 10 * 60000;
+			team["condition_lu"] = GameServer.Server.Now() - 10 * 60000;
 			bool updated = false;
 			Team.OnConditionUpdated += () => updated = true;
-			Team.RefreshPlayerConditions();
 			Assert.True(ServerFixture.RunUntil(() => updated));
 			Assert.Equal(0.7f, s2.Condition, 2);
 		}
