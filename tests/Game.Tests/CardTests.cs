@@ -54,6 +54,8 @@ namespace Game.Tests
 			Assert.Equal(1, element.TacticalCard.Count);
 			Assert.Equal(900, User.Instance.Coins);
 			Assert.Equal(4, element.TacticalCard.UpgradeQuantity);
+			TestGame.Click(info.transform.Find("Close"));
+			Assert.True(ServerFixture.RunUntil(() => !info.gameObject.activeSelf));
 
 			Assert.Equal("not enough cards", TestGame.Request(cb => User.Instance.Inventory.CraftTacticalCard("park_the_bus", cb)));
 			Give("park_the_bus", 1);
@@ -76,7 +78,7 @@ namespace Game.Tests
 			Give("fergie_time", 2);
 			Assert.Equal("card locked", TestGame.Request(cb => User.Instance.Inventory.CraftTacticalCard("fergie_time", cb)));
 
-			MainMenu.Instance.ToggleInventoryContracts();
+			panel.transform.Find("ContractsToggle").GetComponent<Toggle>().OnPointerClick(null);
 			ContractElement contract = panel.GetComponentsInChildren<ContractElement>().Single(x => x.Contract.ID == "contract_5");
 			Assert.Equal(2, contract.Contract.Count);
 			Assert.Null(panel.GetComponentInChildren<LockerCardElement>());
