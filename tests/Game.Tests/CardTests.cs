@@ -28,7 +28,7 @@ namespace Game.Tests
 
 		private static InventoryPanel OpenInventory()
 		{
-			MainMenu.Instance.TogglePanel(NavBarTab.Inventory);
+			TestGame.Click(MainMenu.Instance.transform.Find("NavBar/Inventory"));
 			return UnityEngine.Object.FindObjectOfType<InventoryPanel>();
 		}
 
@@ -78,7 +78,7 @@ namespace Game.Tests
 			Give("fergie_time", 2);
 			Assert.Equal("card locked", TestGame.Request(cb => User.Instance.Inventory.CraftTacticalCard("fergie_time", cb)));
 
-			panel.transform.Find("ContractsToggle").GetComponent<Toggle>().OnPointerClick(null);
+			TestGame.Click(panel.transform.Find("ContractsToggle"));
 			ContractElement contract = panel.GetComponentsInChildren<ContractElement>().Single(x => x.Contract.ID == "contract_5");
 			Assert.Equal(2, contract.Contract.Count);
 			Assert.Null(panel.GetComponentInChildren<LockerCardElement>());

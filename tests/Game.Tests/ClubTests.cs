@@ -31,16 +31,6 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => Manager.ServerNowUtc - before > seconds * 1000L - 5000));
 		}
 
-		// Taps the island view where its camera shows the building with this tag.
-		private static void TapIsland(string tag)
-		{
-			IslandController island = MainMenu.Instance.HomePanel.IslandController;
-			RectTransform view = island.GetComponent<RectTransform>();
-			Vector3 v = island.Camera.WorldToViewportPoint(GameObject.FindWithTag(tag).transform.position);
-			EngineLoop.Tap(new Vector2(view.position.x + (v.x - 0.5f) * view.sizeDelta.x, view.position.y + (v.y - 0.5f) * view.sizeDelta.y));
-			EngineLoop.Run(2);
-		}
-
 		private static bool Scheduled(string pref)
 		{
 			return PlayerPrefs.HasKey(pref) && NotificationManager.Scheduled.Any(n => n.id == PlayerPrefs.GetInt(pref));
@@ -51,7 +41,7 @@ namespace Game.Tests
 		{
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
-			TapIsland("Stadium");
+			TestGame.TapIsland("Stadium");
 			Assert.True(home.StadiumPanel.gameObject.activeSelf);
 			Assert.False(home.CoachBuildingPanel.gameObject.activeSelf);
 			// The upgrade popup closes unconfirmed, then opens again and is confirmed.
@@ -83,7 +73,7 @@ namespace Game.Tests
 		{
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
-			TapIsland("CoachBuilding");
+			TestGame.TapIsland("CoachBuilding");
 			CoachBuildingPanel panel = home.CoachBuildingPanel;
 			Assert.True(panel.gameObject.activeSelf);
 			Assert.False(home.StadiumPanel.gameObject.activeSelf);

@@ -34,10 +34,12 @@ namespace Game.Tests
 			TestGame.Click(MainMenu.Instance.HomePanel.transform.Find("EventsButton"));
 		}
 
-		private static void ReopenPanel()
+		// The joined event's row, up to its match's prematch.
+		private static void PlayFromRow(EventInstance ev)
 		{
-			TestGame.Click(MainMenu.Instance.HomePanel.transform.Find("EventsPanel/Close"));
-			OpenPanel();
+			TestGame.Click(Row(ev));
+			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			Assert.Same(ev, MatchController.Instance.Event);
 		}
 
 		// The same player opens the game again.
@@ -69,19 +71,21 @@ namespace Game.Tests
 			Assert.Equal(coins - cup.Price, User.Instance.Coins);
 			Assert.InRange(cup.Rank, 1, cup.NumPlayers);
 
-			// An event match, played as a league match is, counts in the event's games played.
-			Assert.Null(TestGame.Request(cb => MatchController.Instance.RequestChallenge(cup, cb)));
-			Assert.Same(cup, MatchController.Instance.Event);
-			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
-			MatchResultResponse result = null;
-			MatchController.Instance.GetMatchResult(r => result = r);
-			Assert.True(ServerFixture.RunUntil(() => result != null));
-			ReopenPanel();
+			// An event match, from the joined event's row through the prematch and the match to the results, counts in
+			// the event's games played.
+			PlayFromRow(cup);
+			TestGame.PlayMatch();
+			UnityEngine.UI.Button continueButton = null;
+			ResultsPanel.Instance.OnContinueButtonEnable = b => continueButton = b;
+			Assert.True(ServerFixture.RunUntil(() => continueButton != null, 30), "no result");
+			TestGame.Click(continueButton);
+			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
+			OpenPanel();
 			Assert.True(ServerFixture.RunUntil(() => cup.GamesPlayed == 1));
 
 			// A match of the event is left unplayed and the week ends: the next start goes to the main menu, and the
 			// prize for the player's rank has come; claiming it credits its items.
-			Assert.Null(TestGame.Request(cb => MatchController.Instance.RequestChallenge(cup, cb)));
+			PlayFromRow(cup);
 			Server.ClockOffset = (long)(cup.EndDate - DateTime.UtcNow).TotalMilliseconds + 1000;
 			StartAgain();
 			Assert.Null(Manager.LocalPlayer.Property<object>("session", null));
@@ -108,6 +112,9 @@ namespace Game.Tests
 			Assert.True(EngineLoop.RunUntil(() => TestGame.Shown() == null, 30));
 			Assert.False(cup.HasJoined);
 			Assert.Equal(fp, User.Instance.FP);
+			Transform panel = MainMenu.Instance.HomePanel.transform.Find("EventsPanel");
+			TestGame.Click(panel.Find("Close"));
+			Assert.False(panel.gameObject.activeSelf);
 		}
 	}
 }

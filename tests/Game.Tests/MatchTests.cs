@@ -7,7 +7,6 @@ using Playground.App;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -122,11 +121,8 @@ namespace Game.Tests
 			Player p = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
 			p["usedCardsHistory0"] = cards.Cast<object>().ToList();
 			p["usedCardsHistoryId"] = 0L;
-			MainMenu.Instance.HomePanel.OpenLeaguePanel();
-			EngineLoop.Frame();
-			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
-			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
-			PrematchMenu.Instance.Kickoff();
+			TestGame.ToPrematch();
+			TestGame.Click(PrematchMenu.Instance.KickoffButton);
 			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null && Simulation.Instance.IsPlaying), "no match");
 		}
 
@@ -198,7 +194,7 @@ namespace Game.Tests
 			long copy = SquadTests.GivenPendingCopies(starter)[0].ID;
 
 			// The team tab shows the selector; add to team, then a tap on the starter's jersey previews the new player there.
-			MainMenu.Instance.transform.Find("NavBar/Team").GetComponent<Toggle>().isOn = true;
+			TestGame.Click(MainMenu.Instance.transform.Find("NavBar/Team"));
 			PlayerSelectorPopup selector = MainMenu.Instance.PlayerSelectorPopup;
 			Assert.True(selector.gameObject.activeSelf);
 			TestGame.Click(selector.CurrentCardPanel.AddToTeamButton);

@@ -145,7 +145,7 @@ namespace Game.Tests
 		[Fact]
 		public void SquadSlotsCostTheirPriceByTheSlotsHeldUntilTheFuryPointsRunOut()
 		{
-			MainMenu.Instance.TogglePanel(NavBarTab.Team);
+			TestGame.Click(MainMenu.Instance.transform.Find("NavBar/Team"));
 			EngineLoop.Run(2);
 			TeamReserveUnlock unlock = UnityEngine.Object.FindObjectsOfType<TeamReserveUnlock>().First(u => u.gameObject.activeSelf && !u.Locked);
 			Assert.Equal("10", Field<Text>(unlock, "m_price").text);

@@ -41,10 +41,7 @@ namespace Game.Tests
 			ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key)["league"] = record;
 
 			// The league panel's play button (HomePanel.CreateChallenge).
-			MainMenu.Instance.HomePanel.OpenLeaguePanel();
-			EngineLoop.Frame();
-			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
-			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			TestGame.ToPrematch();
 			// The user picks a card: the card selector opens the popup, a tap on a card shows it, once shown its button
 			// puts it in a slot, and confirm.
 			PrematchMenu menu = PrematchMenu.Instance;
@@ -63,7 +60,7 @@ namespace Game.Tests
 			TeamPanel teamPanel = UnityEngine.Object.FindObjectOfType<TeamPanel>();
 			TestGame.Click(teamPanel.transform.Find("FormationButton"));
 			FormationElement formation = UnityEngine.Object.FindObjectsOfType<FormationElement>().First(x => x.Data.ID != team.Formation.ID);
-			formation.GetComponent<UnityEngine.UI.Toggle>().OnPointerClick(null);
+			TestGame.Click(formation);
 			TestGame.Click(UnityEngine.Object.FindObjectOfType<FormationPopup>().OkButton);
 			Assert.True(ServerFixture.RunUntil(() => team.Formation.ID == formation.Data.ID), "no formation change");
 			TestGame.Click(teamPanel.transform.parent.Find("Close"));
@@ -126,7 +123,7 @@ namespace Game.Tests
 
 			TestGame.Click(continueButton);
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
-			MainMenu.Instance.HomePanel.OpenLeaguePanel();
+			TestGame.Click(MainMenu.Instance.HomePanel.LeagueButton);
 			EngineLoop.Run(5);
 			Assert.Equal("10/10", ((UnityEngine.UI.Text)typeof(LeaguePanel).GetField("m_gamesPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainMenu.Instance.HomePanel.LeaguePanel)).text);
 			// The next prematch starts with the card used last in its first slot, and no longer in the grid.

@@ -174,7 +174,7 @@ namespace Game.Tests
 			Assert.Equal(User.Instance.League.Name, TextOf(profile, "League"));
 			Assert.Equal(GameData.Instance.DBCoaches.Count, profile.Find("Coaches").childCount);
 
-			profile.GetComponent<PlayerProfileMenu>().GoBack();
+			TestGame.Click(profile.Find("Back"));
 			Assert.True(ServerFixture.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"));
 		}
 
@@ -185,7 +185,7 @@ namespace Game.Tests
 			HomePanel home = MainMenu.Instance.HomePanel;
 			TestGame.Click(home.transform.Find("SettingsButton"));
 			home.transform.Find("SettingsPanel/Sound").GetComponent<Slider>().value = 0.25f;
-			home.transform.Find("SettingsPanel/Notifications").GetComponent<Toggle>().isOn = false;
+			TestGame.Click(home.transform.Find("SettingsPanel/Notifications"));
 			Assert.Equal(0.25f, AudioListener.volume);
 			Assert.Equal(0.25f, PlayerPrefs.GetFloat("sound"));
 			Assert.False(PushNotificationController.EnableNotifications);

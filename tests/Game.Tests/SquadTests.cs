@@ -101,12 +101,6 @@ namespace Game.Tests
 			TestGame.Click(under.transform.Find(path));
 		}
 
-		// A tap on a toggle (a tab).
-		private static void Tap(Component toggle)
-		{
-			toggle.GetComponent<UnityEngine.UI.Toggle>().OnPointerClick(null);
-		}
-
 		// The jersey of a player on the team screen's pitch or bench, or in a reserve slot.
 		private static TeamElementPlayer Jersey(PlayerInstance pi)
 		{
@@ -115,7 +109,7 @@ namespace Game.Tests
 
 		private static void OpenMarket()
 		{
-			MainMenu.Instance.TogglePanel(NavBarTab.Home);
+			TestGame.Click(MainMenu.Instance.transform.Find("NavBar/Home"));
 			TestGame.Click(MainMenu.Instance.HomePanel.PlayerMarketButton.transform);
 		}
 
@@ -192,6 +186,10 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => selector.gameObject.activeSelf && selector.CurrentPlayer.ID == offer.PlayerInstance.ID));
 			Assert.Equal(0, (int)OnServer().Count("fury_points"));
 			Assert.Equal(offers - 1, User.Instance.GetDirectTransferPlayers().Count);
+			// Sold from the selector, the new player frees the bars again.
+			Press(selector.CurrentCardPanel, "BuyBar/Sell");
+			TestGame.PressPopup();
+			Assert.True(ServerFixture.RunUntil(() => !selector.gameObject.activeSelf));
 			OpenMarket();
 			TestGame.Click(Offer());
 			Press(Card, "TransferBar/Transfer");
@@ -208,7 +206,7 @@ namespace Game.Tests
 			PlayerInstance s4 = Starter(4);
 			List<PlayerInstance> copies = GivenPendingCopies(s4, s4);
 			PlayerInstance reserve = ToReserve(copies[0]), copy = ToReserve(copies[1]);
-			MainMenu.Instance.TogglePanel(NavBarTab.Team);
+			TestGame.Click(MainMenu.Instance.transform.Find("NavBar/Team"));
 			TeamPanel teamPanel = MainMenu.Instance.TeamPanel.MainPanel;
 
 			// The reserve's card, Sub, then the starter's jersey: they change places.
@@ -229,7 +227,7 @@ namespace Game.Tests
 
 			// The upgrade tab's button: the reserve copy takes the place of the one used up, then is hurried.
 			TestGame.Click(Jersey(copy));
-			Tap(Card.transform.Find("Tabs/Upgrade"));
+			TestGame.Click(Card.transform.Find("Tabs/Upgrade"));
 			Press(Card, "Upgrade/Button");
 			Assert.True(ServerFixture.RunUntil(() => copy.IsUpgrading && copy.PitchPosition == 4));
 			Assert.Contains(teamPanel.PlayerElements, x => x.PlayerInstance == copy);
@@ -239,11 +237,11 @@ namespace Game.Tests
 			// The formation popup: a choice cancelled, then one confirmed.
 			FormationPopup formations = MainMenu.Instance.transform.Find("FormationPopup").GetComponent<FormationPopup>();
 			Press(teamPanel, "Formation");
-			Tap(formations.GetComponentsInChildren<FormationElement>().First(x => x.Data.ID == "532"));
+			TestGame.Click(formations.GetComponentsInChildren<FormationElement>().First(x => x.Data.ID == "532"));
 			TestGame.Click(formations.CancelButton);
 			Assert.True(ServerFixture.RunUntil(() => !formations.gameObject.activeSelf));
 			Press(teamPanel, "Formation");
-			Tap(formations.GetComponentsInChildren<FormationElement>().First(x => x.Data.ID == "451"));
+			TestGame.Click(formations.GetComponentsInChildren<FormationElement>().First(x => x.Data.ID == "451"));
 			TestGame.Click(formations.OkButton);
 			Assert.True(ServerFixture.RunUntil(() => Team.Formation.ID == "451"));
 			Assert.Empty(EngineLoop.Exceptions);
@@ -310,9 +308,9 @@ namespace Game.Tests
 			Assert.Equal(coins + reserve.CoinsSellValue, (int)OnServer().Count("coins"));
 
 			// A contract dragged from the card's contracts tab onto the player adds its games; the tab shows them.
-			MainMenu.Instance.TogglePanel(NavBarTab.Team);
+			TestGame.Click(MainMenu.Instance.transform.Find("NavBar/Team"));
 			TestGame.Click(Jersey(s2));
-			Tap(Card.transform.Find("Tabs/Contracts"));
+			TestGame.Click(Card.transform.Find("Tabs/Contracts"));
 			PlayerContractDropArea drop = Card.transform.Find("Contracts").GetComponent<PlayerContractDropArea>();
 			int games = s2.GamesLeft;
 			drop.GetComponentsInChildren<ContractElement>().First(x => x.Contract.ID == "contract_5").OnBeginDrag(null);

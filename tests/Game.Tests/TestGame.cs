@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using GameHost;
 using Playground;
@@ -47,10 +48,72 @@ namespace Game.Tests
 			return name;
 		}
 
-		// A tap on a button, which does nothing unless it is active and interactable.
+		// A tap on a button (or a toggle), which does nothing unless it is active and interactable; the player waits
+		// until the game's input (its UIManager's raycast filter, which the tutorial narrows) lets it through.
 		public static void Click(Component button)
 		{
-			button.GetComponent<Button>().OnPointerClick(null);
+			Assert.True(ServerFixture.RunUntil(() => LetsThrough(button.transform)), "input held from " + button.name);
+			Button b = button.GetComponent<Button>();
+			if (b != null)
+				b.OnPointerClick(null);
+			else
+				button.GetComponent<Toggle>().OnPointerClick(null);
+		}
+
+		// As UIManager.IsRaycastLocationValid: with no input target the input's switch, else only the target and what
+		// lies on it.
+		static bool LetsThrough(Transform t)
+		{
+			UIManager input = UIManager.Instance;
+			if (input == null || !Under(t, input.transform))
+				return true;
+			return input.InputTarget == null ? input.EnableInput : Under(t, input.InputTarget);
+		}
+
+		static bool Under(Transform t, Transform parent)
+		{
+			for (; t != null; t = t.parent)
+				if (t == parent)
+					return true;
+			return false;
+		}
+
+		// Taps the home screen's island view where its camera shows the building with this tag.
+		public static void TapIsland(string tag)
+		{
+			IslandController island = MainMenu.Instance.HomePanel.IslandController;
+			RectTransform view = island.GetComponent<RectTransform>();
+			Vector3 v = island.Camera.WorldToViewportPoint(GameObject.FindWithTag(tag).transform.position);
+			EngineLoop.Tap(new Vector2(view.position.x + (v.x - 0.5f) * view.sizeDelta.x, view.position.y + (v.y - 0.5f) * view.sizeDelta.y));
+			EngineLoop.Run(2);
+		}
+
+		// The home screen's league button, then the league panel's play button: the challenge, up to the prematch.
+		public static void ToPrematch()
+		{
+			HomePanel home = MainMenu.Instance.HomePanel;
+			Click(home.LeagueButton);
+			EngineLoop.Frame();
+			Click(home.LeaguePanel.PlayButton);
+			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+		}
+
+		// The prematch's kick-off button, then the match, with OK on the half-time popup, until the results show.
+		public static void PlayMatch()
+		{
+			Click(PrematchMenu.Instance.KickoffButton);
+			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null), "no kick-off");
+			bool pressed = false;
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				HalftimePopup halfTime = UnityEngine.Object.FindObjectOfType<HalftimePopup>();
+				if (halfTime != null && !pressed)
+				{
+					Click(halfTime.OkButton);
+					pressed = true;
+				}
+				return ResultsPanel.Instance != null;
+			}, 200000), "no full time " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Take(3)));
 		}
 
 		// A tap on the OK (or Cancel) button of the popup that shows.

@@ -46,10 +46,10 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => Step() == "TeamScreen" && dialog.gameObject.activeSelf));
 
 			// The name popup: an empty name is ignored, a name is set on the server and the tutorial moves on.
-			Button confirm = dialog.transform.Find("NamePopup/Confirm").GetComponent<Button>();
-			confirm.onClick.Invoke();
+			Transform confirm = dialog.transform.Find("NamePopup/Confirm");
+			TestGame.Click(confirm);
 			dialog.transform.Find("NamePopup/Name").GetComponent<InputField>().text = "Rovers";
-			confirm.onClick.Invoke();
+			TestGame.Click(confirm);
 			Assert.True(ServerFixture.RunUntil(() => Step() == "LeagueGame1"), Step());
 			Assert.Equal("Rovers", Manager.LocalPlayer.Name);
 			Assert.True(User.Instance.HasName);
@@ -62,47 +62,37 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => UIManager.Instance.InputTarget == target.transform), "not pointed at " + target.name);
 		}
 
+		// Then taps it.
+		static void Press(Component target)
+		{
+			WaitForPointer(target);
+			TestGame.Click(target);
+		}
+
 		// A league game as its step leads it: the league button, the play button, the prematch, the match and the
 		// results' continue button; in the first one the superstar card is used and the next card dragged to its slot.
 		static void LeagueGame(bool cards)
 		{
-			MainMenu.Instance.HomePanel.OpenLeaguePanel();
-			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
-			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no prematch");
+			WaitForPointer(MainMenu.Instance.HomePanel.LeagueButton);
+			TestGame.ToPrematch();
 			PrematchMenu menu = PrematchMenu.Instance;
 			if (cards)
 			{
 				CardSelectionPopup popup = menu.CardSelectionPopup;
-				WaitForPointer(menu.CardSelector.transform);
-				TestGame.Click(menu.CardSelector.transform);
+				Press(menu.CardSelector.transform);
 				CardElement star = popup.Cards.Find(x => x.TacticalCard.ID == "super_star1");
-				WaitForPointer(star);
-				TestGame.Click(star);
+				Press(star);
 				// The use button, once the card's info has scaled in.
-				WaitForPointer(popup.CardInfoPanel.Button);
-				TestGame.Click(popup.CardInfoPanel.Button);
+				Press(popup.CardInfoPanel.Button);
 				CardElement next = popup.Cards.Find(x => x.TacticalCard.ID != "super_star1");
 				WaitForPointer(next);
 				next.OnBeginDrag(new PointerEventData(EventSystem.current));
 				popup.GetFirstFreeSlot().OnDrop(new PointerEventData(EventSystem.current));
-				WaitForPointer(popup.ConfirmButton);
-				TestGame.Click(popup.ConfirmButton);
+				Press(popup.ConfirmButton);
 				Assert.Equal(2, MatchController.Instance.UserCards.Count);
 			}
 			WaitForPointer(menu.KickoffButton);
-			TestGame.Click(menu.KickoffButton);
-			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null), "no kick-off");
-			bool pressed = false;
-			Assert.True(EngineLoop.RunUntil(() =>
-			{
-				HalftimePopup halfTime = UnityEngine.Object.FindObjectOfType<HalftimePopup>();
-				if (halfTime != null && !pressed)
-				{
-					TestGame.Click(halfTime.OkButton);
-					pressed = true;
-				}
-				return ResultsPanel.Instance != null;
-			}, 200000), "no full time " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Take(3)));
+			TestGame.PlayMatch();
 			// The server's result, then the dialog that points at the continue button.
 			Assert.True(ServerFixture.RunUntil(() => TutorialManager.Instance.Dialog.gameObject.activeSelf, 30), "no results");
 			TestGame.Click(ResultsPanel.Instance.transform.Find("Bottom/Continue"));
@@ -133,33 +123,34 @@ namespace Game.Tests
 			LeagueGame(true);
 			AssertStep("StadiumUpgrade");
 
-			// The stadium: opened from the island, upgraded, hurried.
+			// The stadium: opened by a tap on the island, upgraded, hurried.
 			HomePanel home = MainMenu.Instance.HomePanel;
-			home.OpenStadiumPanel();
-			home.StadiumPanel.Upgrade();
-			home.StadiumPanel.BuildingUpgradePopup.Confirm();
+			WaitForPointer(home.IslandClickableArea);
+			TestGame.TapIsland("Stadium");
+			Press(home.StadiumPanel.UpgradeButton);
+			Press(home.StadiumPanel.BuildingUpgradePopup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.IsUpgrading));
-			home.StadiumPanel.Upgrade();
+			Press(home.StadiumPanel.UpgradeButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.Level == 2));
 			TapUntilStepLeaves("StadiumUpgrade");
 			AssertStep("PlayerPackPurchase");
 
 			// The free starter pack, bought in the player market, brings two players the squad lacks: the first goes on
 			// the pitch in place of the pointed player, the second to the reserves.
-			home.OpenPlayerMarket();
-			home.PlayerMarket.PlayerPackPanel.PlayerPackElements.Find(x => x.PlayerPackData.ID == "starter").OnClick();
-			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf, 30));
-			EngineLoop.Run(2);
-			TeamPanel team = MainMenu.Instance.TeamPanel.MainPanel;
-			MainMenu.Instance.PlayerSelectorPopup.CurrentCardPanel.OnAddToTeamClicked();
+			Press(home.PlayerMarketButton.transform);
+			Press(home.PlayerMarket.PlayerPackPanel.PlayerPackElements.Find(x => x.PlayerPackData.ID == "starter"));
+			Button add = MainMenu.Instance.PlayerSelectorPopup.CurrentCardPanel.AddToTeamButton;
+			Press(add);
+			// The jersey the tutorial points at.
 			TeamElementPlayer pointed = null;
-			Assert.True(ServerFixture.RunUntil(() => (pointed = team.PlayerElements.Find(x => x.m_onClick.GetInvocationList().Length == 2)) != null));
-			pointed.OnClicked();
+			Assert.True(ServerFixture.RunUntil(() => UIManager.Instance.InputTarget != null && (pointed = UIManager.Instance.InputTarget.GetComponent<TeamElementPlayer>()) != null), "no jersey pointed at");
+			TestGame.Click(pointed);
+			TeamPanel team = MainMenu.Instance.TeamPanel.MainPanel;
 			Assert.True(ServerFixture.RunUntil(() => team.AllowInteraction));
-			team.TeamElementAddPlayer.ConfirmButton.onClick.Invoke();
+			Press(team.TeamElementAddPlayer.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.GetPendingPlayers().Count == 1));
-			MainMenu.Instance.PlayerSelectorPopup.CurrentCardPanel.OnAddToTeamClicked();
-			MainMenu.Instance.TeamPanel.ReservePanel.GetFreeSlot().OnClick();
+			Press(add);
+			Press(MainMenu.Instance.TeamPanel.ReservePanel.GetFreeSlot());
 			Assert.True(ServerFixture.RunUntil(() => Step() == "LeagueGame2"));
 
 			LeagueGame(false);
@@ -168,26 +159,28 @@ namespace Game.Tests
 			// The coach building: built and hurried, the midfield coach hired, his coins skill learned and hurried.
 			home = MainMenu.Instance.HomePanel;
 			CoachBuildingPanel coaches = home.CoachBuildingPanel;
-			home.OpenCoachBuildingPanel();
-			coaches.Upgrade();
-			coaches.BuildingUpgradePopup.Confirm();
+			WaitForPointer(home.IslandClickableArea);
+			TestGame.TapIsland("CoachBuilding");
+			Press(coaches.UpgradeButton);
+			Press(coaches.BuildingUpgradePopup.ConfirmButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsUpgrading));
-			coaches.Upgrade();
+			Press(coaches.UpgradeButton);
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.CoachBuilding.IsBuilt));
-			coaches.CoachToggle.isOn = true;
+			Press(coaches.CoachToggle);
 			CoachElement coach = coaches.CoachElements.Find(x => x.Coach.ID == "coach_mid");
-			coach.UnlockCoach();
+			Press(coach);
 			Assert.True(ServerFixture.RunUntil(() => coach.Coach.IsUnlocked));
 			SkillElement skill = coach.Skills.Find(x => x.Skill.Currency == Currency.coins);
-			skill.LearnSkill();
+			WaitForPointer(skill);
+			TestGame.Click(skill.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => skill.Skill.IsLearning));
-			skill.LearnSkill();
+			TestGame.Click(skill.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => skill.Skill.IsLearned));
 			TapUntilStepLeaves("CoachUpgrade");
 			AssertStep("Freebag");
 
 			// The free bag: opened, its items tapped through, then the last dialog.
-			home.FreeBagButton.GetComponent<HomeFreeBagElement>().OpenFreeBag();
+			Press(home.FreeBagButton.transform);
 			TapUntilStepLeaves("Freebag");
 			AssertStep("End");
 			Assert.True(EngineLoop.Exceptions.Count == 0, string.Join("\n----\n", EngineLoop.Exceptions.Select(e => e.ToString())));
