@@ -134,7 +134,9 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => UnityEngine.Object.FindObjectOfType<epic_particles>() != null));
 			epic_particles reveal = UnityEngine.Object.FindObjectOfType<epic_particles>();
 			Assert.Same(Camera.main, reveal.GetComponent<Canvas>().worldCamera);
-			Assert.True(ServerFixture.RunUntil(() => reveal.sparkles_land.activeSelf, 30));
+			// Its animation's events switch the sparkles on.
+			Assert.False(reveal.sparkles_break.activeSelf || reveal.sparkles_land.activeSelf);
+			Assert.True(ServerFixture.RunUntil(() => reveal.sparkles_break.activeSelf && reveal.sparkles_land.activeSelf, 30));
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance.PlayerSelectorPopup.gameObject.activeSelf, 30));
 			Assert.Null(UnityEngine.Object.FindObjectOfType<CanvasPlayerPackReveal>());
 			Assert.True(MainMenu.Instance.TeamPanel.gameObject.activeSelf);
