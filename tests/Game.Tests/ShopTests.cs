@@ -113,16 +113,22 @@ namespace Game.Tests
 			Assert.Equal(40 + Reward("fury_points"), Inventory.FP);
 			Assert.Equal(1, Reward("contract_5") + Reward("contract_10"));
 
-			// The bag drops its first reward, then one more a tap, and shows the summary after the last.
+			// The bag drops its first reward, then one more a tap, and shows the summary after the last. Each item, once
+			// dropped, counts its total up to what is now held (a card's level bar, among them).
 			BagItem item = Field<BagItem>(panel, "m_rewardItem");
 			GameObject summary = panel.transform.Find("Summary").gameObject;
 			List<BagRewardElement> rewards = Field<List<BagRewardElement>>(panel, "m_rewardElements");
+			Assert.Contains(rewards, e => Inventory.GetItemType(e.Reward.m_id) == ItemType.TacticalCard);
 			List<string> dropped = new List<string>();
 			while (dropped.Count < rewards.Count)
 			{
 				Assert.False(summary.activeSelf);
 				Assert.True(EngineLoop.RunUntil(() => item.gameObject.activeSelf, 30));
 				dropped.Add(Field<Text>(item, "m_quantity").text);
+				string id = rewards[dropped.Count - 1].Reward.m_id;
+				bool card = Inventory.GetItemType(id) == ItemType.TacticalCard;
+				string total = Inventory.GetItemCount(id) + (card ? "/" + Inventory.Cards[id].UpgradeQuantity : "");
+				Assert.True(EngineLoop.RunUntil(() => Field<Text>(item, card ? "m_levelText" : "m_totalQuantity").text == total, 60), id);
 				EngineLoop.Tap();
 				EngineLoop.Frame();
 			}

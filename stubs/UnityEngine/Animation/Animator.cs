@@ -169,6 +169,16 @@ namespace UnityEngine
 					m_nextEvent++;
 		}
 
+		// As in Unity, a disabled Animator drops its state and parameters: enabled again, it starts from its default state.
+		internal void Disabled()
+		{
+			m_entered = false;
+			m_state = null;
+			m_clip = null;
+			m_floats.Clear();
+			m_bools.Clear();
+		}
+
 		// Called by the frame loop after Update and the coroutines: advances the clip and sends the events now due.
 		internal void Tick(float dt)
 		{

@@ -217,6 +217,8 @@ namespace UnityEngine
 
 		static void Message(Component c, string name)
 		{
+			if (name == "OnDisable" && c is Animator)
+				((Animator)c).Disabled();
 			if (!(c is MonoBehaviour) || FindMethod(c.GetType(), name) == null)
 				return;
 			object r = CallMethod(c, name, null);
