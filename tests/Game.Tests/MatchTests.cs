@@ -22,7 +22,7 @@ namespace Game.Tests
 		public void Dispose() { TestGame.Stop(); }
 
 		// Sets the signed-in player's league record on the server; the next reply brings it to the client.
-		private static Dictionary<string, object> SetLeague(string league, long won, long draw, long lost)
+		internal static Dictionary<string, object> SetLeague(string league, long won, long draw, long lost)
 		{
 			Dictionary<string, object> record = Server.NewLeagueRecord(league);
 			record["won"] = won;

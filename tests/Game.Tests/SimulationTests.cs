@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GameHost;
-using GameServer;
 using Playground;
 using Playground.App;
 using UnityEngine;
@@ -34,11 +33,7 @@ namespace Game.Tests
 			SceneManager.sceneLoaded += loaded;
 			SceneBuilder.Attach(SceneBuilder.FindDataDir());
 			int xp = User.Instance.XP, coins = User.Instance.Coins;
-			Dictionary<string, object> record = Server.NewLeagueRecord("amateur");
-			record["won"] = 4L;
-			record["draw"] = 2L;
-			record["lost"] = 3L;
-			ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key)["league"] = record;
+			MatchTests.SetLeague("amateur", 4, 2, 3);
 
 			// The league panel's play button (HomePanel.CreateChallenge).
 			TestGame.ToPrematch();
