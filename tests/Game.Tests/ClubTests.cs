@@ -41,6 +41,31 @@ namespace Game.Tests
 		{
 			TestGame.StartAtMainMenu();
 			HomePanel home = MainMenu.Instance.HomePanel;
+			// Two fingers spread on the island view bring its camera toward the island, no nearer than its 50; pinched,
+			// back no farther than where it started; the wheel over the view brings it in again.
+			Transform camera = home.IslandController.Camera.transform;
+			Vector2 centre = home.IslandController.GetComponent<RectTransform>().position;
+			float start = camera.position.magnitude;
+			Action<int, int> pinch = (from, to) =>
+			{
+				for (int gap = from; gap != to + Math.Sign(to - from) * 20; gap += Math.Sign(to - from) * 20)
+				{
+					EngineLoop.Touch(centre - new Vector2(gap, 0), centre + new Vector2(gap, 0));
+					EngineLoop.Frame();
+				}
+				EngineLoop.Touch();
+				EngineLoop.Frame();
+			};
+			pinch(20, 200);
+			Assert.Equal(50f, camera.position.magnitude, 3);
+			pinch(200, 20);
+			Assert.Equal(start, camera.position.magnitude, 3);
+			for (int i = 0; i < 5; i++)
+			{
+				EngineLoop.Scroll(centre, 1);
+				EngineLoop.Frame();
+			}
+			Assert.Equal(50f, camera.position.magnitude, 3);
 			TestGame.TapIsland("Stadium");
 			Assert.True(home.StadiumPanel.gameObject.activeSelf);
 			Assert.False(home.CoachBuildingPanel.gameObject.activeSelf);

@@ -48,6 +48,25 @@ namespace UnityEngine
 			Tap();
 		}
 
+		// From the next frame the fingers are on the screen at these points (none: all lifted); a finger's move since the
+		// last call is its delta in that frame.
+		public static void Touch(params Vector2[] positions)
+		{
+			Input.s_previous = Input.s_touches;
+			Input.s_touches = positions;
+			Input.s_touchFrame = Time.frameCount + 1;
+			if (positions.Length > 0)
+				Input.s_position = positions[0];
+		}
+
+		// The wheel turns by delta during the next frame, with the pointer moved to this screen point first.
+		public static void Scroll(Vector2 position, float delta)
+		{
+			Input.s_position = position;
+			Input.s_scroll = new Vector2(0, delta);
+			Input.s_scrollFrame = Time.frameCount + 1;
+		}
+
 		public static void Pause(bool paused)
 		{
 			Engine.Broadcast("OnApplicationFocus", !paused);
@@ -550,6 +569,7 @@ namespace UnityEngine
 				s_later.Clear();
 			s_pendingScene = null;
 			Input.s_position = Vector2.zero;
+			Input.s_touches = Input.s_previous = new Vector2[0];
 			EngineLoop.Exceptions.Clear();
 			Debug.unityLogger.logEnabled = true;
 			Time.ResetClock();

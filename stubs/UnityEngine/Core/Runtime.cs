@@ -37,7 +37,7 @@ namespace UnityEngine
 			s_delta = s_unscaledDelta = 0;
 			s_timeScale = 1f;
 			s_frame = 0;
-			Input.s_tapFrame = -1;
+			Input.s_tapFrame = Input.s_touchFrame = Input.s_scrollFrame = -1;
 		}
 	}
 
@@ -138,17 +138,24 @@ namespace UnityEngine
 		public Vector2 deltaPosition { get; set; }
 	}
 
-	// No pointer device: no touches; a click only where the host or a test taps (EngineLoop.Tap), at the pointer's
-	// last position.
+	// No pointer device: a click only where the host or a test taps (EngineLoop.Tap), at the pointer's last position;
+	// the fingers and the wheel that they feed (EngineLoop.Touch, EngineLoop.Scroll). The first finger moves the pointer.
 	public static class Input
 	{
-		internal static int s_tapFrame = -1;
-		internal static Vector2 s_position;
-		public static int touchCount { get { return 0; } }
+		internal static int s_tapFrame = -1, s_touchFrame = -1, s_scrollFrame = -1;
+		internal static Vector2 s_position, s_scroll;
+		internal static Vector2[] s_touches = new Vector2[0], s_previous = new Vector2[0];
+		public static int touchCount { get { return s_touches.Length; } }
 		public static Vector3 mousePosition { get { return s_position; } }
-		public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+		public static Vector2 mouseScrollDelta { get { return s_scrollFrame == Time.frameCount ? s_scroll : Vector2.zero; } }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_tapFrame == Time.frameCount; }
-		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+		public static Touch GetTouch(int index)
+		{
+			if (index >= s_touches.Length)
+				throw new ArgumentException("Index out of bounds.");
+			bool moved = s_touchFrame == Time.frameCount && index < s_previous.Length;
+			return new Touch { position = s_touches[index], deltaPosition = moved ? s_touches[index] - s_previous[index] : Vector2.zero };
+		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
