@@ -113,8 +113,9 @@ namespace Game.Tests
 			Assert.Equal(40 + Reward("fury_points"), Inventory.FP);
 			Assert.Equal(1, Reward("contract_5") + Reward("contract_10"));
 
-			// The bag drops its first reward, then one more a tap, and shows the summary after the last. Each item, once
-			// dropped, counts its total up to what is now held (a card's level bar, among them).
+			// The bag drops its first reward, then one more a tap, and shows the summary after the last; a tap while an item
+			// drops is held. Each item, once dropped, counts its total up to what is now held (a card's level bar, among
+			// them); a contract shows its name.
 			BagItem item = Field<BagItem>(panel, "m_rewardItem");
 			GameObject summary = panel.transform.Find("Summary").gameObject;
 			List<BagRewardElement> rewards = Field<List<BagRewardElement>>(panel, "m_rewardElements");
@@ -127,10 +128,17 @@ namespace Game.Tests
 				dropped.Add(Field<Text>(item, "m_quantity").text);
 				string id = rewards[dropped.Count - 1].Reward.m_id;
 				bool card = Inventory.GetItemType(id) == ItemType.TacticalCard;
+				if (Inventory.GetItemType(id) == ItemType.Contract)
+					Assert.Equal(Inventory.Contracts[id].Value + "-game contract", Field<Text>(item, "m_title").text);
 				string total = Inventory.GetItemCount(id) + (card ? "/" + Inventory.Cards[id].UpgradeQuantity : "");
 				Assert.True(EngineLoop.RunUntil(() => Field<Text>(item, card ? "m_levelText" : "m_totalQuantity").text == total, 60), id);
 				EngineLoop.Tap();
 				EngineLoop.Frame();
+				if (dropped.Count < rewards.Count)
+				{
+					EngineLoop.Tap();
+					EngineLoop.Frame();
+				}
 			}
 			Assert.Equal(rewards.Select(e => "+" + e.Reward.m_quantity), dropped);
 			Assert.True(EngineLoop.RunUntil(() => summary.activeSelf, 30));
@@ -153,9 +161,13 @@ namespace Game.Tests
 		{
 			TestGame.Click(MainMenu.Instance.transform.Find("NavBar/Team"));
 			EngineLoop.Run(2);
-			TeamReserveUnlock unlock = UnityEngine.Object.FindObjectsOfType<TeamReserveUnlock>().First(u => u.gameObject.activeSelf && !u.Locked);
+			TeamReserveUnlock[] unlocks = UnityEngine.Object.FindObjectsOfType<TeamReserveUnlock>().Where(u => u.gameObject.activeSelf).ToArray();
+			// Only the first unbought position can be bought: a locked one's tap opens nothing.
+			TestGame.Click(unlocks.First(u => u.Locked).transform.Find("Buy"));
+			Assert.Null(TestGame.Shown());
+			TeamReserveUnlock unlock = unlocks.First(u => !u.Locked);
 			Assert.Equal("10", Field<Text>(unlock, "m_price").text);
-			TestGame.Click(unlock);
+			TestGame.Click(unlock.transform.Find("Buy"));
 			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.PlayerSlots == 6));
 			Assert.Equal(40, Inventory.FP);

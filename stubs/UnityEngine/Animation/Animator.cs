@@ -18,6 +18,8 @@ namespace UnityEngine
 	{
 		public float length;
 		public AnimationEvent[] events = new AnimationEvent[0];
+		// Host data: the state entered when the clip ends, as a Unity transition with exit time (none when empty).
+		public string next = "";
 	}
 
 	// Host data: the clips, which clip each trigger starts (a trigger without an entry starts the clip of its own name)
@@ -179,7 +181,8 @@ namespace UnityEngine
 			m_bools.Clear();
 		}
 
-		// Called by the frame loop after Update and the coroutines: advances the clip and sends the events now due.
+		// Called by the frame loop after Update and the coroutines: advances the clip, sends the events now due and, at its
+		// end, enters the state that follows.
 		internal void Tick(float dt)
 		{
 			EnterDefault();
@@ -189,6 +192,8 @@ namespace UnityEngine
 			m_time += dt * m_Speed;
 			while (m_clip == clip && m_nextEvent < clip.events.Length && clip.events[m_nextEvent].time <= m_time && !m_destroyed)
 				Fire(clip.events[m_nextEvent++]);
+			if (m_clip == clip && !string.IsNullOrEmpty(clip.next) && m_time >= clip.length && !m_destroyed)
+				Enter(clip.next, 0f);
 		}
 
 		// Events go to the components of the Animator's object, and, when that object is a placeholder made for a field,
