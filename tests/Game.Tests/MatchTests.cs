@@ -126,12 +126,21 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null && Simulation.Instance.IsPlaying), "no match");
 		}
 
-		// The user drags his card onto the pitch, once play runs.
+		// The user drags his card onto the pitch, once play runs: it follows his finger, and the drop plays it.
 		private static void Drop(string card)
 		{
 			Assert.True(EngineLoop.RunUntil(() => !Simulation.Instance.IsPaused, 3000));
-			GameHUD.Instance.PlayerCards.First(x => x.TacticalCard != null && x.TacticalCard.ID == card).OnBeginDrag(new PointerEventData(EventSystem.current));
-			UnityEngine.Object.FindObjectOfType<CardDropHandler>().OnDrop(new PointerEventData(EventSystem.current));
+			CardElement dragged = GameHUD.Instance.PlayerCards.First(x => x.TacticalCard != null && x.TacticalCard.ID == card);
+			PointerEventData finger = new PointerEventData(EventSystem.current);
+			dragged.OnBeginDrag(finger);
+			foreach (Vector2 at in new[] { new Vector2(400, 200), new Vector2(640, 400) })
+			{
+				finger.position = at;
+				dragged.OnDrag(finger);
+				Assert.Equal(at, (Vector2)dragged.transform.position);
+			}
+			UnityEngine.Object.FindObjectOfType<CardDropHandler>().OnDrop(finger);
+			dragged.OnEndDrag(finger);
 		}
 
 		private static List<Dictionary<string, object>> PlayedCards()

@@ -82,8 +82,12 @@ namespace Game.Tests
 				Press(menu.CardSelector.transform);
 				CardElement star = popup.Cards.Find(x => x.TacticalCard.ID == "super_star1");
 				Press(star);
-				// The use button, once the card's info has scaled in.
-				Press(popup.CardInfoPanel.Button);
+				// Use, tapped at once while the card's info scales in: the input holds it until the tutorial points at it.
+				Assert.NotSame(popup.CardInfoPanel.Button.transform, UIManager.Instance.InputTarget);
+				EngineLoop.Tap();
+				TestGame.Click(popup.CardInfoPanel.Button);
+				// The tap plays nothing else: the card info's upgrade panel waits for a craft (no exception two seconds on).
+				EngineLoop.Run(60);
 				CardElement next = popup.Cards.Find(x => x.TacticalCard.ID != "super_star1");
 				WaitForPointer(next);
 				next.OnBeginDrag(new PointerEventData(EventSystem.current));
