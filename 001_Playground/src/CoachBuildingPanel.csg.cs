@@ -94,9 +94,9 @@ public class CoachBuildingPanel : MonoBehaviour
 			coachElement.transform.SetParent(m_coachContainer);
 			coachElement.transform.localScale = Vector3.one;
 			coachElement.transform.localPosition = Vector3.one;
-			coachElement.gameObject.SetActive(true);
 
 			coachElement.Init(coach, User.Instance.CoachBuilding.HasAvailableCoaches);
+			coachElement.gameObject.SetActive(true);
 			coachElement.OnUnlockCoach += UnlockCoach;
 
 			m_coachElements.Add(coachElement);

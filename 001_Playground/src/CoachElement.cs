@@ -89,8 +89,7 @@ public class CoachElement : MonoBehaviour, IPointerClickHandler
 	{
 		if (m_coach != null)
 		{
-			// The subscription follows the enabled state; it is skipped when Enable comes before
-			// Init.
+			// The subscription follows the enabled state; the panel enables a row after its Init.
 			m_coach.OnSkillLearned += OnSkillLearned;
 		}
 	}

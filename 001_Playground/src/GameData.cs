@@ -402,17 +402,21 @@ public class GameData : MonoBehaviour {
 
     /// <summary>
     /// Progress through the current level as a fraction. With required 100 at this level, 300 at
-    /// the next, and XP 200, the result is (200-100)/(300-100) = 0.5. Both levels must exist, so
-    /// this throws at the top level. Equal thresholds divide by zero.
+    /// the next, and XP 200, the result is (200-100)/(300-100) = 0.5. At the top level, whose next
+    /// threshold is its own, the bar is full (1).
     /// </summary>
     public float GetNormalizedValueForNextLEvel(Int32 currentLevel, Int32 currentXP) {
         int curentLevelXPRequired = m_dbXpLevels[currentLevel].required;
-        int nextLevelXPRequired = m_dbXpLevels[currentLevel + 1].required;
-        return (float)(currentXP - curentLevelXPRequired) / (nextLevelXPRequired - curentLevelXPRequired);
+        int nextLevelXPRequired = GetNextLevelXP(currentLevel);
+        return nextLevelXPRequired == curentLevelXPRequired ? 1.0f : (float)(currentXP - curentLevelXPRequired) / (nextLevelXPRequired - curentLevelXPRequired);
     }
 
+    /// <summary>
+    /// The threshold of the level after this one; levels are keyed 1 to Count, and from the top
+    /// level on it is the top level's own.
+    /// </summary>
     public int GetNextLevelXP(Int32 level) {
-        return m_dbXpLevels[level + 1].required;
+        return m_dbXpLevels[Math.Min(level + 1, m_dbXpLevels.Count)].required;
     }
 
     /// <summary>

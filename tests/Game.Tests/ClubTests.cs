@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Assets.SimpleAndroidNotifications;
 using GameServer;
 using Playground.App;
@@ -104,15 +105,19 @@ namespace Game.Tests
 			TestGame.Click(points.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearned));
 			Assert.False(Scheduled("gk_skill1NotificationId"));
+			// The coach's row, on the panel as first opened, shows the boost the skill gave.
+			Assert.Equal("+2.00%", ((Text)typeof(CoachElement).GetField("m_coachBoostText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gk)).text);
 
 			TestGame.Click(coins.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearning));
 			Assert.Equal(500, User.Instance.Coins);
 			TestGame.Click(coins.BuyButton.transform);
 			TestGame.PressPopup();
-			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearned));
+			// Learned, it takes the coach to level 2, and his row on to that level's skills.
+			Assert.True(ServerFixture.RunUntil(() => gk.Coach.SkillsLearned.Any(x => x.ID == "gk_skill2")));
 			Assert.Equal(49, User.Instance.FP);
 			Assert.Equal(2, gk.Coach.Level);
+			Assert.Contains(gk.Skills, x => x.Skill.ID == "gk_skill4");
 			Assert.Equal(0.04f, gk.Coach.Boost, 3);
 
 			CoachSkill dear = gk.Coach.LevelSkills.Find(x => x.ID == "gk_skill4");

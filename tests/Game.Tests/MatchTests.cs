@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using GameHost;
 using GameServer;
 using Playground.App;
@@ -236,16 +237,31 @@ namespace Game.Tests
 			Assert.Equal(opponent, MatchController.Instance.OpponentName);
 			Assert.Null(TestGame.Request(cb => MatchController.Instance.StartChallenge(cb)));
 
-			// The last game of a season: the results screen shows the rewards, any level up and the promotion.
+			// The last game of a season, won (one goal of the user's) at 1,499 xp, a point below the top level: the
+			// results screen shows the rewards, the level up to the top and the promotion, and then releases Continue.
 			SetLeague("amateur", 8, 0, 1);
+			Player p = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
+			p["xp"] = 1499L;
+			p["level"] = 4L;
+			Dictionary<string, object> challenge = (Dictionary<string, object>)p.Map("session")["challenge"];
+			object scorer = ((Dictionary<string, object>)((Dictionary<string, object>)challenge["team"])["playerList"]).Values.Cast<Dictionary<string, object>>().First(x => Convert.ToInt64(x["pitchPosition"]) > 1)["playerID"];
+			challenge["goals"] = new List<object> { new Dictionary<string, object> { { "minute", 10L }, { "playerID", scorer }, { "team", 0L } } };
 			Resume("Results");
-			bool shown = false;
-			ResultsPanel.Instance.OnContinueButtonEnable = b => shown = true;
-			Assert.True(ServerFixture.RunUntil(() => shown, 30), "no result");
+			UnityEngine.UI.Button continueButton = null;
+			ResultsPanel.Instance.OnContinueButtonEnable = b => continueButton = b;
+			Assert.True(ServerFixture.RunUntil(() => continueButton != null, 30), "no result");
 			Assert.Empty(EngineLoop.Exceptions);
 			Assert.Equal("l2", User.Instance.League.ID);
-			Assert.Equal(GameData.Instance.GetLevelFromXP(User.Instance.XP), User.Instance.XPLevel);
+			Assert.Equal(5, User.Instance.XPLevel);
 			Assert.Null(User.Instance.GetSessionData());
+
+			// Back home, the top bar shows the top level with a full bar.
+			TestGame.Click(continueButton);
+			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
+			MainMenuTopBar bar = MainMenu.Instance.GetComponentInChildren<MainMenuTopBar>();
+			Assert.Equal("5", ((UnityEngine.UI.Text)typeof(MainMenuTopBar).GetField("m_xpLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).text);
+			Assert.Equal(1f, ((UnityEngine.UI.Slider)typeof(MainMenuTopBar).GetField("m_xpBarSlider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).value);
+			Assert.Empty(EngineLoop.Exceptions);
 		}
 	}
 }

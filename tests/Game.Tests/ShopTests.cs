@@ -71,7 +71,8 @@ namespace Game.Tests
 			BagItem revealed = Field<BagItem>(MainMenu.Instance.ShopPanel.BagRewardPanel, "m_rewardItem");
 			Assert.True(ServerFixture.RunUntil(() => revealed.gameObject.activeSelf && Field<Text>(revealed, "m_quantity").text == "+" + Reward("coins")));
 			int reminder = PlayerPrefs.GetInt("FreebagNotificationId");
-			Assert.Contains(NotificationManager.Scheduled, n => n.id == reminder);
+			// The "free bag ready" reminder is due when the bag recharges.
+			Assert.InRange((NotificationManager.Scheduled.Single(n => n.id == reminder).time - DateTime.UtcNow).TotalSeconds, 14370, 14400);
 
 			TestGame.Click(freeBag);
 			Assert.True(ServerFixture.RunUntil(() => Inventory.FreeBagsCount == 0));

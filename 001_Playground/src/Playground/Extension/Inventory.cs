@@ -80,6 +80,9 @@ namespace Playground.Extension
 
 		private static object Item(string id)
 		{
+			// Taken again from the player: a request's callback runs before the listeners hear of its answer.
+			if (hasData && Manager.LocalPlayer != null)
+				sInstance.OnPlayerUpdated();
 			return hasData ? sInstance.mItems[id] : null;
 		}
 
