@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using GameServer;
 using Playground.App;
 using UnityEngine;
@@ -53,7 +52,7 @@ namespace Game.Tests
 			TestGame.Click(info.Button);
 			Assert.True(ServerFixture.RunUntil(() => element.TacticalCard.Level == 2));
 			// The card's row shows the copies left over those the next level needs.
-			Assert.Equal("1/4", ((Text)typeof(LockerCardElement).GetField("m_levelText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(element)).text);
+			Assert.Equal("1/4", TestGame.Field<Text>(element, "m_levelText").text);
 			Assert.Equal(900, User.Instance.Coins);
 			Assert.Equal(4, element.TacticalCard.UpgradeQuantity);
 			TestGame.Click(info.transform.Find("Close"));

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Assets.SimpleAndroidNotifications;
 using GameServer;
 using Playground.App;
@@ -131,7 +130,7 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => points.Skill.IsLearned));
 			Assert.False(Scheduled("gk_skill1NotificationId"));
 			// The coach's row, on the panel as first opened, shows the boost the skill gave.
-			Assert.Equal("+2.00%", ((Text)typeof(CoachElement).GetField("m_coachBoostText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gk)).text);
+			Assert.Equal("+2.00%", TestGame.Field<Text>(gk, "m_coachBoostText").text);
 
 			TestGame.Click(coins.BuyButton.transform);
 			Assert.True(ServerFixture.RunUntil(() => coins.Skill.IsLearning));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using GameHost;
 using GameServer;
 using Playground.App;
@@ -268,8 +267,8 @@ namespace Game.Tests
 			TestGame.Click(continueButton);
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
 			MainMenuTopBar bar = MainMenu.Instance.GetComponentInChildren<MainMenuTopBar>();
-			Assert.Equal("5", ((UnityEngine.UI.Text)typeof(MainMenuTopBar).GetField("m_xpLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).text);
-			Assert.Equal(1f, ((UnityEngine.UI.Slider)typeof(MainMenuTopBar).GetField("m_xpBarSlider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar)).value);
+			Assert.Equal("5", TestGame.Field<UnityEngine.UI.Text>(bar, "m_xpLevel").text);
+			Assert.Equal(1f, TestGame.Field<UnityEngine.UI.Slider>(bar, "m_xpBarSlider").value);
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 	}

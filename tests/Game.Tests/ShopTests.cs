@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Assets.SimpleAndroidNotifications;
 using Playground;
 using Playground.App;
@@ -28,27 +27,19 @@ namespace Game.Tests
 
 		private static UserInventory Inventory { get { return User.Instance.Inventory; } }
 
-		private static T Field<T>(object o, string name)
-		{
-			Type t = o.GetType();
-			while (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) == null)
-				t = t.BaseType;
-			return (T)t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
 		// The item's element in the shop, which the top bar's shop button opens.
 		private static ShopElement ShopItem(string id)
 		{
 			TestGame.Click(MainMenu.Instance.transform.Find("TopBar/Shop"));
 			EngineLoop.Run(2);
-			return UnityEngine.Object.FindObjectsOfType<ShopElement>().First(e => Field<ShopItem>(e, "m_item") != null && Field<ShopItem>(e, "m_item").ID == id);
+			return UnityEngine.Object.FindObjectsOfType<ShopElement>().First(e => TestGame.Field<ShopItem>(e, "m_item") != null && TestGame.Field<ShopItem>(e, "m_item").ID == id);
 		}
 
 		// The rewards the bag reward panel lists, by item id.
 		private static int Reward(string id)
 		{
 			Assert.True(MainMenu.Instance.ShopPanel.BagRewardPanel.gameObject.activeInHierarchy);
-			return Field<List<BagRewardElement>>(MainMenu.Instance.ShopPanel.BagRewardPanel, "m_rewardElements")
+			return TestGame.Field<List<BagRewardElement>>(MainMenu.Instance.ShopPanel.BagRewardPanel, "m_rewardElements")
 				.Where(e => e.Reward.m_id == id).Sum(e => e.Reward.m_quantity);
 		}
 
@@ -68,8 +59,8 @@ namespace Game.Tests
 			Assert.InRange(Reward("coins"), 50, 100);
 			Assert.InRange(Inventory.NextFreeBagTime, 14390, 14400);
 			// The bag drops its first item, the coins.
-			BagItem revealed = Field<BagItem>(MainMenu.Instance.ShopPanel.BagRewardPanel, "m_rewardItem");
-			Assert.True(ServerFixture.RunUntil(() => revealed.gameObject.activeSelf && Field<Text>(revealed, "m_quantity").text == "+" + Reward("coins")));
+			BagItem revealed = TestGame.Field<BagItem>(MainMenu.Instance.ShopPanel.BagRewardPanel, "m_rewardItem");
+			Assert.True(ServerFixture.RunUntil(() => revealed.gameObject.activeSelf && TestGame.Field<Text>(revealed, "m_quantity").text == "+" + Reward("coins")));
 			int reminder = PlayerPrefs.GetInt("FreebagNotificationId");
 			// The "free bag ready" reminder is due when the bag recharges.
 			Assert.InRange((NotificationManager.Scheduled.Single(n => n.id == reminder).time - DateTime.UtcNow).TotalSeconds, 14370, 14400);
@@ -79,7 +70,7 @@ namespace Game.Tests
 			Assert.DoesNotContain(NotificationManager.Scheduled, n => n.id == reminder);
 			Assert.Contains(NotificationManager.Scheduled, n => n.id == PlayerPrefs.GetInt("FreebagNotificationId"));
 			EngineLoop.Run(31);
-			Assert.Matches("^0(4h00|3h59)m$", Field<Text>(freeBag, "m_labelValue").text);
+			Assert.Matches("^0(4h00|3h59)m$", TestGame.Field<Text>(freeBag, "m_labelValue").text);
 			Assert.False(freeBag.GetComponent<Button>().interactable);
 
 			// With none left no request goes out: the callback never comes and nothing changes.
@@ -104,7 +95,7 @@ namespace Game.Tests
 			// A bag shows its contents first, then its rewards.
 			TestGame.Click(ShopItem("bag_small"));
 			BagContentPopup contents = UnityEngine.Object.FindObjectOfType<BagContentPopup>();
-			Assert.Equal("200\n-\n400", Field<Text>(contents, "m_coins").text);
+			Assert.Equal("200\n-\n400", TestGame.Field<Text>(contents, "m_coins").text);
 			TestGame.Click(contents.transform.Find("Buy"));
 			TestGame.PressPopup();
 			BagRewardPanel panel = MainMenu.Instance.ShopPanel.BagRewardPanel;
@@ -117,22 +108,22 @@ namespace Game.Tests
 			// The bag drops its first reward, then one more a tap, and shows the summary after the last; a tap while an item
 			// drops is held. Each item, once dropped, counts its total up to what is now held (a card's level bar, among
 			// them); a contract shows its name.
-			BagItem item = Field<BagItem>(panel, "m_rewardItem");
+			BagItem item = TestGame.Field<BagItem>(panel, "m_rewardItem");
 			GameObject summary = panel.transform.Find("Summary").gameObject;
-			List<BagRewardElement> rewards = Field<List<BagRewardElement>>(panel, "m_rewardElements");
+			List<BagRewardElement> rewards = TestGame.Field<List<BagRewardElement>>(panel, "m_rewardElements");
 			Assert.Contains(rewards, e => Inventory.GetItemType(e.Reward.m_id) == ItemType.TacticalCard);
 			List<string> dropped = new List<string>();
 			while (dropped.Count < rewards.Count)
 			{
 				Assert.False(summary.activeSelf);
 				Assert.True(EngineLoop.RunUntil(() => item.gameObject.activeSelf, 30));
-				dropped.Add(Field<Text>(item, "m_quantity").text);
+				dropped.Add(TestGame.Field<Text>(item, "m_quantity").text);
 				string id = rewards[dropped.Count - 1].Reward.m_id;
 				bool card = Inventory.GetItemType(id) == ItemType.TacticalCard;
 				if (Inventory.GetItemType(id) == ItemType.Contract)
-					Assert.Equal(Inventory.Contracts[id].Value + "-game contract", Field<Text>(item, "m_title").text);
+					Assert.Equal(Inventory.Contracts[id].Value + "-game contract", TestGame.Field<Text>(item, "m_title").text);
 				string total = Inventory.GetItemCount(id) + (card ? "/" + Inventory.Cards[id].UpgradeQuantity : "");
-				Assert.True(EngineLoop.RunUntil(() => Field<Text>(item, card ? "m_levelText" : "m_totalQuantity").text == total, 60), id);
+				Assert.True(EngineLoop.RunUntil(() => TestGame.Field<Text>(item, card ? "m_levelText" : "m_totalQuantity").text == total, 60), id);
 				EngineLoop.Tap();
 				EngineLoop.Frame();
 				if (dropped.Count < rewards.Count)
@@ -167,7 +158,7 @@ namespace Game.Tests
 			TestGame.Click(unlocks.First(u => u.Locked).transform.Find("Buy"));
 			Assert.Null(TestGame.Shown());
 			TeamReserveUnlock unlock = unlocks.First(u => !u.Locked);
-			Assert.Equal("10", Field<Text>(unlock, "m_price").text);
+			Assert.Equal("10", TestGame.Field<Text>(unlock, "m_price").text);
 			TestGame.Click(unlock.transform.Find("Buy"));
 			TestGame.PressPopup();
 			Assert.True(ServerFixture.RunUntil(() => User.Instance.PlayerSlots == 6));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using GameHost;
 using Playground;
 using Playground.App;
@@ -120,7 +119,7 @@ namespace Game.Tests
 			Assert.True(ServerFixture.RunUntil(() => MainMenu.Instance != null), "not back in the main menu");
 			TestGame.Click(MainMenu.Instance.HomePanel.LeagueButton);
 			EngineLoop.Run(5);
-			Assert.Equal("10/10", ((UnityEngine.UI.Text)typeof(LeaguePanel).GetField("m_gamesPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MainMenu.Instance.HomePanel.LeaguePanel)).text);
+			Assert.Equal("10/10", TestGame.Field<UnityEngine.UI.Text>(MainMenu.Instance.HomePanel.LeaguePanel, "m_gamesPlayed").text);
 			// The next prematch starts with the card used last in its first slot, and no longer in the grid.
 			TestGame.Click(MainMenu.Instance.HomePanel.LeaguePanel.PlayButton);
 			Assert.True(ServerFixture.RunUntil(() => PrematchMenu.Instance != null), "no second prematch");

@@ -83,14 +83,7 @@ namespace Game.Tests
 
 		private static string Label(Component c, string field)
 		{
-			return ((UnityEngine.UI.Text)c.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c)).text;
-		}
-
-		// The shared popup's text, when it shows.
-		private static string Shown()
-		{
-			Popup popup = MainMenu.Instance.transform.Find("Popup").GetComponent<Popup>();
-			return popup.gameObject.activeSelf ? ((UnityEngine.UI.Text)typeof(BasePopup).GetField("m_content", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).text : null;
+			return TestGame.Field<UnityEngine.UI.Text>(c, field).text;
 		}
 
 		private static PlayerCardPanel Card { get { return MainMenu.Instance.PlayerCardPopup.CardPanel; } }
@@ -176,7 +169,7 @@ namespace Game.Tests
 			// Refused on the screen: too few fury points for another pack.
 			OpenMarket();
 			TestGame.Click(packs.PlayerPackElements.First(e => e.PlayerPackData.ID == "premium"));
-			Assert.True(ServerFixture.RunUntil(() => Shown() == "You don't have enough currency to buy this pack"));
+			Assert.True(ServerFixture.RunUntil(() => TestGame.Shown() == "You don't have enough currency to buy this pack"));
 			TestGame.PressPopup();
 
 			// A direct transfer for fury points; then, with none left, a refusal shows the server's message.
@@ -195,7 +188,7 @@ namespace Game.Tests
 			OpenMarket();
 			TestGame.Click(Offer());
 			Press(Card, "TransferBar/Transfer");
-			Assert.True(ServerFixture.RunUntil(() => Shown() == "Not enough fury points"));
+			Assert.True(ServerFixture.RunUntil(() => TestGame.Shown() == "Not enough fury points"));
 			TestGame.PressPopup();
 			Press(MainMenu.Instance.HomePanel.PlayerMarket, "Back");
 			Assert.True(MainMenu.Instance.HomePanel.gameObject.activeSelf && !MainMenu.Instance.HomePanel.PlayerMarket.gameObject.activeSelf);

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using GameHost;
 using Playground;
 using Playground.App;
@@ -59,7 +58,7 @@ namespace Game.Tests
 			// The first game's tutorial dialog shows its text, not its id.
 			TutorialDialog dialog = TutorialManager.Instance.Dialog;
 			Assert.True(ServerFixture.RunUntil(() => dialog.gameObject.activeSelf, 30));
-			string text = ((Text)typeof(TutorialDialog).GetField("m_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).text;
+			string text = TestGame.Field<Text>(dialog, "m_text").text;
 			Assert.NotEmpty(text);
 			Assert.DoesNotContain("ID_", text);
 			long key = Manager.LocalPlayer.Key;

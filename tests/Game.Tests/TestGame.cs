@@ -128,7 +128,16 @@ namespace Game.Tests
 		public static string Shown()
 		{
 			Popup popup = UnityEngine.Object.FindObjectOfType<Popup>();
-			return popup != null ? ((Text)typeof(BasePopup).GetField("m_content", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).text : null;
+			return popup != null ? Field<Text>(popup, "m_content").text : null;
+		}
+
+		// A component's private field, declared on its class or a base class.
+		public static T Field<T>(object o, string name)
+		{
+			Type t = o.GetType();
+			while (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) == null)
+				t = t.BaseType;
+			return (T)t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
 		// Runs one of the game's server calls that answers an error string (null on success) and returns it.
