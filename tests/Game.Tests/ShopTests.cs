@@ -43,6 +43,26 @@ namespace Game.Tests
 				.Where(e => e.Reward.m_id == id).Sum(e => e.Reward.m_quantity);
 		}
 
+		// Taps once an item has dropped, until the summary shows, and closes it: the bag showed each count from one less than
+		// its rewards down to none, one an item.
+		private static void TapThrough()
+		{
+			BagRewardPanel panel = MainMenu.Instance.ShopPanel.BagRewardPanel;
+			BagItem item = TestGame.Field<BagItem>(panel, "m_rewardItem");
+			BagElement bag = TestGame.Field<BagElement>(panel, "m_bag");
+			GameObject summary = panel.transform.Find("Summary").gameObject;
+			int count = TestGame.Field<List<BagRewardElement>>(panel, "m_rewardElements").Count;
+			List<string> counts = new List<string>();
+			while (EngineLoop.RunUntil(() => summary.activeSelf || item.gameObject.activeSelf && !bag.IsDropping, 60) && !summary.activeSelf)
+			{
+				counts.Add(TestGame.Field<Text>(bag, "m_quantityText").text);
+				EngineLoop.Tap();
+				EngineLoop.Frame();
+			}
+			Assert.Equal(Enumerable.Range(0, count).Reverse().Select(x => x.ToString()), counts);
+			TestGame.Click(summary.transform.Find("Close"));
+		}
+
 		private static string Errors()
 		{
 			return string.Join("\n", EngineLoop.Exceptions.Select(e => e.ToString()).Where(e => new[] { "Shop", "Bag", "Reserve" }.Any(e.Contains)));
@@ -64,9 +84,12 @@ namespace Game.Tests
 			int reminder = PlayerPrefs.GetInt("FreebagNotificationId");
 			// The "free bag ready" reminder is due when the bag recharges.
 			Assert.InRange((NotificationManager.Scheduled.Single(n => n.id == reminder).time - DateTime.UtcNow).TotalSeconds, 14370, 14400);
+			// The bag counts down what is left as each item drops; its summary closes it, and the next opening counts the same.
+			TapThrough();
 
 			TestGame.Click(freeBag);
 			Assert.True(ServerFixture.RunUntil(() => Inventory.FreeBagsCount == 0));
+			TapThrough();
 			Assert.DoesNotContain(NotificationManager.Scheduled, n => n.id == reminder);
 			Assert.Contains(NotificationManager.Scheduled, n => n.id == PlayerPrefs.GetInt("FreebagNotificationId"));
 			EngineLoop.Run(31);

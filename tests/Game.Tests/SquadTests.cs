@@ -308,7 +308,8 @@ namespace Game.Tests
 			TestGame.Click(Card.transform.Find("Tabs/Contracts"));
 			PlayerContractDropArea drop = Card.transform.Find("Contracts").GetComponent<PlayerContractDropArea>();
 			int games = s2.GamesLeft;
-			drop.GetComponentsInChildren<ContractElement>().First(x => x.Contract.ID == "contract_5").OnBeginDrag(null);
+			ContractElement contract = drop.GetComponentsInChildren<ContractElement>().First(x => x.Contract.ID == "contract_5");
+			TestGame.Drag(contract, TestGame.Field<Transform>(contract, "m_draggable"));
 			drop.OnDrop(null);
 			Assert.True(ServerFixture.RunUntil(() => Team.GetPlayer(s2.ID).GamesLeft == games + 5));
 			Assert.Equal((games + 5).ToString(), Label(drop.GetComponent<PlayerContractPanel>(), "m_gamesLeft"));

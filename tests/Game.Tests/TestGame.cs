@@ -6,6 +6,7 @@ using GameHost;
 using Playground;
 using Playground.App;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -86,6 +87,23 @@ namespace Game.Tests
 			Vector3 v = island.Camera.WorldToViewportPoint(GameObject.FindWithTag(tag).transform.position);
 			EngineLoop.Tap(new Vector2(view.position.x + (v.x - 0.5f) * view.sizeDelta.x, view.position.y + (v.y - 0.5f) * view.sizeDelta.y));
 			EngineLoop.Run(2);
+		}
+
+		// Begins the drag of this object, whose dragged part is this transform, and moves the finger to two points of the
+		// screen: each time the dragged part is seen under it through the scene's camera. The finger lifts; the test drops.
+		public static void Drag(IDragHandler handler, Transform dragged)
+		{
+			PointerEventData finger = new PointerEventData(EventSystem.current);
+			((IBeginDragHandler)handler).OnBeginDrag(finger);
+			foreach (Vector2 at in new[] { new Vector2(400, 200), new Vector2(640, 400) })
+			{
+				EngineLoop.Touch(at);
+				finger.position = at;
+				handler.OnDrag(finger);
+				Vector3 seen = Camera.main.WorldToScreenPoint(dragged.position);
+				Assert.Equal(at, new Vector2((float)Math.Round(seen.x), (float)Math.Round(seen.y)));
+			}
+			EngineLoop.Touch();
 		}
 
 		// The home screen's league button, then the league panel's play button: the challenge, up to the prematch.

@@ -90,7 +90,7 @@ namespace Game.Tests
 				EngineLoop.Run(60);
 				CardElement next = popup.Cards.Find(x => x.TacticalCard.ID != "super_star1");
 				WaitForPointer(next);
-				next.OnBeginDrag(new PointerEventData(EventSystem.current));
+				TestGame.Drag(next, next.transform);
 				popup.GetFirstFreeSlot().OnDrop(new PointerEventData(EventSystem.current));
 				Press(popup.ConfirmButton);
 				Assert.Equal(2, MatchController.Instance.UserCards.Count);

@@ -5,11 +5,14 @@ namespace UnityEngine
 {
 	public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
 
-	// A fixed 1280x720 screen; the projection is a plain pinhole of the camera's transform (60 degree vertical field).
+	// A fixed 1280x720 screen; the projection is a plain pinhole of the camera's transform (60 degree vertical field), or,
+	// for an orthographic camera, a box half its size high, in which depth moves a point along the view only.
 	public class Camera : Behaviour
 	{
 		const float Width = 1280f, Height = 720f;
 		[SerializeField] internal float m_FieldOfView = 60f;
+		[SerializeField] internal bool m_Orthographic;
+		[SerializeField] internal float m_OrthographicSize = 5f;
 		[SerializeField] internal RenderTexture m_TargetTexture;
 
 		public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
@@ -30,6 +33,8 @@ namespace UnityEngine
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			Vector3 p = transform.InverseTransformPoint(position);
+			if (m_Orthographic)
+				return new Vector3(0.5f + p.x * 0.5f * (Height / Width) / m_OrthographicSize, 0.5f + p.y * 0.5f / m_OrthographicSize, p.z);
 			if (Math.Abs(p.z) < 1e-6f)
 				return new Vector3(0.5f, 0.5f, p.z);
 			float f = Focal;
@@ -38,6 +43,8 @@ namespace UnityEngine
 
 		public Vector3 ViewportToWorldPoint(Vector3 v)
 		{
+			if (m_Orthographic)
+				return transform.TransformPoint(new Vector3((v.x - 0.5f) * 2f * m_OrthographicSize * (Width / Height), (v.y - 0.5f) * 2f * m_OrthographicSize, v.z));
 			float f = Focal;
 			Vector3 local = new Vector3((v.x - 0.5f) * v.z / (f * (Height / Width)), (v.y - 0.5f) * v.z / f, v.z);
 			return transform.TransformPoint(local);
