@@ -131,14 +131,8 @@ namespace Game.Tests
 		{
 			Assert.True(EngineLoop.RunUntil(() => !Simulation.Instance.IsPaused, 3000));
 			CardElement dragged = GameHUD.Instance.PlayerCards.First(x => x.TacticalCard != null && x.TacticalCard.ID == card);
+			TestGame.Drag(dragged, dragged.transform, true);
 			PointerEventData finger = new PointerEventData(EventSystem.current);
-			dragged.OnBeginDrag(finger);
-			foreach (Vector2 at in new[] { new Vector2(400, 200), new Vector2(640, 400) })
-			{
-				finger.position = at;
-				dragged.OnDrag(finger);
-				Assert.Equal(at, (Vector2)dragged.transform.position);
-			}
 			UnityEngine.Object.FindObjectOfType<CardDropHandler>().OnDrop(finger);
 			dragged.OnEndDrag(finger);
 		}

@@ -90,8 +90,9 @@ namespace Game.Tests
 		}
 
 		// Begins the drag of this object, whose dragged part is this transform, and moves the finger to two points of the
-		// screen: each time the dragged part is seen under it through the scene's camera. The finger lifts; the test drops.
-		public static void Drag(IDragHandler handler, Transform dragged)
+		// screen: each time the dragged part is seen under it, through the scene's camera or, on an overlay canvas, at its
+		// own position. The finger lifts; the test drops.
+		public static void Drag(IDragHandler handler, Transform dragged, bool overlay = false)
 		{
 			PointerEventData finger = new PointerEventData(EventSystem.current);
 			((IBeginDragHandler)handler).OnBeginDrag(finger);
@@ -100,7 +101,7 @@ namespace Game.Tests
 				EngineLoop.Touch(at);
 				finger.position = at;
 				handler.OnDrag(finger);
-				Vector3 seen = Camera.main.WorldToScreenPoint(dragged.position);
+				Vector3 seen = overlay ? dragged.position : Camera.main.WorldToScreenPoint(dragged.position);
 				Assert.Equal(at, new Vector2((float)Math.Round(seen.x), (float)Math.Round(seen.y)));
 			}
 			EngineLoop.Touch();
