@@ -252,13 +252,17 @@ public class AppController : MonoBehaviour, IPlaygroundDelegate, IPlayerDelegate
                         HasGuestAccount = false;
                         ConnectAsGuest();
                     }
+                    else if (OnFailToConnect != null)
+                    {
+                        OnFailToConnect(errCreate.ToString());
+                    }
                 }
             });
         // new guest user
         } else
         {
             string user = "GuestUser-" + System.DateTime.Now.ToString("yyyyMMddHHmmssffff");
-            string pass = "SomePassword";
+            string pass = System.Guid.NewGuid().ToString("N");
 
             Playground.App.Manager.StartPlayground(user, pass, true, errCreate =>
             {

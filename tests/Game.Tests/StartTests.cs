@@ -70,15 +70,17 @@ namespace Game.Tests
 		[Fact]
 		public void AWrongSavedPasswordMakesANewGuest()
 		{
-			string name = ServerFixture.NewName();
-			Assert.Equal(Error.NONE, ServerFixture.SignIn(name, "SomePassword", true));
+			string name = ServerFixture.NewName(), password = "SomePassword";
+			Assert.Equal(Error.NONE, ServerFixture.SignIn(name, password, true));
 			Manager.Stop();
 			PlayerPrefs.SetString("userId", name);
 			PlayerPrefs.SetString("pwd", "wrong");
 			PlayerPrefs.Save();
 			string guest = Start();
 			Assert.NotEqual(name, guest);
-			Assert.Equal("SomePassword", PlayerPrefs.GetString("pwd"));
+			// The new guest's saved password is its own, not the other account's.
+			Assert.NotEqual(password, PlayerPrefs.GetString("pwd"));
+			Assert.NotEqual("wrong", PlayerPrefs.GetString("pwd"));
 		}
 	}
 }
