@@ -218,6 +218,13 @@ public class CardElement : BaseCardElement, IBeginDragHandler, IDragHandler, IEn
             {
                 m_timerFX.GetComponent<Animator>().speed = 1;
                 m_cardTimer -= Time.deltaTime;
+
+                if (m_cardTimer <= 0)
+                {
+                    m_isPlaying = false;
+                    m_canvasGroup.interactable = true;
+                    m_timerFX.SetActive(false);
+                }
             }
         }
     }

@@ -159,6 +159,10 @@ namespace Game.Tests
 			Drop("super_star1");
 			Assert.True(ServerFixture.RunUntil(() => PlayedCards().Any(x => (long)x["team"] == 0 && (string)x["cardId"] == "super_star1")), "the user's card was not played");
 			Assert.Contains(PlayedCards(), x => (long)x["team"] == 1 && (string)x["cardId"] == "super_star1");
+			// Played, the user's card is locked for its duration, the pauses and the half-time break aside, and then
+			// free again.
+			Assert.True(ServerFixture.RunUntil(() => !mine.Interactable), "the played card was not locked");
+			Assert.True(TestGame.RunPastHalfTime(() => mine.Interactable, 30000), "the played card stayed locked");
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 

@@ -122,8 +122,14 @@ namespace Game.Tests
 		{
 			Click(PrematchMenu.Instance.KickoffButton);
 			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null), "no kick-off");
+			Assert.True(RunPastHalfTime(() => ResultsPanel.Instance != null, 200000), "no full time " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Take(3)));
+		}
+
+		// Runs the match's frames until the condition holds, with OK pressed on the half-time popup when it shows.
+		public static bool RunPastHalfTime(Func<bool> condition, int frames)
+		{
 			bool pressed = false;
-			Assert.True(EngineLoop.RunUntil(() =>
+			return EngineLoop.RunUntil(() =>
 			{
 				HalftimePopup halfTime = UnityEngine.Object.FindObjectOfType<HalftimePopup>();
 				if (halfTime != null && !pressed)
@@ -131,8 +137,8 @@ namespace Game.Tests
 					Click(halfTime.OkButton);
 					pressed = true;
 				}
-				return ResultsPanel.Instance != null;
-			}, 200000), "no full time " + SceneManager.GetActiveScene().name + " " + string.Join("\n", EngineLoop.Exceptions.Take(3)));
+				return condition();
+			}, frames);
 		}
 
 		// A tap on the OK (or Cancel) button of the popup that shows.
