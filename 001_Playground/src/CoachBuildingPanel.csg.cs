@@ -239,7 +239,7 @@ public class CoachBuildingPanel : MonoBehaviour
 		m_costUpgrade.text = User.Instance.CoachBuilding.IsBuilt ? GameData.Instance.GetFuryPointsPrice(User.Instance.CoachBuilding.UpgradeTimeLeft / 60f).ToString() : "FREE";
 
 		// The flag stops repeated FinishUpgrade requests from per-frame Update calls while one is
-		// pending; it is cleared only on failure so the request can be retried.
+		// pending; it is cleared when the request completes so a failed one can be retried.
 		if (!m_finishingUpgrade && User.Instance.CoachBuilding.UpgradeTimeLeft == 0)
 		{
 			m_finishingUpgrade = true;
@@ -252,6 +252,7 @@ public class CoachBuildingPanel : MonoBehaviour
 				}
 				else
 				{
+					m_finishingUpgrade = false;
 					m_newCoach.SetActive(User.Instance.CoachBuilding.HasAvailableCoaches);
 
 					Instantiate(m_finishUpgradeFX);
