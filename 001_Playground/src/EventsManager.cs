@@ -152,10 +152,18 @@ public class EventsManager : UnityEngine.MonoBehaviour
     private void OnUserUpdated()
     {
         HybridDictionary prizesDic = App.Manager.LocalPlayer.Property<HybridDictionary>("event_prizes", null);
-        // New prizes are only picked up when the count differs; a swap that keeps the count the
-        // same goes unnoticed, and prizes already held are never removed here.
-        if (prizesDic != null && prizesDic.Count != m_prizes.Count)
+        // The local prizes are matched against the server list on every update: prizes the
+        // server no longer holds are removed and new ones are added.
+        if (prizesDic != null)
         {
+            foreach (string key in m_prizes.Keys.ToList())
+            {
+                if (!prizesDic.Contains(key))
+                {
+                    m_prizes.Remove(key);
+                }
+            }
+
             // Deserialize other new prizes
             foreach (string key in prizesDic.Keys)
             {
