@@ -128,8 +128,8 @@ public class LoginMenu : MonoBehaviour
             if (session != null)
             {
                 // A saved session tied to an event that has ended is dropped in favour of the main
-                // menu. The event id must be in Events or the lookup throws.
-                if (!string.IsNullOrEmpty(session.eventId) && EventsManager.Instance.Events[session.eventId].HasEnded)
+                // menu. An event id that is not in Events counts as ended.
+                if (!string.IsNullOrEmpty(session.eventId) && (!EventsManager.Instance.Events.ContainsKey(session.eventId) || EventsManager.Instance.Events[session.eventId].HasEnded))
                 {
                     Debug.Log("----------------------- LOAd MAIN MENU");
                     SceneManager.LoadScene("MainMenu");
