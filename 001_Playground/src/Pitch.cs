@@ -106,7 +106,7 @@ public class Pitch : MonoBehaviour
 	
 	public Vector3 KickOffPosition { get { return transform.position; } }
 	public AnimationCurve	GenericCurveSmall { get { return m_genericCurveSmall; } }
-	public AnimationCurve	DribblePath { get { return m_genericCurveSmall; } }
+	public AnimationCurve	DribblePath { get { return m_dribblePath; } }
 	public	int	GoalQuadrantsX { get { return m_goalQuadrantsX; } }
 	public	int	GoalQuadrantsY { get { return m_goalQuadrantsY; } }
 	public	int CentreCircleRadiusYards { get { return m_centreCircleRadius; } }
