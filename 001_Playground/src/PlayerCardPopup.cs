@@ -33,8 +33,8 @@ public class PlayerCardPopup : MonoBehaviour
     {
         m_playerCardPanel.OnSubstitute += OnSubClicked;
         m_playerCardPanel.OnTransfer += OnTransferClicked;
-        m_playerCardPanel.OnSell += OnSell;
-        m_playerCardPanel.OnUpgrade += OnUpgrade;
+        m_playerCardPanel.OnSell += p => { if (OnSell != null) OnSell(p); };
+        m_playerCardPanel.OnUpgrade += p => { if (OnUpgrade != null) OnUpgrade(p); };
     }
 
     public void Show(PlayerInstance tp, PlayerCardPanel.Mode mode=PlayerCardPanel.Mode.TeamPlayer)
