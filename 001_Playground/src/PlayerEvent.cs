@@ -38,6 +38,7 @@ public class PlayerEventChanceBuffer
         if (poolSize == m_freqPool)
         {
             m_outcomes.Clear();
+            poolSize = 0;
         }
         
         List<bool> trueOutcomes = m_outcomes.Where(o => (o == true)).ToList();
