@@ -322,7 +322,7 @@ public class PlayerPassSys
                 {
                     Dictionary<int, List<SpacialQuad>> spacialQuanList = SpacialQuadTree.ScoreAreaBoundsGridSpace(opponentTeam, gridSpaceList);
                     // A callback overrides the scoring path; with no callback and no scored cells
-                    // the else branch still runs and calls a null handler.
+                    // the destination stays on the receiver.
                     if (callbackDestinationEventHandler == null && spacialQuanList.Count > 0)
                     {
                         SpacialQuad spacialQuan = SpacialQuadTree.ScoreGridSpace(opponentTeam, spacialQuanList);
@@ -331,7 +331,7 @@ public class PlayerPassSys
                             m_destination = spacialQuan.m_bounds.center;
                         }
                     }
-                    else
+                    else if (callbackDestinationEventHandler != null)
                     {
                         // The handler receives the grid's value collection as an object, so
                         // callers must cast it to the matching type themselves.
