@@ -98,18 +98,17 @@ namespace Playground.App.Account
     }
 
     /// <summary>
-    /// Stores the callback on the instance, then answers at once if a user id is cached; otherwise
-    /// it authenticates first when needed and fetches a fresh auth code.
+    /// Stores the callback on the instance, then authenticates first when needed and fetches a
+    /// fresh auth code, also when a user id is cached.
     /// </summary>
     private void androidGetLinkInfo(Account.ReqLinkInfo infoDel)
     {
       this.infoDel = infoDel;
       
-      // A cached userID returns the stored authCode without requesting a new one.
+      // A cached userID still needs a new one-time authCode, so the stored one is discarded.
       if(!string.IsNullOrEmpty(this.userID))
       {
-        infoDel(GetLinkInfo(), Error.NONE);
-        return;
+        this.authCode = null;
       }
 
       if(!UnityEngine.Social.localUser.authenticated)
