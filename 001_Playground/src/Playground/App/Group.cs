@@ -469,7 +469,7 @@ namespace Playground.App
                 for (int i = 0, l = idxs.Length; i < l && o != null; ++i)
                 {
                     string si = idxs[i];
-                    o = (o as HybridDictionary)[si];
+                    o = o is HybridDictionary ? ((HybridDictionary)o)[si] : null;
                 }
             }
             return o;
@@ -483,7 +483,7 @@ namespace Playground.App
                 for (int i = 0, l = idxs.Count; i < l && o != null; ++i)
                 {
                     string si = idxs[i];
-                    o = (o as HybridDictionary)[si];
+                    o = o is HybridDictionary ? ((HybridDictionary)o)[si] : null;
                 }
             }
             return o;
