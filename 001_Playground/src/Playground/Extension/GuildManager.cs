@@ -124,7 +124,7 @@ namespace Playground.Extension
 
 		private void HandlePackageUpdated(string packageName)
 		{
-			if (packageName == sPackageName) {
+			if (packageName == sPackageName && guild != null) {
 				DownloadPackage();
 			}
 		}
@@ -297,7 +297,7 @@ namespace Playground.Extension
 					// guild is already cleared at this point, and del receives the unregister
 					// error.
 					Group.Unregister(name, (err2) => {
-						if(err2 != Error.OK)
+						if(err2 == Error.OK)
 						{
 							tracked = false;
 						}
