@@ -325,8 +325,8 @@ namespace Playground.Protocol
 
     /// <summary>
     /// Reports a failed request to its callback. The callback must be the delegate type its request
-    /// method accepts, because a mismatched cast yields null and calling it throws. Listener
-    /// register errors are dropped without calling the callback.
+    /// method accepts, because a mismatched cast yields null and calling it throws. One-way
+    /// messages carry no callback, so their errors are only logged.
     /// </summary>
     public void OnError(int type, System.Object cb, Error err)
     {
@@ -345,8 +345,15 @@ namespace Playground.Protocol
           }
           break;
 
-        // The register callback is never called when this request fails.
+        // The register, update and sync callbacks receive only the error when these requests fail.
         case CommType.REQ_AREA_LISTENER_REGISTER:
+        case CommType.REQ_AREA_LISTENER_UPDATE:
+        case CommType.REQ_AREA_SYNC:
+          if (cb != null)
+          {
+            var resp = cb as ReqAreaInfoDel;
+            resp(null, null, null, null, null, null, err);
+          }
           break;
 
         case CommType.REQ_AREA_LISTENER_UNREGISTER:
@@ -378,6 +385,14 @@ namespace Playground.Protocol
           {
             var resp = cb as ReqAreaPlayerDel;
             resp(null, null, null, null, null, null, err);
+          }
+          break;
+
+        case CommType.REQ_AREA_REQUEST:
+          if (cb != null)
+          {
+            var resp = cb as ReqAreaDataDel;
+            resp(null, null, null, null, err);
           }
           break;
 
@@ -535,7 +550,7 @@ namespace Playground.Protocol
         }
         else
         {
-          resp(null, null, null, null, rsp.Results);
+          resp(null, null, null, rsp.Data, rsp.Results);
         }
       }
     }
