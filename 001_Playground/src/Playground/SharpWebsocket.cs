@@ -43,6 +43,7 @@ public class SharpWebsocket : Connection
             string prefix = string.Empty;
             prefix += (mEnableSSL ? "wss://" : "ws://");
             string url = prefix + Address + ":" + Port + "/" + endpoint;
+            manualClose = false;
             OpenWebSocket(url);
         }
         else {
@@ -96,6 +97,7 @@ public class SharpWebsocket : Connection
 
     private void OnClose(System.Object sender, CloseEventArgs e) {
         Debug.Log("[Playground.Transport.SharpWebsocket] Socket Closed");
+        Interlocked.CompareExchange(ref mWebSocket, null, sender as WebSocket);
 
         var err = Error.NONE;
         if (!e.WasClean) {
