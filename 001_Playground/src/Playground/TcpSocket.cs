@@ -174,6 +174,7 @@ public class TcpSocket : Connection
         // EndConnect.
         if (mClientSocket.Connected) {
             mClientSocket.EndConnect(ar);
+            mReceiveAmount = 0;
             lock (_actionQueue) { 
                 _actionQueue.Enqueue(delegate {
                     self.Notify(del => { del.OnOpened(self, Error.NONE); });
@@ -242,8 +243,9 @@ public class TcpSocket : Connection
             if (null == mReceiverBuffer) {
                 // Both halves of the prefix can arrive separately; the second read fills the
                 // remaining byte of the header buffer.
-                if(length < 2) {
-                    mClientSocket.BeginReceive(mHeaderBuffer, length, mHeaderBuffer.Length - length, 0, new AsyncCallback(ReceiveCallback), null);
+                mReceiveAmount += length;
+                if(mReceiveAmount < 2) {
+                    mClientSocket.BeginReceive(mHeaderBuffer, mReceiveAmount, mHeaderBuffer.Length - mReceiveAmount, 0, new AsyncCallback(ReceiveCallback), null);
                     return;
                 }
 
@@ -253,6 +255,7 @@ public class TcpSocket : Connection
                 // next header is read.
                 if (packetLength == 0) {
                     // invalid packet
+                    mReceiveAmount = 0;
                     mClientSocket.BeginReceive(mHeaderBuffer, 0, mHeaderBuffer.Length, 0, new AsyncCallback(ReceiveCallback), null);
                     return;
                 }
@@ -272,6 +275,7 @@ public class TcpSocket : Connection
                         _dataQueue.Enqueue(mReceiverBuffer);
                     }
                     mReceiverBuffer = null;
+                    mReceiveAmount = 0;
                     mClientSocket.BeginReceive(mHeaderBuffer, 0, mHeaderBuffer.Length, 0, new AsyncCallback(ReceiveCallback), null);
                     return;
                 }
@@ -290,7 +294,7 @@ public class TcpSocket : Connection
         byte[] b = new byte[2];
         b[0] = 0;
         b[1] = 0;
-        this.Send(b);
+        this.SendRaw(b);
     }
 }
 }
