@@ -44,9 +44,13 @@ namespace Playground.Transport {
             }
         }
         /// <summary>
-        /// Close and Send assume an open socket and throw if called before Open or after Close.
+        /// Send assumes an open socket and throws if called before Open or after Close. Close does
+        /// nothing when no socket is held.
         /// </summary>
         override public void Close() {
+            if (mWebSocket == null) {
+                return;
+            }
             // Handlers are detached after Close is requested and the field is cleared, so a later
             // Open creates a fresh socket.
             mWebSocket.Close();
@@ -92,6 +96,9 @@ namespace Playground.Transport {
             });
         }
         void OnClosed(BestHTTP.WebSocket.WebSocket ws, UInt16 code, string message) {
+            if (ws == mWebSocket) {
+                mWebSocket = null;
+            }
             // A close caused by a request exception is reported once, through OnError, and
             // OnClosed is not raised.
             if (ws.InternalRequest.Exception != null) {
@@ -129,6 +136,9 @@ namespace Playground.Transport {
             }
         }
         void OnError(BestHTTP.WebSocket.WebSocket ws, Exception ex) {
+            if (ws == mWebSocket) {
+                mWebSocket = null;
+            }
             Error err = Error.NET_UNKNOWN;
             // Socket failures are sorted into refused or reset connections versus an unreachable
             // network; everything else, including a null exception, becomes NET_GENERIC.
