@@ -107,7 +107,7 @@ namespace Playground.Transport {
 
             HTTPRequest req = new HTTPRequest(url,
                 delegate (HTTPRequest request, HTTPResponse resp) {
-                    if (resp != null) {
+                    if (resp != null && resp.IsSuccess) {
                         List<byte[]> fragments = resp.GetStreamedFragments();
 
                         // Write out what we've got
@@ -131,7 +131,7 @@ namespace Playground.Transport {
                         }
                         else if (progDel != null) progDel(0.5f, Error.NONE);
 
-                    } else if (del != null) del(null, Error.NET_DOWNLOAD_FAILED);
+                    } else if (del != null && (resp == null || resp.IsStreamingFinished)) del(null, Error.NET_DOWNLOAD_FAILED);
                 });
 
             req.UseStreaming = true;
