@@ -236,6 +236,7 @@ namespace Playground.Transport {
 
                     _client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
                     _client.Connect(Host, Port);
+                    _client.ReceiveTimeout = (int)Timeout;
                     _networkStream = new NetworkStream(_client);
                     byte[] outStream = System.Text.Encoding.Default.GetBytes(req);
                     _networkStream.Write(outStream, 0, outStream.Length);
@@ -341,6 +342,7 @@ namespace Playground.Transport {
                         "\r\n";
                     _client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
                     _client.Connect(Host, Port);
+                    _client.ReceiveTimeout = (int)Timeout;
                     _networkStream = new NetworkStream(_client);
                     byte[] outStream = System.Text.Encoding.Default.GetBytes(req);
                     _networkStream.Write(outStream, 0, outStream.Length);
@@ -377,9 +379,9 @@ namespace Playground.Transport {
                             break;
                         case "206":
                             // For 206 the content length covers only the remaining bytes while _n
-                            // already counts the partial file, so _n reaches it early; e.g. 400
-                            // kept plus 600 remaining ends once 600 of the total are on disk.
-                            _contentLength = uint.Parse(Header["content-length"]);
+                            // already counts the partial file, so the kept length is added; e.g. 400
+                            // kept plus 600 remaining ends once 1000 bytes are on disk.
+                            _contentLength = _n + uint.Parse(Header["content-length"]);
                             _fileStream = new FileStream(downloadPath(), FileMode.Append, FileAccess.Write);
                             break;
                         default:
