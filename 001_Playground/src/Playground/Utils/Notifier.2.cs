@@ -85,11 +85,12 @@ namespace Playground.Utils
 			{
 				// Count is captured before the loop; listeners added during notification wait for
 				// the next call.
-				int count = DelegatesT1.Count;
+				List<T1> snapshot = new List<T1>(DelegatesT1);
+				int count = snapshot.Count;
 				
 				for(int i = 0; i < count; i++)
 				{
-					T1 listener = DelegatesT1[i];
+					T1 listener = snapshot[i];
 					del(listener);
 				}
 			}
@@ -99,11 +100,12 @@ namespace Playground.Utils
 		{
 			if(DelegatesT2 != null)
 			{
-				int count = DelegatesT2.Count;
+				List<T2> snapshot = new List<T2>(DelegatesT2);
+				int count = snapshot.Count;
 				
 				for(int i = 0; i < count; i++)
 				{
-					T2 listener = DelegatesT2[i];
+					T2 listener = snapshot[i];
 					del(listener);
 				}
 			}
