@@ -88,12 +88,12 @@ namespace Playground.Utils.Time
 		
 		public bool CanAccellerate(float timePerUnit, long maxUnits)
 		{
-			return (remainingTime < (Playground.App.Manager.ServerNowUtc + (timePerUnit * maxUnits)));
+			return (remainingTime < (timePerUnit * maxUnits));
 		}
 		
 		public bool CanAccellerate(float timePerUnit, int maxUnits)
 		{
-			return (remainingTime < (Playground.App.Manager.ServerNowUtc + (timePerUnit * maxUnits)));
+			return (remainingTime < (timePerUnit * maxUnits));
 		}
 		
 		public int GetAccellerateCost(float timePerUnit)
