@@ -120,11 +120,11 @@ public class Quadrant
 		
 		// first Get a List Of Adjacent quadrants
 		List<KeyValuePair<int, int>> ajacentQuads = new List<KeyValuePair<int, int>>();
-		// The result goes into a local list and is never copied to quads.
+		// The result goes into a local list and is filtered into quads below.
 		GetAdjacentQuadrantsAll(entity, x, y, ref ajacentQuads, includeSelf);
 
 		// keep only the ones in the first column
-		ajacentQuads = ajacentQuads.Where(q=>q.Key == 0).ToList();
+		quads.AddRange(ajacentQuads.Where(q=>q.Key == 0));
 	}
 
 
