@@ -983,9 +983,9 @@ public class Simulation : MonoBehaviour {
             if (team.Id == m_awayTeam.Id) {
                 foreach (PlayerEntity pe in m_awayTeam.Players) {
                     if (includeOverrides) {
-                        // This check tests FormationSecondaryIDOverride while the lookup below
-                        // uses FormationIDOverride.
-                        if (!string.IsNullOrEmpty(m_awayTeam.FormationSecondaryIDOverride)) {
+                        // This check tests FormationIDOverride, the same field the lookup below
+                        // uses.
+                        if (!string.IsNullOrEmpty(m_awayTeam.FormationIDOverride)) {
                             Vector3 result = Vector3.zero;
                             if (GetPlayerFormationPositionOverride(pe, m_awayTeam.FormationIDOverride, out result)) {
                                 // Override anchors are set up for one half of the pitch, so they
