@@ -123,8 +123,8 @@ public class StadiumPanel : MonoBehaviour {
         m_costUpgrade.text = nextStadium.level == 2 ? "FREE" : GameData.Instance.GetFuryPointsPrice(User.Instance.Stadium.UpgradeTimeLeft / 60f).ToString();
         
         // Runs every frame while upgrading; the flag stops repeated finish requests, and is reset
-        // only on failure so a failed finish retries, while success refreshes into the
-        // non-upgrading state.
+        // once the request completes so a failed finish retries and a later upgrade can finish,
+        // while success refreshes into the non-upgrading state.
         if (!m_finishingUpgrade && User.Instance.Stadium.UpgradeTimeLeft == 0)
         {
             m_finishingUpgrade = true;
@@ -135,6 +135,7 @@ public class StadiumPanel : MonoBehaviour {
                 }
                 else
                 {
+                    m_finishingUpgrade = false;
                     Instantiate(m_finishUpgradeFX);
                     RefreshStadiumValues();
                     // OnStadiumUpgraded is invoked without a null check here and in HurryUpgrade,

@@ -90,6 +90,14 @@ namespace Game.Tests
 
 			Assert.False(home.StadiumPanel.UpgradeButton.interactable);
 			Assert.Equal("level required", TestGame.Request(cb => User.Instance.Stadium.Upgrade(cb)));
+
+			// At that level the next upgrade runs out on the open panel too, and ends.
+			Player p = ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key);
+			p["level"] = 2L;
+			p.Add("coins", 5000);
+			Assert.Null(TestGame.Request(cb => User.Instance.Stadium.Upgrade(cb)));
+			MoveClockOn(601);
+			Assert.True(ServerFixture.RunUntil(() => User.Instance.Stadium.Level == 3), "the second upgrade did not end");
 			Assert.Empty(EngineLoop.Exceptions);
 		}
 
