@@ -93,7 +93,7 @@ public class StateDribble : FSMState<PlayerEntity>
 			entity.Team.FSM.OnEvent( m_dribbleDict );
 			
 		}
-		else
+		else if ( m_spline != null )
 		{
 			// t runs 0..1 along the spline, so the walk speed is set by m_time and not by
 			// MaxSpeed.
