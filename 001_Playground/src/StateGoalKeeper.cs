@@ -24,6 +24,7 @@ public class StateGoalKeeper : FSMState<PlayerEntity>
 	private float m_movement_y = 0f;
 
 	private Vector3 m_formationPosition;
+	private Tween m_strafeTween;
 	/// <summary>
 	/// Distance one strafe clip covers; the entry ratio scales clip length by it.
 	/// </summary>
@@ -129,7 +130,7 @@ public class StateGoalKeeper : FSMState<PlayerEntity>
 		float lerp = 0f;
 		// Position is lerped by a DOTween-driven value rather than root motion, so the strafe
 		// takes exactly t seconds.
-		DOTween.To(
+		m_strafeTween = DOTween.To(
 			(value) => lerp = value,
 			0f, 1f, t).SetEase(Ease.Linear).OnUpdate(
 			() => {
@@ -249,6 +250,7 @@ public class StateGoalKeeper : FSMState<PlayerEntity>
 		// Drops the upper-body layer so outfield animations are not twisted after leaving the
 		// keeper state.
 		entity.Animator.SetLayerWeight(1, 0f);
+		if (m_strafeTween != null) { m_strafeTween.Kill(); m_strafeTween = null; }
 		Debug.Log( string.Format("Exit -> [{0}]-[{1}] StateGoalKeeper", entity.Team.Id, entity.PitchPosition) );
 	}
 	
