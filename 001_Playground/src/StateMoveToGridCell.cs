@@ -58,10 +58,10 @@ public class StateMoveToGridCell : FSMState<PlayerEntity>
             }
         }
 
-		// Random.Range here can return zero or less, and then no delayed update is armed.
+		// The drawn delay is taken as a magnitude so it is never negative; a zero draw arms no delayed update.
 		if (entity.Ball.HasBallChangedCell && m_responseDelay == 0f)
 		{
-			m_responseDelay = Random.Range(-m_rotateSpeedTolerenceMax, m_rotateSpeedTolerenceMax);
+			m_responseDelay = Mathf.Abs(Random.Range(-m_rotateSpeedTolerenceMax, m_rotateSpeedTolerenceMax));
 		}
 
 		if (!m_strafeMode)
