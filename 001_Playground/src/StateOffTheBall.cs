@@ -221,7 +221,8 @@ public class StateOffTheBall : FSMState<PlayerEntity>
         var opponentTeam = Simulation.Instance.GetOpponentTeam(entity);
         // Search box runs from the player to the opponents' last defender in depth,
         // SpacialCommitAttackYardsX wide.
-        var bounds = new Bounds(position, new Vector3(xExtents, 0f, Vector3.Distance(position, opponentTeam.LastDefender.transform.position)));
+        var lastDefenderPosition = opponentTeam.LastDefender.transform.position;
+        var bounds = new Bounds(Vector3.Lerp(position, lastDefenderPosition, 0.5f), new Vector3(xExtents, 0f, Mathf.Abs(lastDefenderPosition.z - position.z)));
         var bestSpacialList = SpacialQuadTree.ComputeAreaBoundsSpace(bounds, boundsList);
         var spacials = SpacialQuadTree.ComputeGridBoundsSpacials(entity, bestSpacialList, bounds);
 
@@ -478,7 +479,7 @@ public class StateOffTheBall : FSMState<PlayerEntity>
 
         teamMiddleMarker = new Vector3(0f, 0f, teamMiddleMarker.z);
 
-        return new Bounds(teamMiddleMarker, new Vector3(entity.Pitch.Bounds.extents.x, 0f, extent));
+        return new Bounds(teamMiddleMarker, new Vector3(entity.Pitch.Bounds.size.x, 0f, extent));
     }
 
     /// <summary>
@@ -509,7 +510,7 @@ public class StateOffTheBall : FSMState<PlayerEntity>
     }
 
     /// <summary>
-    /// Results are appended, so callers clear the lists first. Uses x and y of positions, and each
+    /// Results are appended, so callers clear the lists first. Uses x and z of positions, and each
     /// triangle is added 6 times, once per ordering; 10 outfield players give 720 entries.
     /// </summary>
     public static void ComputeTriangleMidpoints(TeamEntity team, ref List<Vector3> triangleCentres, ref List<float> triangleAreas)
@@ -535,7 +536,7 @@ public class StateOffTheBall : FSMState<PlayerEntity>
                         continue;
                     }
 
-                    var area = TriangleArea(p0.transform.position.x, p0.transform.position.y, p1.transform.position.x, p1.transform.position.y, p2.transform.position.x, p2.transform.position.y);
+                    var area = TriangleArea(p0.transform.position.x, p0.transform.position.z, p1.transform.position.x, p1.transform.position.z, p2.transform.position.x, p2.transform.position.z);
                     triangleCentres.Add((p0.transform.position + p1.transform.position + p2.transform.position) / 3);
                     triangleAreas.Add(area);
                 }
