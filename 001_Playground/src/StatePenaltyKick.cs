@@ -23,7 +23,7 @@ public class StatePenaltyKick : FSMState<PlayerEntity> {
 		TeamEntity opponentTeam = Simulation.Instance.GetOpponentTeam(entity);
 		entity.transform.parent = null;
 
-		Vector3 goal = opponentTeam.OpponentGoalPosition;
+		Vector3 goal = entity.Team.OpponentGoalPosition;
 
 		if(m_forceScore){
 			entity.Ball.TargetShootQuad = Quadrant.GetShotSuccessDestinationQuadrant(opponentTeam.GKP);
@@ -88,9 +88,9 @@ public class StatePenaltyKick : FSMState<PlayerEntity> {
 		
 		if (ev == "penaltyKick") {
 			float result = UnityEngine.Random.Range(0.0f,1.0f);
-			// Here the third argument is a random value in 0 to 1, whereas the open-play shot
-			// states pass the ball's MaxSpeed.
-			entity.Ball.Shoot(entity, entity.Team.OpponentGoalPosition, result, m_forceScore);
+			// Here the third argument is the ball's MaxSpeed, as in the open-play shot
+			// states.
+			entity.Ball.Shoot(entity, m_shotDestination, entity.Ball.MaxSpeed, m_forceScore);
 
 			TeamEntity opponentTeam = Simulation.Instance.GetOpponentTeam(entity);
 			Simulation.Instance.IsPenalty = false;
