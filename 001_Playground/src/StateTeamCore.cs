@@ -164,7 +164,7 @@ public class StateTeamCore : FSMState<TeamEntity>
                     
                     // The next action is chosen first and then applied in the same call.
                     // ExecuteAction reads nextActionParams["action"] for receive and dribble
-                    // events, so a null result throws there.
+                    // events, and a null result leaves the player in StateOffTheBall there.
                     ExecuteAction( sourcePlayerEntity, ev, QueryNextAction( sourcePlayerEntity, ev ));
                 }
             }
@@ -343,8 +343,8 @@ public class StateTeamCore : FSMState<TeamEntity>
         }
 
         /// <summary>
-        /// Applies the chosen action. For receive and dribble events the parameters must not be
-        /// null and must hold "action". An eShoot action must also hold a bool "success".
+        /// Applies the chosen action. For receive and dribble events non-null parameters must
+        /// hold "action". An eShoot action must also hold a bool "success".
         /// </summary>
         public void ExecuteAction( PlayerEntity entity, ePlayerEvent ev, Dictionary<string,object> nextActionParams )
         {
@@ -377,8 +377,11 @@ public class StateTeamCore : FSMState<TeamEntity>
                     //set ball rotation forward to player, in case ball comes back and dribble is executed quickly
                     entity.Ball.transform.rotation = Quaternion.LookRotation( entity.transform.forward);
 
-                    // An action value with no case here changes no state, and the player stays in
-                    // StateOffTheBall, which the loop above has just set.
+                    // A null result or an action value with no case here changes no state, and the
+                    // player stays in StateOffTheBall, which the loop above has just set.
+                    if( nextActionParams == null )
+                        break;
+
                     switch( (ePlayerAction) nextActionParams["action"] )
                     {
                         case ePlayerAction.ePass:
