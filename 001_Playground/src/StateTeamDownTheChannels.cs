@@ -79,7 +79,7 @@ public class StateTeamDownTheChannels : StateTeamCore
 					if (m_passBuffer.Evaluate (0.75f)) {
 						if (m_crossPassBuffer.Evaluate (0.25f)) {
 							PlayerNavigationSys.eChannelSpace channelSpace = PlayerNavigationSys.IsPlayerInChannelBounds (entity);
-							// When the player is outside a channel, no action is run for this
+							// When the player is outside a channel, the default action is run for this
 							// event.
 							if(channelSpace != PlayerNavigationSys.eChannelSpace.eChannelNone){
 								List<PlayerEntity> players = PlayerNavigationSys.GetPlayersInScoreZone (entity.Team);
@@ -114,7 +114,8 @@ public class StateTeamDownTheChannels : StateTeamCore
 									ExecuteAction (entity, pEvent, act);
 								}
 
-							}
+							} else
+								ExecuteAction (entity, pEvent, QueryPlayerAction (entity));
 						} else {
 							act = PlayerPassSys.QueryChannelPassEvent (null, entity, true, entity.Pitch.MinimumPassDistanceYards);
 							if (act == null)
