@@ -137,10 +137,10 @@ public class StateTeamLongBall : StateTeamCore
                                     // measured by z distance alone. Lateral spacing is ignored.
                                     if (dDen < dStr)
                                     {
-                                        // The query goes to the whole defender group, not only the
-                                        // nearest defender. The final true argument and eAll are
+                                        // The query goes to the whole striker group, not only the
+                                        // nearest striker. The final true argument and eAll are
                                         // passed unchanged to QueryPassToPlayerGroup.
-                                        QueryPassToPlayerGroup(ref dictionary3, playerEntity, playerEntity.Team.GetDefenders(), PlayerPassSys.MinimumPassTime, true, PlayerQuadSpace.eAll);
+                                        QueryPassToPlayerGroup(ref dictionary3, playerEntity, playerEntity.Team.GetStrikers(), PlayerPassSys.MinimumPassTime, true, PlayerQuadSpace.eAll);
                                     }
                                 }
                             }
