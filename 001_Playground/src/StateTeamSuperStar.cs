@@ -139,7 +139,7 @@ public class StateTeamSuperStar : StateTeamCore
 
 
                         }
-                        ExecuteAction(playerEntity, playerEvent, QueryPlayerAction(playerEntity));
+                        ExecuteAction(playerEntity, playerEvent, dictionary3 ?? QueryPlayerAction(playerEntity));
                     }
                     else
                     {
