@@ -110,15 +110,15 @@ public class StateTeamSuperSub : StateTeamCore
                     }
                     else if (m_passBuffer.Evaluate(0.5f) && players.Count > 0)
                     {
-                        // The result of this pass query is overwritten before use; the executed
-                        // action comes from the regular player query below.
+                        // The result of this pass query is executed; the regular player query is
+                        // used only when it yields no action.
                         action = PlayerPassSys.QueryPassEvent(null, entity, players,
                                                               true, entity.Pitch.MediumPassYards, false, 0.75f,
                                                               PlayerQuadSpace.eAll, 0.707f);
 
 
-                        // long already evaluated, perform ShortPass
-                        ExecuteAction(entity, ev, QueryPlayerAction(entity));
+                        // perform the pass to a substitute, else a regular action
+                        ExecuteAction(entity, ev, action ?? QueryPlayerAction(entity));
                     }
                     else
                     {
