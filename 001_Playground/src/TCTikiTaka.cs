@@ -63,7 +63,8 @@ public class TCTikiTaka : TacticalCardLogic
 			m_currentSide = Team.Side;
 		}
 
-		if (PlayerPassSys.PassTarget != null && Team.Players.Contains(PlayerPassSys.PassTarget))
+		if (PlayerPassSys.PassTarget != null && Team.Players.Contains(PlayerPassSys.PassTarget) &&
+			m_passTable.ContainsKey(PlayerPassSys.PassTarget.PitchPosition))
 		{
 			m_ps.transform.position = new Vector3(PlayerPassSys.PassTarget.transform.position.x, 0.1f, PlayerPassSys.PassTarget.transform.position.z);
 
