@@ -67,7 +67,8 @@ public class Tab : MonoBehaviour
             if (m_image != null)
                 m_image.color = m_offColor;
 
-            transform.SetSiblingIndex(m_order);
+            if (m_enableOrdering)
+                transform.SetSiblingIndex(m_order);
         }
     }
 }
