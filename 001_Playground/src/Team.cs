@@ -320,8 +320,8 @@ public class Team
     }
 
     /// <summary>
-    /// Updates existing instances in place. Every player in the incoming list must already be in
-    /// m_players, so callers add or remove instances before calling this.
+    /// Updates existing instances in place. A player of the incoming list that is not in m_players
+    /// is logged and skipped, so callers add or remove instances before calling this.
     /// </summary>
     public void UpdateTeamValues(TeamData teamData)
     {
@@ -333,6 +333,7 @@ public class Team
             if (!m_players.ContainsKey(playerTeamData.playerID))
             {
                 Debug.LogError("Unable to find player " + playerTeamData.playerID);
+                continue;
             }
             m_players[playerTeamData.playerID].TeamData = playerTeamData;
         }
