@@ -863,9 +863,11 @@ public class TeamEntity
 			Vector3 worldPosition = new Vector3(bounds.min.x + player.Radius + UnityEngine.Random.Range(0f, bounds.size.x - player.Radius), 0f, bounds.max.y - player.Radius - UnityEngine.Random.Range(0f, bounds.size.y - player.Radius));
 			position = pitch.TransformWorldPosition(worldPosition);
 		}
-		// This overwrites the special-area position set above, so the returned position always
-		// comes from the formation area while specialPosition still reports true.
-		position = playerPositions.GetRandomPointInArea(playerPitchPosition);
+		else
+		{
+			// Without a special area, the returned position comes from the formation area.
+			position = playerPositions.GetRandomPointInArea(playerPitchPosition);
+		}
 		return true;
 	}
 
