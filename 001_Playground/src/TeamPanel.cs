@@ -826,6 +826,9 @@ public class TeamPanel : MonoBehaviour
 			{
 				UIManager.Instance.ShowPopup("Error", error, Popup.Mode.Ok);
 			}
+
+			if(callback != null)
+				callback(error);
 		});
     }
 
