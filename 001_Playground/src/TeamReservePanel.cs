@@ -36,6 +36,11 @@ public class TeamReservePanel : MonoBehaviour
 
     private void Awake()
     {
+        if (!Application.isPlaying)
+        {
+            return;
+        }
+
         // The bottom row always has four slots, one per unlock button, so index i in m_bottomSlots
         // pairs with m_unlockSlots[i] in RefreshSlots.
         for (int i = 0; i < 4; ++i)
@@ -100,8 +105,13 @@ public class TeamReservePanel : MonoBehaviour
         else
         {
             m_unlockSlotGroup.SetActive(false);
-            // Visitor mode adds one slot per reserve player on every call without reusing m_slots,
-            // so calling it again adds duplicates.
+            // Visitor mode rebuilds one slot per reserve player on every call, removing the slots
+            // from the previous call first.
+            foreach (var oldSlot in m_slots)
+            {
+                Destroy(oldSlot.gameObject);
+            }
+            m_slots.Clear();
             List<PlayerInstance> reservePlayers = m_team.Players.Values.Where(p => p.IsReserve).ToList();
 
             foreach (var item in reservePlayers)

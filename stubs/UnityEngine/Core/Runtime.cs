@@ -87,6 +87,7 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		public static bool isPlaying { get { return true; } }
 
 		public static string persistentDataPath
 		{
