@@ -18,6 +18,7 @@ public class TutorialStadium : TutorialStep
         base.Begin();
         MainMenu.Instance.EnableInput = false;
         // This is subscribed before branching, so opening the stadium is handled in every state.
+        MainMenu.Instance.HomePanel.OnStadiumOpened -= OnStadiumOpened;
         MainMenu.Instance.HomePanel.OnStadiumOpened += OnStadiumOpened;
         if(User.Instance.Stadium.IsUpgrading)
         {
@@ -114,6 +115,7 @@ public class TutorialStadium : TutorialStep
         GameAnalyticsSDK.Events.GA_Design.NewEvent("Tutorial:31_StadiumUpgradeHurry");
         TutorialManager.Instance.Dialog.HideArrow();
         MainMenu.Instance.HomePanel.StadiumPanel.OnStadiumUpgraded -= OnStadiumUpgraded;
+        MainMenu.Instance.HomePanel.OnStadiumOpened -= OnStadiumOpened;
         TutorialManager.Instance.ShowDialog(LanguageManager.Instance.GetTextValue("ID_TUTO_STADIUM_3"), () => {
             GameAnalyticsSDK.Events.GA_Design.NewEvent("Tutorial:32_LeaveStadium");
             // The input target is cleared before the next step takes over.
