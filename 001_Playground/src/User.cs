@@ -244,8 +244,8 @@ public class User : MonoBehaviour, IPlayerDelegate
     }
 
     /// <summary>
-    /// The callback receives null on both success and a server-side failure; a string only on
-    /// transport error.
+    /// The callback receives null on success; an error text on a server-side failure or transport
+    /// error.
     /// </summary>
     public void SellPlayer(PlayerInstance player, Action<string> callback)
     {
@@ -265,7 +265,7 @@ public class User : MonoBehaviour, IPlayerDelegate
                 else
                 {
                     Debug.LogError("[Playground] SellPlayer request failed: " + results.GetResponse());
-                    callback(null);
+                    callback(results.GetResponse());
                 }
             }
             else
