@@ -25,14 +25,14 @@ public class StateTeamLongBall : StateTeamCore
 
     protected override void OnProcessEvents(TeamEntity team, object param)
     {
-        Dictionary<string, object> dictionary = (Dictionary<string, object>)param;
+        Dictionary<string, object> paramsDict = (Dictionary<string, object>)param;
         // Events are read from a dictionary: "tag1" holds the event, "tag2" the player, and "tag3"
         // the payload for the catch. The team reacts only to player events.
-        object tag = dictionary["tag1"];
+        object tag = paramsDict["tag1"];
         if (tag is ePlayerEvent)
         {
             ePlayerEvent playerEvent = (ePlayerEvent)tag;
-            PlayerEntity playerEntity = (PlayerEntity)dictionary["tag2"];
+            PlayerEntity playerEntity = (PlayerEntity)paramsDict["tag2"];
             if (playerEvent == ePlayerEvent.eTackleFinished ||
                 playerEvent == ePlayerEvent.ePassFinished ||
                 playerEvent == ePlayerEvent.eHeaderFinished ||
@@ -53,31 +53,31 @@ public class StateTeamLongBall : StateTeamCore
                     // For a catch, "tag3" must be a dictionary. A "catchMask" value that none of
                     // the branches below match is ignored, and the player's state is left
                     // unchanged.
-                    Dictionary<string, object> dictionary2 = (Dictionary<string, object>)dictionary["tag3"];
-                    if (dictionary2.ContainsKey("catchMask"))
+                    Dictionary<string, object> eventData = (Dictionary<string, object>)paramsDict["tag3"];
+                    if (eventData.ContainsKey("catchMask"))
                     {
-                        string a = (string)dictionary2["catchMask"];
-                        if (a == "plyr_header")
+                        string catchMask = (string)eventData["catchMask"];
+                        if (catchMask == "plyr_header")
                         {
                             // A header catch becomes a header shot only when the payload also
                             // carries eHeaderShoot as its action. Any other header catch becomes a
                             // header pass.
-                            if (dictionary2.ContainsKey("action") && (ePlayerAction)dictionary2["action"] == ePlayerAction.eHeaderShoot)
+                            if (eventData.ContainsKey("action") && (ePlayerAction)eventData["action"] == ePlayerAction.eHeaderShoot)
                             {
-                                playerEntity.FSM.ChangeState<StateHeaderShoot>(dictionary["tag3"]);
+                                playerEntity.FSM.ChangeState<StateHeaderShoot>(paramsDict["tag3"]);
                             }
                             else
                             {
-                                playerEntity.FSM.ChangeState<StateCatchPassHeader>(dictionary["tag3"]);
+                                playerEntity.FSM.ChangeState<StateCatchPassHeader>(paramsDict["tag3"]);
                             }
                         }
-                        else if (a == "plyr_bicycle_kick")
+                        else if (catchMask == "plyr_bicycle_kick")
                         {
-                            playerEntity.FSM.ChangeState<StateBicycleKick>(dictionary["tag3"]);
+                            playerEntity.FSM.ChangeState<StateBicycleKick>(paramsDict["tag3"]);
                         }
-                        else if (a == "plyr_strike_r")
+                        else if (catchMask == "plyr_strike_r")
                         {
-                            playerEntity.FSM.ChangeState<StateShootInstant>(dictionary["tag3"]);
+                            playerEntity.FSM.ChangeState<StateShootInstant>(paramsDict["tag3"]);
                         }
                         else
                         {
@@ -85,7 +85,7 @@ public class StateTeamLongBall : StateTeamCore
                     }
                     else
                     {
-                        playerEntity.FSM.ChangeState<StateCatchPass>(dictionary["tag3"]);
+                        playerEntity.FSM.ChangeState<StateCatchPass>(paramsDict["tag3"]);
                     }
                 }
             }
@@ -98,18 +98,18 @@ public class StateTeamLongBall : StateTeamCore
             {
                 // A goal event from QueryGoalEvent, when there is one, takes priority over every
                 // style-specific choice.
-                Dictionary<string, object> dictionary3 = QueryGoalEvent(playerEntity);
-                if (dictionary3 == null)
+                Dictionary<string, object> nextActionParams = QueryGoalEvent(playerEntity);
+                if (nextActionParams == null)
                 {
                     // The 5% miss lets a player in the score zone sometimes fall through to the
                     // passing branches instead of shooting. The "success" flag is set to false
                     // here and left for ExecuteAction to read.
                     if (UnityEngine.Random.Range(0f, 1f) < 0.95f && playerEntity.IsInScoreZone)
                     {
-                        dictionary3 = new Dictionary<string, object>();
-                        dictionary3.Add("action", ePlayerAction.eShoot);
-                        dictionary3.Add("success", false);
-                        ExecuteAction(playerEntity, playerEvent, dictionary3);
+                        nextActionParams = new Dictionary<string, object>();
+                        nextActionParams.Add("action", ePlayerAction.eShoot);
+                        nextActionParams.Add("success", false);
+                        ExecuteAction(playerEntity, playerEvent, nextActionParams);
                     }
                     else if (playerEntity.PlayerPositionType == PlayerPosition.DEF ||
                             (playerEntity.PlayerPositionType != PlayerPosition.STK && m_passLongBallChanceBuffer.Evaluate(0.1f)))
@@ -127,7 +127,7 @@ public class StateTeamLongBall : StateTeamCore
 
                                 // A pass is only queried when there is at least one defender and
                                 // at least one striker on the matching sides. Otherwise
-                                // dictionary3 stays null and the random special kicks below are
+                                // nextActionParams stays null and the random special kicks below are
                                 // tried.
                                 if (denFront.Count > 0 && strikerFront.Count > 0)
                                 {
@@ -140,7 +140,7 @@ public class StateTeamLongBall : StateTeamCore
                                         // The query goes to the whole striker group, not only the
                                         // nearest striker. The final true argument and eAll are
                                         // passed unchanged to QueryPassToPlayerGroup.
-                                        QueryPassToPlayerGroup(ref dictionary3, playerEntity, playerEntity.Team.GetStrikers(), PlayerPassSys.MinimumPassTime, true, PlayerQuadSpace.eAll);
+                                        QueryPassToPlayerGroup(ref nextActionParams, playerEntity, playerEntity.Team.GetStrikers(), PlayerPassSys.MinimumPassTime, true, PlayerQuadSpace.eAll);
                                     }
                                 }
                             }
@@ -159,14 +159,14 @@ public class StateTeamLongBall : StateTeamCore
                                     //pass to striker
                                     if (dDen < dStr)
                                     {
-                                        QueryPassToPlayerGroup(ref dictionary3, playerEntity, playerEntity.Team.GetStrikers(), PlayerPassSys.MinimumPassTime, true, PlayerQuadSpace.eAll);
+                                        QueryPassToPlayerGroup(ref nextActionParams, playerEntity, playerEntity.Team.GetStrikers(), PlayerPassSys.MinimumPassTime, true, PlayerQuadSpace.eAll);
                                     }
 
                                 }
 
                             }
                         }
-                        if (dictionary3 == null)
+                        if (nextActionParams == null)
                         {
                             // One roll picks at most one special kick: below 0.1 an instant shot,
                             // below 0.2 a header shot, below 0.3 a bicycle kick. At 0.3 or above
@@ -174,32 +174,32 @@ public class StateTeamLongBall : StateTeamCore
                             float p = UnityEngine.Random.Range(0f, 1f);
                             if (p < 0.1f)
                             {
-                                dictionary3 = PlayerPassSys.QueryShootInstantPassEvent(playerEntity, playerEntity.Pitch.MinimumPassDistanceYards, false, 0f);
+                                nextActionParams = PlayerPassSys.QueryShootInstantPassEvent(playerEntity, playerEntity.Pitch.MinimumPassDistanceYards, false, 0f);
                             }
                             else if (p < 0.2f)
                             {
-                                dictionary3 = PlayerPassSys.QueryHeaderShootPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
+                                nextActionParams = PlayerPassSys.QueryHeaderShootPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
                             }
                             else if (p < 0.3f)
 
-                            {   dictionary3 = PlayerPassSys.QueryBicycleKickPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
+                            {   nextActionParams = PlayerPassSys.QueryBicycleKickPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
 
                             }
                             // If the chosen special kick finds no target, its query returns null
                             // and the code falls back to a medium-range long ball.
-                            if (dictionary3 == null)
+                            if (nextActionParams == null)
                             {
-                                dictionary3 = PlayerPassSys.QueryLongBallPassEvent(null, playerEntity, true, playerEntity.Pitch.MediumPassYards, false, 0.75f, PlayerQuadSpace.eAll);
+                                nextActionParams = PlayerPassSys.QueryLongBallPassEvent(null, playerEntity, true, playerEntity.Pitch.MediumPassYards, false, 0.75f, PlayerQuadSpace.eAll);
                             }
                         }
 
                         // SolvePlayerPass is the last fallback. Whatever it returns, including
                         // null, goes straight to ExecuteAction.
-                        if (dictionary3 == null)
+                        if (nextActionParams == null)
                         {
-                            dictionary3 = SolvePlayerPass(playerEntity);
+                            nextActionParams = SolvePlayerPass(playerEntity);
                         }
-                        ExecuteAction(playerEntity, playerEvent, dictionary3);
+                        ExecuteAction(playerEntity, playerEvent, nextActionParams);
                     }
                     else
                     {
@@ -209,7 +209,7 @@ public class StateTeamLongBall : StateTeamCore
 
                 else
                 {
-                    ExecuteAction(playerEntity, playerEvent, dictionary3);
+                    ExecuteAction(playerEntity, playerEvent, nextActionParams);
                 }
             }
         }

@@ -23,7 +23,7 @@ public class StateTeamParkTheBus : StateTeamCore
 
     public override void Enter(TeamEntity entity, object param = null)
     {
-        Dictionary<string, object> dictionary = (Dictionary<string, object>)param;
+        Dictionary<string, object> paramsDict = (Dictionary<string, object>)param;
     }
 
     public static bool IsPlayerDEFParkTheBus(PlayerEntity e)
@@ -116,12 +116,12 @@ public class StateTeamParkTheBus : StateTeamCore
 
     protected override void OnProcessEvents(TeamEntity team, object param)
     {
-        Dictionary<string, object> dictionary = (Dictionary<string, object>)param;
-        object tag = dictionary["tag1"];
+        Dictionary<string, object> paramsDict = (Dictionary<string, object>)param;
+        object tag = paramsDict["tag1"];
         if (tag is ePlayerEvent)
         {
             ePlayerEvent playerEvent = (ePlayerEvent)tag;
-            PlayerEntity playerEntity = (PlayerEntity)dictionary["tag2"];
+            PlayerEntity playerEntity = (PlayerEntity)paramsDict["tag2"];
             if (playerEvent == ePlayerEvent.eTackleFinished ||
                 playerEvent == ePlayerEvent.ePassFinished ||
                 playerEvent == ePlayerEvent.eHeaderFinished ||
@@ -137,28 +137,28 @@ public class StateTeamParkTheBus : StateTeamCore
             {
                 if (!playerEntity.IsGKP)
                 {
-                    Dictionary<string, object> dictionary2 = (Dictionary<string, object>)dictionary["tag3"];
-                    if (dictionary2.ContainsKey("catchMask"))
+                    Dictionary<string, object> eventData = (Dictionary<string, object>)paramsDict["tag3"];
+                    if (eventData.ContainsKey("catchMask"))
                     {
-                        string a = (string)dictionary2["catchMask"];
-                        if (a == "plyr_header")
+                        string catchMask = (string)eventData["catchMask"];
+                        if (catchMask == "plyr_header")
                         {
-                            if (dictionary2.ContainsKey("action") && (ePlayerAction)dictionary2["action"] == ePlayerAction.eHeaderShoot)
+                            if (eventData.ContainsKey("action") && (ePlayerAction)eventData["action"] == ePlayerAction.eHeaderShoot)
                             {
-                                playerEntity.FSM.ChangeState<StateHeaderShoot>(dictionary["tag3"]);
+                                playerEntity.FSM.ChangeState<StateHeaderShoot>(paramsDict["tag3"]);
                             }
                             else
                             {
-                                playerEntity.FSM.ChangeState<StateCatchPassHeader>(dictionary["tag3"]);
+                                playerEntity.FSM.ChangeState<StateCatchPassHeader>(paramsDict["tag3"]);
                             }
                         }
-                        else if (a == "plyr_bicycle_kick")
+                        else if (catchMask == "plyr_bicycle_kick")
                         {
-                            playerEntity.FSM.ChangeState<StateBicycleKick>(dictionary["tag3"]);
+                            playerEntity.FSM.ChangeState<StateBicycleKick>(paramsDict["tag3"]);
                         }
-                        else if (a == "plyr_strike_r")
+                        else if (catchMask == "plyr_strike_r")
                         {
-                            playerEntity.FSM.ChangeState<StateShootInstant>(dictionary["tag3"]);
+                            playerEntity.FSM.ChangeState<StateShootInstant>(paramsDict["tag3"]);
                         }
                         else
                         {
@@ -166,7 +166,7 @@ public class StateTeamParkTheBus : StateTeamCore
                     }
                     else
                     {
-                        playerEntity.FSM.ChangeState<StateCatchPass>(dictionary["tag3"]);
+                        playerEntity.FSM.ChangeState<StateCatchPass>(paramsDict["tag3"]);
                     }
                 }
             }
@@ -177,37 +177,37 @@ public class StateTeamParkTheBus : StateTeamCore
             }
             else if (playerEvent == ePlayerEvent.eReceiveBall || playerEvent == ePlayerEvent.eDribbleFinished)
             {
-                Dictionary<string, object> dictionary3 = QueryGoalEvent(playerEntity);
-                if (dictionary3 == null)
+                Dictionary<string, object> nextActionParams = QueryGoalEvent(playerEntity);
+                if (nextActionParams == null)
                 {
                     if (UnityEngine.Random.Range(0f, 1f) < 0.95f && playerEntity.IsInScoreZone)
                     {
-                        dictionary3 = new Dictionary<string, object>();
-                        dictionary3.Add("action", ePlayerAction.eShoot);
-                        dictionary3.Add("success", false);
-                        ExecuteAction(playerEntity, playerEvent, dictionary3);
+                        nextActionParams = new Dictionary<string, object>();
+                        nextActionParams.Add("action", ePlayerAction.eShoot);
+                        nextActionParams.Add("success", false);
+                        ExecuteAction(playerEntity, playerEvent, nextActionParams);
                     }
                     else if (playerEntity.PlayerPositionType != PlayerPosition.STK && m_passLongBallChanceBuffer.Evaluate(0.1f))
                     {
                         // A medium-range long ball is tried first. If it finds no target, the code
                         // falls back to an ordinary solved pass.
-                        dictionary3 = PlayerPassSys.QueryLongBallPassEvent(null, playerEntity, true, playerEntity.Pitch.MediumPassYards, false, 0.75f, PlayerQuadSpace.eAll);
-                        if (dictionary3 == null)
+                        nextActionParams = PlayerPassSys.QueryLongBallPassEvent(null, playerEntity, true, playerEntity.Pitch.MediumPassYards, false, 0.75f, PlayerQuadSpace.eAll);
+                        if (nextActionParams == null)
                         {
-                            dictionary3 = SolvePlayerPass(playerEntity);
+                            nextActionParams = SolvePlayerPass(playerEntity);
                         }
-                        ExecuteAction(playerEntity, playerEvent, dictionary3);
+                        ExecuteAction(playerEntity, playerEvent, nextActionParams);
                     }
                     else
                     {
-                        dictionary3 = SolvePlayerPass(playerEntity);
-                        ExecuteAction(playerEntity, playerEvent, dictionary3);
+                        nextActionParams = SolvePlayerPass(playerEntity);
+                        ExecuteAction(playerEntity, playerEvent, nextActionParams);
                     }
                 }
 
                 else
                 {
-                    ExecuteAction(playerEntity, playerEvent, dictionary3);
+                    ExecuteAction(playerEntity, playerEvent, nextActionParams);
                 }
             }
         }

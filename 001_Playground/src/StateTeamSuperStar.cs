@@ -26,12 +26,12 @@ public class StateTeamSuperStar : StateTeamCore
 
     protected override void OnProcessEvents(TeamEntity team, object param)
     {
-        Dictionary<string, object> dictionary = (Dictionary<string, object>)param;
-        object tag = dictionary["tag1"];
+        Dictionary<string, object> paramsDict = (Dictionary<string, object>)param;
+        object tag = paramsDict["tag1"];
         if (tag is ePlayerEvent)
         {
             ePlayerEvent playerEvent = (ePlayerEvent)tag;
-            PlayerEntity playerEntity = (PlayerEntity)dictionary["tag2"];
+            PlayerEntity playerEntity = (PlayerEntity)paramsDict["tag2"];
             if (playerEvent == ePlayerEvent.eTackleFinished ||
                 playerEvent == ePlayerEvent.ePassFinished ||
                 playerEvent == ePlayerEvent.eHeaderFinished ||
@@ -47,28 +47,28 @@ public class StateTeamSuperStar : StateTeamCore
             {
                 if (!playerEntity.IsGKP)
                 {
-                    Dictionary<string, object> dictionary2 = (Dictionary<string, object>)dictionary["tag3"];
-                    if (dictionary2.ContainsKey("catchMask"))
+                    Dictionary<string, object> eventData = (Dictionary<string, object>)paramsDict["tag3"];
+                    if (eventData.ContainsKey("catchMask"))
                     {
-                        string a = (string)dictionary2["catchMask"];
-                        if (a == "plyr_header")
+                        string catchMask = (string)eventData["catchMask"];
+                        if (catchMask == "plyr_header")
                         {
-                            if (dictionary2.ContainsKey("action") && (ePlayerAction)dictionary2["action"] == ePlayerAction.eHeaderShoot)
+                            if (eventData.ContainsKey("action") && (ePlayerAction)eventData["action"] == ePlayerAction.eHeaderShoot)
                             {
-                                playerEntity.FSM.ChangeState<StateHeaderShoot>(dictionary["tag3"]);
+                                playerEntity.FSM.ChangeState<StateHeaderShoot>(paramsDict["tag3"]);
                             }
                             else
                             {
-                                playerEntity.FSM.ChangeState<StateCatchPassHeader>(dictionary["tag3"]);
+                                playerEntity.FSM.ChangeState<StateCatchPassHeader>(paramsDict["tag3"]);
                             }
                         }
-                        else if (a == "plyr_bicycle_kick")
+                        else if (catchMask == "plyr_bicycle_kick")
                         {
-                            playerEntity.FSM.ChangeState<StateBicycleKick>(dictionary["tag3"]);
+                            playerEntity.FSM.ChangeState<StateBicycleKick>(paramsDict["tag3"]);
                         }
-                        else if (a == "plyr_strike_r")
+                        else if (catchMask == "plyr_strike_r")
                         {
-                            playerEntity.FSM.ChangeState<StateShootInstant>(dictionary["tag3"]);
+                            playerEntity.FSM.ChangeState<StateShootInstant>(paramsDict["tag3"]);
                         }
                         else
                         {
@@ -76,7 +76,7 @@ public class StateTeamSuperStar : StateTeamCore
                     }
                     else
                     {
-                        playerEntity.FSM.ChangeState<StateCatchPass>(dictionary["tag3"]);
+                        playerEntity.FSM.ChangeState<StateCatchPass>(paramsDict["tag3"]);
                     }
                 }
             }
@@ -87,8 +87,8 @@ public class StateTeamSuperStar : StateTeamCore
             }
             else if (playerEvent == ePlayerEvent.eReceiveBall || playerEvent == ePlayerEvent.eDribbleFinished)
             {
-                Dictionary<string, object> dictionary3 = QueryGoalEvent(playerEntity);
-                if (dictionary3 == null)
+                Dictionary<string, object> nextActionParams = QueryGoalEvent(playerEntity);
+                if (nextActionParams == null)
                 {
 
                     // The star is looked up once for each reception, before any choice is made.
@@ -97,10 +97,10 @@ public class StateTeamSuperStar : StateTeamCore
 
                     if (UnityEngine.Random.Range(0f, 1f) < 0.95 && playerEntity.IsInScoreZone)
                     {
-                        dictionary3 = new Dictionary<string, object>();
-                        dictionary3.Add("action", ePlayerAction.eShoot);
-                        dictionary3.Add("success", false);
-                        ExecuteAction(playerEntity, playerEvent, dictionary3);
+                        nextActionParams = new Dictionary<string, object>();
+                        nextActionParams.Add("action", ePlayerAction.eShoot);
+                        nextActionParams.Add("success", false);
+                        ExecuteAction(playerEntity, playerEvent, nextActionParams);
                     }
                     else if (striker != playerEntity && Vector3.Distance(playerEntity.transform.position, striker.transform.position) > playerEntity.Pitch.YardsToUnits(playerEntity.Pitch.MinimumPassDistanceYards))
                     {
@@ -108,7 +108,7 @@ public class StateTeamSuperStar : StateTeamCore
                         // direct pass to the star. The rest roll for a special kick.
                         if (m_passBuffer.Evaluate(0.5f))
                         {
-                            dictionary3 = PlayerPassSys.QueryPassEvent(null, playerEntity, striker, true, playerEntity.Pitch.MinimumPassDistanceYards, false, 0.75f, PlayerQuadSpace.eAll);
+                            nextActionParams = PlayerPassSys.QueryPassEvent(null, playerEntity, striker, true, playerEntity.Pitch.MinimumPassDistanceYards, false, 0.75f, PlayerQuadSpace.eAll);
                         }
                         else
                         {
@@ -120,26 +120,26 @@ public class StateTeamSuperStar : StateTeamCore
                                 float rand = UnityEngine.Random.Range(0f, 1f);
                                 if (rand < 0.25f)
                                 {
-                                    dictionary3 = PlayerPassSys.QueryBicycleKickPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
+                                    nextActionParams = PlayerPassSys.QueryBicycleKickPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
                                 }
                                 else if (rand < 0.5f)
                                 {
-                                    dictionary3 = PlayerPassSys.QueryHeaderShootPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
+                                    nextActionParams = PlayerPassSys.QueryHeaderShootPassEvent(playerEntity, playerEntity.Pitch.ShortPassYards, false, 0f);
                                 }
                                 else
                                 {
-                                    dictionary3 = PlayerPassSys.QueryShootInstantPassEvent(playerEntity, playerEntity.Pitch.MinimumPassDistanceYards, false, 0f);
+                                    nextActionParams = PlayerPassSys.QueryShootInstantPassEvent(playerEntity, playerEntity.Pitch.MinimumPassDistanceYards, false, 0f);
                                 }
                             }
 
-                            if (dictionary3 == null)
+                            if (nextActionParams == null)
                             {
-                                dictionary3 = SolvePlayerPass(playerEntity);
+                                nextActionParams = SolvePlayerPass(playerEntity);
                             }
 
 
                         }
-                        ExecuteAction(playerEntity, playerEvent, dictionary3 ?? QueryPlayerAction(playerEntity));
+                        ExecuteAction(playerEntity, playerEvent, nextActionParams ?? QueryPlayerAction(playerEntity));
                     }
                     else
                     {
@@ -149,7 +149,7 @@ public class StateTeamSuperStar : StateTeamCore
 
                 else
                 {
-                    ExecuteAction(playerEntity, playerEvent, dictionary3);
+                    ExecuteAction(playerEntity, playerEvent, nextActionParams);
                 }
             }
         }
