@@ -1,4 +1,4 @@
-// The start of the game: does Unity's part (scenes from 001_Playground/data, the frame loop) until Ctrl+C or --frames N.
+// The start of the game: does Unity's part (scenes from data, the frame loop) until Ctrl+C or --frames N.
 using System;
 using System.IO;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Builds a scene's objects when it loads, from 001_Playground/data/<Scene>.json, as the missing scene files would.
+// Builds a scene's objects when it loads, from data/<Scene>.json, as the missing scene files would.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,17 +30,17 @@ namespace GameHost
 		public static void Detach() { SceneManager.sceneLoaded -= OnSceneLoaded; }
 
 		/// <summary>
-		/// The folder 001_Playground/data above the working directory.
+		/// The folder data (the one with the scenes) above the working directory.
 		/// </summary>
 		public static string FindDataDir()
 		{
 			for (DirectoryInfo dir = new DirectoryInfo(Directory.GetCurrentDirectory()); dir != null; dir = dir.Parent)
 			{
-				string path = Path.Combine(dir.FullName, "001_Playground", "data");
-				if (Directory.Exists(path))
+				string path = Path.Combine(dir.FullName, "data");
+				if (File.Exists(Path.Combine(path, "Login.json")))
 					return path;
 			}
-			throw new DirectoryNotFoundException("001_Playground/data");
+			throw new DirectoryNotFoundException("data");
 		}
 
 		static void OnSceneLoaded(Scene scene, LoadSceneMode mode)

@@ -1,4 +1,4 @@
-// Stand-in for SmartLocalization's LanguageManager: English texts read from 001_Playground/data/Language.json.
+// Stand-in for SmartLocalization's LanguageManager: English texts read from data/Language.json.
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
@@ -34,7 +34,7 @@ namespace SmartLocalization
 		{
 			for (var dir = new DirectoryInfo(Directory.GetCurrentDirectory()); dir != null; dir = dir.Parent)
 			{
-				string path = Path.Combine(dir.FullName, "001_Playground", "data", "Language.json");
+				string path = Path.Combine(dir.FullName, "data", "Language.json");
 				if (File.Exists(path)) return path;
 			}
 			return null;
