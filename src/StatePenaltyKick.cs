@@ -87,7 +87,6 @@ public class StatePenaltyKick : FSMState<PlayerEntity> {
 	public override void OnAnimationEvent(string ev, PlayerEntity entity) {
 		
 		if (ev == "penaltyKick") {
-			float result = UnityEngine.Random.Range(0.0f,1.0f);
 			// Here the third argument is the ball's MaxSpeed, as in the open-play shot
 			// states.
 			entity.Ball.Shoot(entity, m_shotDestination, entity.Ball.MaxSpeed, m_forceScore);
