@@ -72,10 +72,6 @@ public class BagItem : MonoBehaviour
 
     public void Init(BagReward br, int totalQuantity, TacticalCard tc, Sprite currencyIcon, string title, string subTitle)
     {
-        m_tc = tc;
-        m_quantityValue = br.m_quantity;
-        m_totalQuantityValue = totalQuantity;
-
         m_icon.sprite = br.m_icon;
 
         m_unlocked.SetActive(br.m_unlocked);
@@ -97,6 +93,10 @@ public class BagItem : MonoBehaviour
         if (m_sliderTweener != null) {
             m_sliderTweener.Complete();
         }
+        m_tc = tc;
+        m_quantityValue = br.m_quantity;
+        m_totalQuantityValue = totalQuantity;
+
         m_title.text = title;
         m_subTitle.text = subTitle;
 

@@ -213,12 +213,12 @@ public class PlayerNavigationSys
 		    
 		    if (Vector3.Cross(entity.transform.forward, targetDir).y < 0f)
 		    {
-			    entity.Animator.SetFloat("movement_x", dotP, m_strafeDistance, Time.deltaTime);
+			    entity.Animator.SetFloat("movement_x", -dotP, m_strafeDistance, Time.deltaTime);
 			    entity.Animator.SetFloat("movement_y", 0.33f * Mathf.Abs(dotP), m_strafeDistance, Time.deltaTime);
 		    }
 		    else
 		    {
-			    entity.Animator.SetFloat("movement_x", -dotP, m_strafeDistance, Time.deltaTime);
+			    entity.Animator.SetFloat("movement_x", dotP, m_strafeDistance, Time.deltaTime);
 			    entity.Animator.SetFloat("movement_y", 0.33f * Mathf.Abs(dotP), m_strafeDistance, Time.deltaTime);
 		    }
 	    }

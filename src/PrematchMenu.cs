@@ -160,7 +160,7 @@ public class PrematchMenu : UIManager
         // The formation and overlay are refreshed on close because the team panel may have changed
         // line-up or ratings.
         m_homeTeamFormation.UpdateValues();
-        m_overlayPanel.UpdateHomePlayers(MatchController.Instance.Team.Players.Values.ToList());
+        m_overlayPanel.UpdateHomePlayers(MatchController.Instance.Team.Players.Values.OrderBy(x => x.PitchPosition).ToList());
     }
 
     public void OpenTeamPanel()

@@ -1334,10 +1334,10 @@ public class Simulation : MonoBehaviour {
             MatchController.Instance.StartSecondHalf(success => {
                 if (success){
                     // The minute is only set once the second half has been confirmed; if that
-                    // fails, wait stays true and the coroutine waits with no limit.
+                    // fails, the match plays on with the goals it has.
                     m_gameMinutes = Mathf.Floor(totalTime / 60);
-                    wait = false;
                 }
+                wait = false;
             });
         });
 

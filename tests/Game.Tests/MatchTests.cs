@@ -167,6 +167,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AMatchWhoseSecondHalfTheServerRefusesPlaysOnToTheResults()
+		{
+			TestGame.StartAtMainMenu();
+			KickOff();
+			// The server holds a second half for this match already, so it refuses the one that the half-time popup asks.
+			((Dictionary<string, object>)ServerFixture.Start().FindPlayer(Manager.LocalPlayer.Key).Map("session")["challenge"])["secondHalf"] = true;
+			Assert.True(TestGame.RunPastHalfTime(() => ResultsPanel.Instance != null, 200000), "the match stayed at half time");
+		}
+
+		[Fact]
 		public void TheLongBallDownTheChannelsAndSuperSubCardsPutTheTeamInTheirStates()
 		{
 			TestGame.StartAtMainMenu();

@@ -67,8 +67,13 @@ namespace Game.Tests
 			// Game Center and Google answer not signed in: no link, the guest stays cached.
 			Assert.Equal(Error.NET_GENERIC, Await<Error>(cb => Manager.LinkAccount(AccountType.GAME_CENTER, e => cb(e))));
 			Assert.Equal(Error.NET_GENERIC, Await<Error>(cb => Manager.LinkAccount(AccountType.GOOGLE, e => cb(e))));
-			string code = Await<string>(cb => ((GuestAccount)Manager.Instance.Account).genCode((c, e) => cb(c)));
+			var guest = (GuestAccount)Manager.Instance.Account;
+			string code = Await<string>(cb => guest.genCode((c, e) => cb(c)));
 			Assert.NotNull(code);
+			// A code asked with a wrong password is refused as a failed sign-in.
+			guest.Pass = "wrong";
+			Assert.Equal(Error.PLAYER_LOGIN_FAILED, Await<Error>(cb => guest.genCode((c, e) => cb(e))));
+			guest.Pass = "pw";
 			Manager.Stop();
 			Assert.Equal(Error.NONE, Await<Error>(cb => Manager.Start(e => cb(e))));
 			Assert.Equal(key, Manager.LocalPlayer.Key);
@@ -81,11 +86,17 @@ namespace Game.Tests
 			Manager.Stop();
 			Assert.Equal(Error.NONE, Await<Error>(cb => Manager.Start(e => cb(e))));
 			Assert.Equal(key, Manager.LocalPlayer.Key);
+			// Stopped with its account set, a start by Game Center or a new guest starts that account again.
+			Manager.Stop();
+			Assert.Equal(Error.NONE, Await<Error>(cb => Manager.StartGameCenterOrGuest(ServerFixture.NewName(), "pw", e => cb(e))));
+			Assert.Equal(key, Manager.LocalPlayer.Key);
 
 			Manager.Stop();
 			Manager.ClearCachedAccount();
 			Assert.False(Manager.HasCachedAccount());
 			Assert.Equal(Error.ACCOUNT_EMPTY, Await<Error>(cb => Manager.Start(e => cb(e))));
+			// Offline, a chat start with no callback is refused quietly.
+			Manager.StartChat();
 		}
 
 		[Fact]
@@ -257,6 +268,19 @@ namespace Game.Tests
 			// The late reply finds no request waiting for it.
 			Assert.Equal(Error.NONE, Await<Error>(cb => Manager.Instance.ProtoMailbox.RequestLoad((box, e) => cb(e))));
 			Assert.Single(errors);
+
+			// A sign-in whose login is not answered in time tells its start callback the timeout, once and only that.
+			Manager.Stop();
+			var heard = new List<Error>();
+			try {
+				Manager.TimeOutInterval = 0;
+				Manager.StartPlayground(ServerFixture.NewName(), "pw", true, e => heard.Add(e));
+				Assert.True(ServerFixture.RunUntil(() => Manager.Instance.State == Manager.States.OFFLINE), "no answer");
+				EngineLoop.Frame();
+			} finally {
+				Manager.TimeOutInterval = interval;
+			}
+			Assert.Equal(new[] { Error.NET_TIMEOUT }, heard);
 		}
 	}
 }

@@ -90,8 +90,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Signs in through Manager.StartPlayground and returns the start callback's last error (the callback may
-		/// hear NONE from the disconnect before the real error).
+		/// Signs in through Manager.StartPlayground and returns the start callback's last error.
 		/// </summary>
 		public static Error SignIn(string name, string pass, bool create)
 		{

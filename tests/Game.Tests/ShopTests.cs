@@ -143,6 +143,14 @@ namespace Game.Tests
 				dropped.Add(TestGame.Field<Text>(item, "m_quantity").text);
 				string id = rewards[dropped.Count - 1].Reward.m_id;
 				bool card = Inventory.GetItemType(id) == ItemType.TacticalCard;
+				if (card && dropped.Count < rewards.Count && Inventory.GetItemType(rewards[dropped.Count].Reward.m_id) != ItemType.TacticalCard)
+				{
+					// A tap just after the last card lands, while its count runs, brings on the contract: the count ends at once.
+					DG.Tweening.Tweener landing = TestGame.Field<DG.Tweening.Tweener>(item, "m_tweener");
+					Assert.True(EngineLoop.RunUntil(() => TestGame.Field<DG.Tweening.Tweener>(item, "m_tweener") != landing, 30));
+					EngineLoop.Tap();
+					EngineLoop.Frame();
+				}
 				if (Inventory.GetItemType(id) == ItemType.Contract)
 					Assert.Equal(Inventory.Contracts[id].Value + "-game contract", TestGame.Field<Text>(item, "m_title").text);
 				string total = Inventory.GetItemCount(id) + (card ? "/" + Inventory.Cards[id].UpgradeQuantity : "");

@@ -58,6 +58,10 @@ namespace Game.Tests
 			TestGame.Click(UnityEngine.Object.FindObjectOfType<FormationPopup>().OkButton);
 			Assert.True(ServerFixture.RunUntil(() => team.Formation.ID == formation.Data.ID), "no formation change");
 			TestGame.Click(teamPanel.transform.parent.Find("Close"));
+			// The overlay's rows show the main players in pitch order again.
+			Assert.Equal(team.Players.Values.Where(x => x.IsMain).OrderBy(x => x.PitchPosition).Select(x => x.Name),
+				TestGame.Field<List<PrematchOverlayListElement>>(TestGame.Field<PrematchOverlayPanel>(menu, "m_overlayPanel"), "m_homePlayers")
+					.Select(x => TestGame.Field<UnityEngine.UI.Text>(x, "m_name").text));
 			TestGame.Click(menu.KickoffButton);
 			Assert.True(ServerFixture.RunUntil(() => Simulation.Instance != null), "no kick-off");
 

@@ -428,11 +428,13 @@ public class Manager : Notifier<IPlaygroundDelegate>, IAssetsDelegate, IAreaDele
 		case States.OFFLINE:
 			Instance.mStartDel = d;
 			// The guest credentials are held until the authentication callback decides between
-			// Game Center and guest sign-in.
+			// Game Center and guest sign-in. An account left from an earlier start starts again.
 			if (Instance.Account == null) {
 				Instance.guestName = userName;
 				Instance.guestPass = userPass;
 				Social.localUser.Authenticate (GameCenterAuthCallback);
+			} else {
+				Instance.ProcessEvent (Events.START, Error.NONE);
 			}
 			break;
 		default:
@@ -526,10 +528,10 @@ public class Manager : Notifier<IPlaygroundDelegate>, IAssetsDelegate, IAreaDele
 			Chat chat = LocalChat;
 			if (chat != null) {
 				chat.Login (d);
-			} else {
+			} else if (d != null) {
 				d(Error.INVALID_STATE);
 			}
-		} else {
+		} else if (d != null) {
 			d(Error.INVALID_STATE);
 		}
 	}
@@ -906,12 +908,10 @@ public class Manager : Notifier<IPlaygroundDelegate>, IAssetsDelegate, IAreaDele
 	}
 
 	private void DoLoginFailed(Error err){
-		// The ERROR event goes through OnError to OnDisconnect, which moves the state to OFFLINE.
-		ProcessEvent (Events.ERROR, Error.NONE);
-		if(mStartDel != null){
-			mStartDel(err);
-			mStartDel = null;
-		}
+		// The ERROR event goes through OnError to OnDisconnect, which moves the state to OFFLINE
+		// and gives the start callback the error.
+		ProcessEvent (Events.ERROR, err);
+		mStartDel = null;
 	}
 
 	private void DoReconnectTimer(){

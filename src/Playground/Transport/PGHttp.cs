@@ -30,13 +30,13 @@ namespace Playground.Transport {
             f.Port = port;
             // Milliseconds with no received data before Update ends the download with a timeout.
             f.Timeout = 5000;
-            // The destination is forced absolute the same way, so "cache/a.bin" is written under
-            // "/cache/a.bin".
+            // The destination is made absolute too, so "cache/a.bin" is written under the working
+            // directory.
             if (dest.StartsWith("/")) {
                 f.Path = dest;
             }
             else {
-                f.Path = "/" + dest;
+                f.Path = Path.GetFullPath(dest);
             }
             f.InfoDel = del;
             f.ProgressDel = progDel;

@@ -134,7 +134,8 @@ namespace Playground.App.Account
       global::Playground.Transport.Http.Post(scheme+Manager.ServerIP, port, path, System.Text.Encoding.UTF8.GetBytes(postData),
           (byte[] data, Error err) =>
           {
-            // The reply body is the code; setCode stays null when the server refuses.
+            // The reply body is the code; setCode stays null and the error is PLAYER_LOGIN_FAILED
+            // when the server refuses.
             string setCode = null;
             if (err == Error.NONE)
             {
@@ -143,6 +144,7 @@ namespace Playground.App.Account
               if (string.Equals("failed", subs[0]))
               {
                 Debug.Log("AccountMNet.getCode() Failed to auth on the server.");
+                err = Error.PLAYER_LOGIN_FAILED;
               }
               else
                 setCode = resp;
